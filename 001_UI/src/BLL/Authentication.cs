@@ -72,6 +72,11 @@ namespace BLL
             return false;
         }
 
+        public Session getSession()
+        {
+            return getSession(-1);
+        }
+
         public Session getSession(int iSessionIdx)
         {
             if (iSessionIdx < 0)

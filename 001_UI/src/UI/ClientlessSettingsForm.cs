@@ -4,6 +4,9 @@ using System.ComponentModel;
 using System.Windows.Forms;
 using System.Xml;
 using System.IO;
+using des_namespace;
+using priority_settings_namespace;
+using ListViewPriorityItemTag_namespace;
 
 namespace UI
 {
@@ -30,13 +33,13 @@ namespace UI
              */
 
             // default values
-            Model.SSOAgentContactsPriority[] priorityArray =
-                new Model.SSOAgentContactsPriority[4]
+            types_namespace.SSOAgentContactsPriority[] priorityArray =
+                new types_namespace.SSOAgentContactsPriority[4]
             {
-                Model.SSOAgentContactsPriority.ACTIVE_DIRECTORY_SERVER,
-		                Model.SSOAgentContactsPriority.ACTIVE_DIRECTORY_SERVER,
-		                Model.SSOAgentContactsPriority.ACTIVE_DIRECTORY_SERVER,
-		                Model.SSOAgentContactsPriority.ACTIVE_DIRECTORY_SERVER
+                types_namespace.SSOAgentContactsPriority.ACTIVE_DIRECTORY_SERVER,
+		                types_namespace.SSOAgentContactsPriority.ACTIVE_DIRECTORY_SERVER,
+		                types_namespace.SSOAgentContactsPriority.ACTIVE_DIRECTORY_SERVER,
+		                types_namespace.SSOAgentContactsPriority.ACTIVE_DIRECTORY_SERVER
 	};
             PrioritySettings prioritySettings = new PrioritySettings();
             string priorityString = prioritySettings.DEFAULT_PRIORITY;
@@ -59,8 +62,8 @@ namespace UI
 
             //Add the contacts at the beginning
             ListViewPriorityItemTag tag = new ListViewPriorityItemTag();
-            tag.contact = Model.SSOAgentContacts.SSOCLIENT;
-            tag.priority = Model.SSOAgentContactsPriority.SSOCLIENT;
+            tag.contact = types_namespace.SSOAgentContacts.SSOCLIENT;
+            tag.priority = types_namespace.SSOAgentContactsPriority.SSOCLIENT;
             ListViewItem client = new ListViewItem();
 
             // Each row's own text is empty, so the check box column shows no label. SubItems[1]
@@ -70,7 +73,7 @@ namespace UI
             client.Tag = tag;
 
             //We want to display the checkbox for the SSOCLIENT contact
-            if ((contactsValue & (int)Model.SSOAgentContacts.SSOCLIENT) == (int)Model.SSOAgentContacts.SSOCLIENT)
+            if ((contactsValue & (int)types_namespace.SSOAgentContacts.SSOCLIENT) == (int)types_namespace.SSOAgentContacts.SSOCLIENT)
             {
                 client.Checked = true;
             }
@@ -78,28 +81,28 @@ namespace UI
             listViewPriority.Items.Add(client);
 
             ListViewPriorityItemTag eventLogmonitorTag = new ListViewPriorityItemTag();
-		    eventLogmonitorTag.contact = Model.SSOAgentContacts.EVENT_LOG_MONITOR;
-		    eventLogmonitorTag.priority = Model.SSOAgentContactsPriority.EVENT_LOG_MONITOR;
+		    eventLogmonitorTag.contact = types_namespace.SSOAgentContacts.EVENT_LOG_MONITOR;
+		    eventLogmonitorTag.priority = types_namespace.SSOAgentContactsPriority.EVENT_LOG_MONITOR;
 		    ListViewItem eventLogMonitor = new ListViewItem();
 		
 		    eventLogMonitor.SubItems.Add("");
 		    eventLogMonitor.SubItems.Add("Event Log Monitor");
 		    eventLogMonitor.Tag = eventLogmonitorTag;
-		    if ((contactsValue & (int) Model.SSOAgentContacts.EVENT_LOG_MONITOR) == (int) Model.SSOAgentContacts.EVENT_LOG_MONITOR)
+		    if ((contactsValue & (int) types_namespace.SSOAgentContacts.EVENT_LOG_MONITOR) == (int) types_namespace.SSOAgentContacts.EVENT_LOG_MONITOR)
 		    {
 		        eventLogMonitor.Checked = true;
 		    }
 		    listViewPriority.Items.Add(eventLogMonitor);
 
             ListViewPriorityItemTag exchangeMonitorTag = new ListViewPriorityItemTag();
-            exchangeMonitorTag.contact = Model.SSOAgentContacts.EXCHANGE_MONITOR;
-            exchangeMonitorTag.priority = Model.SSOAgentContactsPriority.EXCHANGE_MONITOR;
+            exchangeMonitorTag.contact = types_namespace.SSOAgentContacts.EXCHANGE_MONITOR;
+            exchangeMonitorTag.priority = types_namespace.SSOAgentContactsPriority.EXCHANGE_MONITOR;
             ListViewItem exchangeMonitor = new ListViewItem();
 
             exchangeMonitor.SubItems.Add("");
             exchangeMonitor.SubItems.Add("Exchange Monitor");
             exchangeMonitor.Tag = exchangeMonitorTag;
-            if ((contactsValue & (int)Model.SSOAgentContacts.EXCHANGE_MONITOR) == (int)Model.SSOAgentContacts.EXCHANGE_MONITOR)
+            if ((contactsValue & (int)types_namespace.SSOAgentContacts.EXCHANGE_MONITOR) == (int)types_namespace.SSOAgentContacts.EXCHANGE_MONITOR)
             {
                 exchangeMonitor.Checked = true;
             }
@@ -113,15 +116,15 @@ namespace UI
             {
                 switch (priorityArray[i])
                 {
-                    case Model.SSOAgentContactsPriority.EXCHANGE_MONITOR:
+                    case types_namespace.SSOAgentContactsPriority.EXCHANGE_MONITOR:
                         break;
-                    case Model.SSOAgentContactsPriority.ACTIVE_DIRECTORY_SERVER:
+                    case types_namespace.SSOAgentContactsPriority.ACTIVE_DIRECTORY_SERVER:
                         break;
-                    case Model.SSOAgentContactsPriority.EVENT_LOG_MONITOR:
+                    case types_namespace.SSOAgentContactsPriority.EVENT_LOG_MONITOR:
                         listViewPriority.Items.Remove(eventLogMonitor);
 			            listViewPriority.Items.Insert(i,eventLogMonitor);
                         break;
-                    case Model.SSOAgentContactsPriority.SSOCLIENT:
+                    case types_namespace.SSOAgentContactsPriority.SSOCLIENT:
                         listViewPriority.Items.Remove(client);
                         listViewPriority.Items.Insert(i, client);
                         break;
@@ -318,7 +321,7 @@ namespace UI
         /// It reads domains name and associated IP addresses and fills the list view.
         /// </summary>
         /// <returns>true on success</returns>
-        private bool loadConfiguration(ref Model.SSOAgentContactsPriority[] priorityArray, ref int contactsValue, ref bool adModeValue)
+        private bool loadConfiguration(ref types_namespace.SSOAgentContactsPriority[] priorityArray, ref int contactsValue, ref bool adModeValue)
         {
             bool ok = false;
 
@@ -382,9 +385,9 @@ namespace UI
                     Utils.Log.log("Found SSO v1 configuration file");
 
                     //Remove ForefrontExchange Bit if it has been set already.
-                    if ((contactsValue & (int)Model.SSOAgentContacts.EXCHANGE_MONITOR) == (int)Model.SSOAgentContacts.EXCHANGE_MONITOR)
+                    if ((contactsValue & (int)types_namespace.SSOAgentContacts.EXCHANGE_MONITOR) == (int)types_namespace.SSOAgentContacts.EXCHANGE_MONITOR)
                     {
-                        contactsValue = contactsValue & (~(int)Model.SSOAgentContacts.EXCHANGE_MONITOR);
+                        contactsValue = contactsValue & (~(int)types_namespace.SSOAgentContacts.EXCHANGE_MONITOR);
                     }
 
                     XmlNode priorityNode = root.SelectSingleNode("Priority");
@@ -512,30 +515,30 @@ namespace UI
         /// EXCHANGE], and slot 3 keeps its earlier value. At most three slots are written, which
         /// fits the four-slot array from OnLoad.
         /// </summary>
-        private void GetPriorityFromSSOV1Configuration(Model.SSOAgentContactsPriority[] priorityArray, int contactsValue, int priorityValue)
+        private void GetPriorityFromSSOV1Configuration(types_namespace.SSOAgentContactsPriority[] priorityArray, int contactsValue, int priorityValue)
         {
             int j = 0;
             switch (priorityValue)
             {
                 case 0:
-                    priorityArray[j++] = Model.SSOAgentContactsPriority.SSOCLIENT;
-                    if ((contactsValue & (int)Model.SSOAgentContacts.EVENT_LOG_MONITOR) == (int)Model.SSOAgentContacts.EVENT_LOG_MONITOR)
+                    priorityArray[j++] = types_namespace.SSOAgentContactsPriority.SSOCLIENT;
+                    if ((contactsValue & (int)types_namespace.SSOAgentContacts.EVENT_LOG_MONITOR) == (int)types_namespace.SSOAgentContacts.EVENT_LOG_MONITOR)
                     {
-                        priorityArray[j++] = Model.SSOAgentContactsPriority.EVENT_LOG_MONITOR;
+                        priorityArray[j++] = types_namespace.SSOAgentContactsPriority.EVENT_LOG_MONITOR;
                     }
                     break;
                 case 1:
-                    priorityArray[j++] = Model.SSOAgentContactsPriority.EVENT_LOG_MONITOR;
-                    if ((contactsValue & (int)Model.SSOAgentContacts.SSOCLIENT) == (int)Model.SSOAgentContacts.SSOCLIENT)
+                    priorityArray[j++] = types_namespace.SSOAgentContactsPriority.EVENT_LOG_MONITOR;
+                    if ((contactsValue & (int)types_namespace.SSOAgentContacts.SSOCLIENT) == (int)types_namespace.SSOAgentContacts.SSOCLIENT)
                     {
-                        priorityArray[j++] = Model.SSOAgentContactsPriority.SSOCLIENT;
+                        priorityArray[j++] = types_namespace.SSOAgentContactsPriority.SSOCLIENT;
                     }
                     break;
                 default:
-                    priorityArray[j++] = Model.SSOAgentContactsPriority.SSOCLIENT;
+                    priorityArray[j++] = types_namespace.SSOAgentContactsPriority.SSOCLIENT;
                     break;
             }
-            priorityArray[j++] = Model.SSOAgentContactsPriority.EXCHANGE_MONITOR; //Always set to lowest priority
+            priorityArray[j++] = types_namespace.SSOAgentContactsPriority.EXCHANGE_MONITOR; //Always set to lowest priority
 
         }
         /// <summary>
@@ -582,8 +585,8 @@ namespace UI
 
                 //Active Directory server is always added with the lowest priority
                 ListViewPriorityItemTag activeDirectoryTag = new ListViewPriorityItemTag();
-                activeDirectoryTag.contact = Model.SSOAgentContacts.ACTIVE_DIRECTORY_SERVER;
-                activeDirectoryTag.priority = Model.SSOAgentContactsPriority.ACTIVE_DIRECTORY_SERVER;
+                activeDirectoryTag.contact = types_namespace.SSOAgentContacts.ACTIVE_DIRECTORY_SERVER;
+                activeDirectoryTag.priority = types_namespace.SSOAgentContactsPriority.ACTIVE_DIRECTORY_SERVER;
                 priorityString = priorityString + '>';
                 priorityString = priorityString + activeDirectoryTag.getPriorityString();
 

@@ -50,7 +50,7 @@ namespace UI
             currentDomain.UnhandledException += new UnhandledExceptionEventHandler(GlobalUnhandledExceptionHandler);
 
             InitializeComponent();
-            UI.des_namespace.DesClass.initKeyInfo("CHANGEME", "CHANGEIV");//initilize fixed key
+            des_namespace.DesClass.initKeyInfo("CHANGEME", "CHANGEIV");//initilize fixed key
 
             string cultureLang = ConfigurationManager.AppSettings["SSOToolCulture"];
             if (cultureLang != null && cultureLang != "")

@@ -8,7 +8,7 @@ namespace UI
     using System.Threading;
     using System.Windows.Forms;
     using Model;
-    using Utils;
+    using Log = Utils.Log;
 
     public class StatusForm : Form
     {

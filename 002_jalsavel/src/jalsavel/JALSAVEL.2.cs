@@ -954,7 +954,7 @@ namespace jalsavel
                 conf.Load(configfile);
 
 
-                DesClass.initKeyInfo("YOUR_KEY", "YOUR_IV_");
+                DesClass.initKeyInfo(Utils.Constants.DES_KEY, Utils.Constants.DES_IV);
                 DesClass des = DesClass.getInstance();
                 des.Decrypt(conf, des.descryptor, "SAGTKEYNAME");
 

@@ -5,20 +5,12 @@ using System.Management;
 using System.Threading;
 using Constants;
 using des_namespace;
-using ADInfo_namespace;
-using UserCredsInfo_namespace;
 using System.Xml;
 using System.DirectoryServices;
-using WV_DS_INFO;
 using System.Net.Sockets;
 using types_namespace;
 using System.Diagnostics;
-using regex_namespace;
-using event_auth_queue_namespace;
-using event_logon_queue_namespace;
-using queue_namespace;
 using priority_settings_namespace;
-using debug_namespace;
 
 namespace jalsavel
 {
@@ -111,7 +103,7 @@ namespace jalsavel
                 oDoc.XmlResolver = null;
                 oDoc.PreserveWhitespace = true;
                 oDoc.Load(fileName);
-                DesClass.initKeyInfo("DES_KEY_PLACEHOLDER", "DES_IV_PLACEHOLDER");
+                DesClass.initKeyInfo(Utils.Constants.DES_KEY, Utils.Constants.DES_IV);
                 DesClass dc = DesClass.getInstance();
                 dc.Decrypt(oDoc, dc.descryptor, "SAGTKEYNAME");
 
@@ -242,7 +234,7 @@ namespace jalsavel
                     XmlDocument oDoc = new XmlDocument();
                     oDoc.XmlResolver = null;
                     oDoc.Load(fileName);
-                    DesClass.initKeyInfo("DES_KEY_PLACEHOLDER", "DES_IV_PLACEHOLDER");
+                    DesClass.initKeyInfo(Utils.Constants.DES_KEY, Utils.Constants.DES_IV);
                     DesClass dc = DesClass.getInstance();
                     dc.Decrypt(oDoc, dc.descryptor, "SAGTKEYNAME");
 

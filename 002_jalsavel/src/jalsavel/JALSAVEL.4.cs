@@ -13,11 +13,8 @@ using System.Management;
 using System.DirectoryServices;
 using System.ServiceProcess;
 using System.Configuration.Install;
-using IPAddressNamespace;
 using types_namespace;
 using structs_namespace;
-using events_namespace;
-using file_ops_namespace;
 using Microsoft.Win32;
 using registry_ops_namespace;
 
@@ -1381,7 +1378,7 @@ namespace jalsavel
                                     if (p == SSOAgentContactsPriority.EVENT_LOG_MONITOR) {
                                         bELM1 = true;
                                     }
-                                    if (p == SSOAgentContactsPriority.USER_CREDENTIALS) {
+                                    if (p == SSOAgentContactsPriority.SSOCLIENT) {
                                         bUser1 = true;
                                     }
                                     if (p == SSOAgentContactsPriority.EXCHANGE_MONITOR) {
@@ -1395,7 +1392,7 @@ namespace jalsavel
                                     if (p == SSOAgentContactsPriority.EVENT_LOG_MONITOR) {
                                         bELM2 = true;
                                     }
-                                    if (p == SSOAgentContactsPriority.USER_CREDENTIALS) {
+                                    if (p == SSOAgentContactsPriority.SSOCLIENT) {
                                         bUser2 = true;
                                     }
                                     if (p == SSOAgentContactsPriority.EXCHANGE_MONITOR) {

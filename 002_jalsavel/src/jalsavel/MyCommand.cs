@@ -1,4 +1,6 @@
 using System;
+using System.Collections.Generic;
+using System.Text;
 using System.Timers;
 using System.Net.Sockets;
 using System.Security.Cryptography;
@@ -53,6 +55,61 @@ namespace jalsavel
                 iChar++;
             }
             return(i);
+        }
+
+        /// <summary>
+        /// Splits the line on spaces; text in double quotes is one token without its quotes (when
+        /// the quotes pair up). A leading "async-..." token goes to asyncPrefix and not into
+        /// cmdArray. originalCommand keeps the line as it came.
+        /// </summary>
+        public MyCommand(string line)
+        {
+            originalCommand = line == null ? "" : line;
+            string text = originalCommand.Trim();
+            List<string> tokens = new List<string>();
+            if (countQuotes(text) % 2 == 0)
+            {
+                StringBuilder token = new StringBuilder();
+                bool inQuotes = false;
+                bool hasToken = false;
+                foreach (char c in text)
+                {
+                    if (c == '"')
+                    {
+                        inQuotes = !inQuotes;
+                        hasToken = true;
+                    }
+                    else if (c == ' ' && !inQuotes)
+                    {
+                        if (hasToken)
+                        {
+                            tokens.Add(token.ToString());
+                        }
+                        token.Length = 0;
+                        hasToken = false;
+                    }
+                    else
+                    {
+                        token.Append(c);
+                        hasToken = true;
+                    }
+                }
+                if (hasToken)
+                {
+                    tokens.Add(token.ToString());
+                }
+            }
+            else
+            {
+                tokens.AddRange(text.Split(new char[] { ' ' }, StringSplitOptions.RemoveEmptyEntries));
+            }
+
+            if (tokens.Count > 0 && tokens[0].StartsWith("async-"))
+            {
+                asyncPrefix = tokens[0];
+                tokens.RemoveAt(0);
+            }
+            cmdArray = tokens.ToArray();
         }
 
         /*

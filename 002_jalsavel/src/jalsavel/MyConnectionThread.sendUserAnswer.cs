@@ -1,0 +1,49 @@
+using System;
+using System.Net;
+using System.Net.Sockets;
+using System.ServiceProcess;
+
+namespace jalsavel
+{
+    public partial class JALSAVEL : ServiceBase
+    {
+        public partial class MyConnectionThread
+        {
+            /// <summary>
+            /// The users of si, one line each as formatUsersAndGroups gives them, with the command's
+            /// async prefix (and its event type for events).
+            /// </summary>
+            public void sendUserAnswer(MyCommand cmd, ServerInfo si)
+            {
+                foreach (string s in parent.formatUsersAndGroups(si))
+                {
+                    if (cmd.EventType != null)
+                    {
+                        NsWriteLine(cmd, cmd.EventType + " " + s);
+                    }
+                    else
+                    {
+                        NsWriteLine(cmd, s);
+                    }
+                }
+            }
+
+            /// <summary>
+            /// A full dotted IPv4 address (four parts) or an IPv6 address.
+            /// </summary>
+            private bool isValidIPstring(string ip)
+            {
+                IPAddress address;
+                if (!IPAddress.TryParse(ip, out address))
+                {
+                    return false;
+                }
+                if (address.AddressFamily == AddressFamily.InterNetwork)
+                {
+                    return ip.Split('.').Length == 4;
+                }
+                return address.AddressFamily == AddressFamily.InterNetworkV6;
+            }
+        }
+    }
+}

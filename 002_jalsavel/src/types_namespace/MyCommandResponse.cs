@@ -1,0 +1,7 @@
+namespace types_namespace
+{
+    public enum MyCommandResponse
+    {
+        MyCommandOk = 1
+    }
+}

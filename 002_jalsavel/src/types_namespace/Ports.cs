@@ -1,0 +1,7 @@
+namespace types_namespace
+{
+    public enum Ports
+    {
+        Port_445 = 445
+    }
+}
