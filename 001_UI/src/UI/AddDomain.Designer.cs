@@ -119,7 +119,7 @@ namespace UI
             this.txtDomainName.Location = new System.Drawing.Point(197, 26);
             this.txtDomainName.Name = "txtDomainName";
             this.txtDomainName.Size = new System.Drawing.Size(241, 20);
-            this.txtDomainName.TabIndex = 1;
+            this.txtDomainName.TabIndex = 0;
             // 
             // label1
             // 
@@ -154,7 +154,7 @@ namespace UI
             this.txtNetbiosDomain.MaxLength = 255;
             this.txtNetbiosDomain.Name = "txtNetbiosDomain";
             this.txtNetbiosDomain.Size = new System.Drawing.Size(241, 20);
-            this.txtNetbiosDomain.TabIndex = 35;
+            this.txtNetbiosDomain.TabIndex = 1;
             // 
             // label7
             // 

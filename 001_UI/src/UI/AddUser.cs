@@ -157,7 +157,7 @@ namespace UI
             // 
             // btnCancel
             // 
-            this.btnCancel.Location = new System.Drawing.Point(321, 69);
+            this.btnCancel.Location = new System.Drawing.Point(351, 69);
             this.btnCancel.Name = "btnCancel";
             this.btnCancel.Size = new System.Drawing.Size(93, 23);
             this.btnCancel.TabIndex = 7;
@@ -167,7 +167,7 @@ namespace UI
             // 
             // btnOK
             // 
-            this.btnOK.Location = new System.Drawing.Point(321, 28);
+            this.btnOK.Location = new System.Drawing.Point(351, 28);
             this.btnOK.Name = "btnOK";
             this.btnOK.Size = new System.Drawing.Size(93, 23);
             this.btnOK.TabIndex = 6;
@@ -184,7 +184,7 @@ namespace UI
             // 
             // txtUserName
             // 
-            this.txtUserName.Location = new System.Drawing.Point(160, 31);
+            this.txtUserName.Location = new System.Drawing.Point(190, 31);
             this.txtUserName.Name = "txtUserName";
             this.txtUserName.Size = new System.Drawing.Size(139, 20);
             this.txtUserName.TabIndex = 0;
@@ -198,7 +198,7 @@ namespace UI
             // 
             // txtPwd
             // 
-            this.txtPwd.Location = new System.Drawing.Point(160, 61);
+            this.txtPwd.Location = new System.Drawing.Point(190, 61);
             this.txtPwd.Name = "txtPwd";
             this.txtPwd.PasswordChar = '*';
             this.txtPwd.Size = new System.Drawing.Size(139, 20);
@@ -213,7 +213,7 @@ namespace UI
             // 
             // txtCfmPwd
             // 
-            this.txtCfmPwd.Location = new System.Drawing.Point(160, 91);
+            this.txtCfmPwd.Location = new System.Drawing.Point(190, 91);
             this.txtCfmPwd.Name = "txtCfmPwd";
             this.txtCfmPwd.PasswordChar = '*';
             this.txtCfmPwd.Size = new System.Drawing.Size(139, 20);
@@ -229,7 +229,7 @@ namespace UI
             // cbUserType
             // 
             this.cbUserType.DropDownStyle = System.Windows.Forms.ComboBoxStyle.DropDownList;
-            this.cbUserType.Location = new System.Drawing.Point(160, 121);
+            this.cbUserType.Location = new System.Drawing.Point(190, 121);
             this.cbUserType.Name = "cbUserType";
             this.cbUserType.Size = new System.Drawing.Size(139, 21);
             this.cbUserType.TabIndex = 3;
@@ -244,7 +244,7 @@ namespace UI
             // cbADRight
             // 
             this.cbADRight.DropDownStyle = System.Windows.Forms.ComboBoxStyle.DropDownList;
-            this.cbADRight.Location = new System.Drawing.Point(160, 151);
+            this.cbADRight.Location = new System.Drawing.Point(190, 151);
             this.cbADRight.Name = "cbADRight";
             this.cbADRight.Size = new System.Drawing.Size(139, 21);
             this.cbADRight.TabIndex = 4;
@@ -259,7 +259,7 @@ namespace UI
             // cbUserRight
             // 
             this.cbUserRight.DropDownStyle = System.Windows.Forms.ComboBoxStyle.DropDownList;
-            this.cbUserRight.Location = new System.Drawing.Point(160, 181);
+            this.cbUserRight.Location = new System.Drawing.Point(190, 181);
             this.cbUserRight.Name = "cbUserRight";
             this.cbUserRight.Size = new System.Drawing.Size(139, 21);
             this.cbUserRight.TabIndex = 5;
@@ -269,7 +269,7 @@ namespace UI
             this.AcceptButton = this.btnOK;
             this.AutoScaleDimensions = new System.Drawing.SizeF(6F, 13F);
             this.AutoScaleMode = System.Windows.Forms.AutoScaleMode.Font;
-            this.ClientSize = new System.Drawing.Size(444, 225);
+            this.ClientSize = new System.Drawing.Size(474, 225);
             this.Controls.Add(this.btnCancel);
             this.Controls.Add(this.btnOK);
             this.Controls.Add(this.lblUserName);

@@ -246,6 +246,7 @@ namespace UI
             this.AcceptButton = this.btnOK;
             this.AutoScaleDimensions = new System.Drawing.SizeF(6F, 13F);
             this.AutoScaleMode = System.Windows.Forms.AutoScaleMode.Font;
+            this.CancelButton = this.btnCancel;
             this.ClientSize = new System.Drawing.Size(488, 160);
             this.Controls.Add(this.btnCancel);
             this.Controls.Add(this.btnOK);

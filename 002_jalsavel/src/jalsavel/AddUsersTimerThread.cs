@@ -6,7 +6,8 @@ namespace jalsavel
     public partial class JALSAVEL : ServiceBase
     {
         /// <summary>
-        /// Paces the requests that "add users" queues (written under the lookup issue).
+        /// Counts down addUsersTime, the seconds "add users" estimated for its lookups (the cache
+        /// refresh waits meanwhile), and logs when the adding is over.
         /// </summary>
         public class AddUsersTimerThread
         {
@@ -22,7 +23,15 @@ namespace jalsavel
             {
                 while (isRunning)
                 {
-                    Thread.Sleep(250);
+                    Thread.Sleep(1000);
+                    if (parent.addUsersTime > 0)
+                    {
+                        parent.addUsersTime--;
+                        if (parent.addUsersTime == 0)
+                        {
+                            log("Adding users is over: {0} IPs cached, {1} pending, {2} processing", parent.servers.Count, parent.pendingList.Count, parent.processingList.Count);
+                        }
+                    }
                 }
             }
         }

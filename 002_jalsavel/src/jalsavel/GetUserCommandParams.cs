@@ -1,4 +1,5 @@
 using System;
+using System.Threading;
 using types_namespace;
 
 namespace jalsavel
@@ -18,6 +19,12 @@ namespace jalsavel
         public JALSAVEL.MyConnectionThread conThread;
         public MyCommand cmd;
         public SSOAgentContactsPriority query_priority = SSOAgentContactsPriority.UNSET_PRIORITY;
+        /// <summary>
+        /// Set when the source asked now has answered (with or without a user); found tells
+        /// whether the asker got a user.
+        /// </summary>
+        public ManualResetEvent replyEvent = new ManualResetEvent(false);
+        public volatile bool found = false;
 
         public GetUserCommandParams(string guid)
         {

@@ -1,13 +1,39 @@
 using System;
+using System.Collections.Generic;
 using System.DirectoryServices;
+using System.Text;
 
 namespace jalsavel
 {
     /// <summary>
-    /// Directory reads for the Active Directory lookup.
+    /// Directory reads for the Active Directory lookup: a user's groups from the directory of one
+    /// configured domain (memberOf of the user, then of its groups to groupNest levels).
     /// </summary>
     public class GetUserGroups
     {
+        private ADInfo adInfo;
+        private int groupNest;
+        private string groupRule;
+        private List<string> forcedGroups = new List<string>();
+
+        /// <summary>
+        /// forcedGroups as jalsavel.ini gives them (names, "0" when the key is not set): a forced
+        /// group is reported whenever the user is a member of it at any depth.
+        /// </summary>
+        public GetUserGroups(ADInfo adInfo, int groupNest, string groupRule, List<string> forcedGroups)
+        {
+            this.adInfo = adInfo;
+            this.groupNest = groupNest;
+            this.groupRule = groupRule;
+            foreach (string g in forcedGroups)
+            {
+                if (g.Length > 0 && g != "0")
+                {
+                    this.forcedGroups.Add(g);
+                }
+            }
+        }
+
         /// <summary>
         /// The first value of the property as text, or "" when the entry does not have it.
         /// </summary>
@@ -19,6 +45,186 @@ namespace jalsavel
                 value = entry.Properties[name].Value.ToString();
             }
             return value;
+        }
+
+        /// <summary>
+        /// LDAP://ip:port/dn of this domain's directory.
+        /// </summary>
+        private string getPath(string dn)
+        {
+            string host = adInfo.IP;
+            if (host.Contains(":"))
+            {
+                host = "[" + host + "]";
+            }
+            return "LDAP://" + host + ":" + adInfo.port.ToString() + "/" + dn.Trim();
+        }
+
+        /// <summary>
+        /// The domain's searching user and password; the local domain that the tool does not hold
+        /// is read as the service itself.
+        /// </summary>
+        private DirectoryEntry getEntry(string dn)
+        {
+            if (adInfo.isLocalDomain && !adInfo.isUserConfiguredForLocalDomain)
+            {
+                return new DirectoryEntry(getPath(dn));
+            }
+            return new DirectoryEntry(getPath(dn), adInfo.s_dn.user_fullname, adInfo.s_pwd, AuthenticationTypes.Secure);
+        }
+
+        private static string escapeLdapFilterValue(string value)
+        {
+            StringBuilder sb = new StringBuilder();
+            foreach (char ch in value)
+            {
+                switch (ch)
+                {
+                    case '\\': sb.Append("\\5c"); break;
+                    case '*': sb.Append("\\2a"); break;
+                    case '(': sb.Append("\\28"); break;
+                    case ')': sb.Append("\\29"); break;
+                    case '\0': sb.Append("\\00"); break;
+                    default: sb.Append(ch); break;
+                }
+            }
+            return sb.ToString();
+        }
+
+        /// <summary>
+        /// The groups of the user (its sAMAccountName), as groupRule names them; null when the
+        /// directory does not hold the user. Throws when the directory cannot be read.
+        /// </summary>
+        public List<string> getGroups(string username)
+        {
+            List<string> groupDNs = new List<string>();
+            DirectoryEntry entry = null;
+            DirectorySearcher mySearcher = null;
+            SearchResultCollection results = null;
+            try
+            {
+                entry = getEntry(adInfo.s_dn.searchBase);
+                mySearcher = new DirectorySearcher(entry);
+                mySearcher.SearchScope = System.DirectoryServices.SearchScope.Subtree;
+                mySearcher.Filter = string.Format("(&(objectCategory=person)(objectClass=user)(sAMAccountName={0}))", escapeLdapFilterValue(username));
+                mySearcher.PropertiesToLoad.Add("memberOf");
+                results = mySearcher.FindAll();
+                if (results == null || results.Count <= 0)
+                {
+                    JALSAVEL.log("{0}User {1} is not in the directory of {2} ({3})", "[Get User Command] ", username, adInfo.DomainName, adInfo.IP);
+                    return null;
+                }
+                // under Mono a missing attribute is null
+                ResultPropertyValueCollection memberOf = results[0].Properties["memberOf"];
+                if (memberOf != null)
+                {
+                    foreach (object o in memberOf)
+                    {
+                        groupDNs.Add(o.ToString());
+                    }
+                }
+            }
+            finally
+            {
+                if (results != null)
+                {
+                    results.Dispose();
+                }
+                if (mySearcher != null)
+                {
+                    mySearcher.Dispose();
+                }
+                if (entry != null)
+                {
+                    entry.Dispose();
+                }
+            }
+
+            // nested groups: groupNest levels, or every level while forced groups are looked for
+            List<string> groups = new List<string>();
+            List<string> seen = new List<string>(groupDNs);
+            List<string> level = groupDNs;
+            for (int depth = 0; level.Count > 0; depth++)
+            {
+                List<string> next = new List<string>();
+                foreach (string dn in level)
+                {
+                    if (depth <= groupNest || isForcedGroup(dn))
+                    {
+                        groups.Add(formatGroup(dn));
+                    }
+                    if (depth < groupNest || forcedGroups.Count > 0)
+                    {
+                        foreach (string parentDN in getMemberOf(dn))
+                        {
+                            if (!seen.Exists(delegate (string s) { return s.Equals(parentDN, StringComparison.OrdinalIgnoreCase); }))
+                            {
+                                seen.Add(parentDN);
+                                next.Add(parentDN);
+                            }
+                        }
+                    }
+                }
+                level = next;
+            }
+            JALSAVEL.log("{0}User {1} of {2}: {3} group(s), nest {4}, rule {5}", "[Get User Command] ", username, adInfo.DomainName, groups.Count, groupNest, groupRule);
+            return groups;
+        }
+
+        /// <summary>
+        /// The memberOf values of a group.
+        /// </summary>
+        private List<string> getMemberOf(string dn)
+        {
+            List<string> list = new List<string>();
+            DirectoryEntry entry = null;
+            try
+            {
+                entry = getEntry(dn);
+                if (entry.Properties.Contains("memberOf"))
+                {
+                    foreach (object o in entry.Properties["memberOf"])
+                    {
+                        list.Add(o.ToString());
+                    }
+                }
+            }
+            finally
+            {
+                if (entry != null)
+                {
+                    entry.Dispose();
+                }
+            }
+            return list;
+        }
+
+        /// <summary>
+        /// A forced group matches as canQueryLDAP reads it: "CN=&lt;group&gt;," ignoring case.
+        /// </summary>
+        private bool isForcedGroup(string dn)
+        {
+            foreach (string g in forcedGroups)
+            {
+                if (dn.StartsWith("CN=" + g + ",", StringComparison.OrdinalIgnoreCase))
+                {
+                    return true;
+                }
+            }
+            return false;
+        }
+
+        /// <summary>
+        /// groupRule "1": the group's name (its CN); any other rule: the DN as the directory gives it.
+        /// </summary>
+        private string formatGroup(string dn)
+        {
+            if (groupRule == "1" && dn.StartsWith("CN=", StringComparison.OrdinalIgnoreCase))
+            {
+                int comma = dn.IndexOf(',');
+                return comma < 0 ? dn.Substring(3) : dn.Substring(3, comma - 3);
+            }
+            return dn;
         }
     }
 }

@@ -2,6 +2,7 @@ using System;
 using System.Collections.Generic;
 using System.ServiceProcess;
 using System.Threading;
+using types_namespace;
 
 namespace jalsavel
 {
@@ -95,14 +96,143 @@ namespace jalsavel
             }
         }
 
+        /// <summary>
+        /// The SSO client or monitor connection of this address and port.
+        /// </summary>
+        internal SSOClientConnection findConnection(string IP, int port)
+        {
+            if (port == ELM_CLIENT_PORT)
+            {
+                lock (ELMDict)
+                    return ELMDict.ContainsKey(IP) ? ELMDict[IP] : null;
+            }
+            if (port == EM_CLIENT_PORT)
+            {
+                lock (__EMDict)
+                    return __EMDict.ContainsKey(IP) ? __EMDict[IP] : null;
+            }
+            lock (scctDict)
+                return scctDict.ContainsKey(IP) ? scctDict[IP] : null;
+        }
+
+        /// <summary>
+        /// Closes a connection and takes it out of its dictionary (when it is still the one kept
+        /// there).
+        /// </summary>
+        internal void dropConnection(SSOClientConnection conn)
+        {
+            conn.CloseConnection();
+            if (conn is EventLogMonitorConnection)
+            {
+                lock (ELMDict)
+                    if (ELMDict.ContainsKey(conn.IP) && ELMDict[conn.IP] == conn)
+                        ELMDict.Remove(conn.IP);
+            }
+            else if (conn is ExchangeMonitorConnection)
+            {
+                lock (__EMDict)
+                    if (__EMDict.ContainsKey(conn.IP) && __EMDict[conn.IP] == conn)
+                        __EMDict.Remove(conn.IP);
+            }
+            else
+            {
+                lock (scctDict)
+                    if (scctDict.ContainsKey(conn.IP) && scctDict[conn.IP] == conn)
+                        scctDict.Remove(conn.IP);
+            }
+        }
+
+        /// <summary>
+        /// Sends the command to every connected monitor of the dictionary.
+        /// </summary>
+        internal void sendToMonitors<T>(Dictionary<string, T> dict, string command) where T : SSOClientConnection
+        {
+            List<T> conns;
+            lock (dict)
+                conns = new List<T>(dict.Values);
+            foreach (T conn in conns)
+            {
+                if (conn.tcpSSOClient.Connected && conn.runCommand(new MyCommand(command), 0) != (int)MyCommandResponse.MyCommandOk)
+                {
+                    log("Failed to execute command '{0}' to {1} {2}", command, conn.class_info_.class_name, conn.IP);
+                }
+            }
+        }
+
+        /// <summary>
+        /// A logon or logoff event a monitor pushed: a logon puts the user first into the cache of
+        /// its IP, a logoff takes the user out; the firewall's connections get the event.
+        /// </summary>
+        internal void takeLogEvent(SSOClientResponse sm, SSOClientConnection conn)
+        {
+            SSOClientResponse.LOG_EVENT_INFO info = sm.getLogEventInfo();
+            if (info == null)
+            {
+                log("{0}Event not understood from {1}: '{2}'", "[Event] ", conn.IP, sm.originalCommand);
+                return;
+            }
+            log("{0}{1} {2}: {3}", "[Event] ", conn.class_info_.class_name, conn.IP, info.ToString());
+
+            ServerInfo last = FindServer(new ServerInfo(info.IP, null));
+            ServerInfo si = new ServerInfo(info.IP, new MyCommand("get user " + info.IP));
+            UserInfo ui = new UserInfo();
+            ui.username = info.username;
+            ui.logon_domain = info.logon_domain;
+            ui.logon_server = conn.IP;
+            ui.servername = info.IP;
+            ui.groups = info.groups;
+            if (last != null)
+            {
+                foreach (UserInfo u in last.users)
+                {
+                    if (!u.username.Equals(ui.username, StringComparison.OrdinalIgnoreCase))
+                    {
+                        si.users.Add(u);
+                    }
+                }
+            }
+
+            if (info.eventType == SSOClientResponse.LOG_EVENT_TYPE.LOG_EVENT_LOGON)
+            {
+                si.users.Insert(0, ui);
+                AddOrReplaceServers(si, true);
+                StatusCollect(conn.port, conn.IP, false, formatUsersAndGroups(si)[0]);
+            }
+            else if (si.users.Count > 0)
+            {
+                AddOrReplaceServers(si, true);
+            }
+            else
+            {
+                FlushServer(info.IP);
+                StatusLogOff(info.IP);
+            }
+            generateEventMessage(si);
+        }
+
         public partial class MyConnectionThread
         {
             /// <summary>
-            /// Tells the Exchange Monitors their session check interval after a reload (written
-            /// under the monitors issue).
+            /// Tells the Exchange Monitors their session check interval after a reload.
             /// </summary>
             private void NotifySSOEMIntervalChange()
             {
+                List<ExchangeMonitor> ems;
+                lock (parent.__EMList)
+                    ems = new List<ExchangeMonitor>(parent.__EMList);
+                foreach (ExchangeMonitor em in ems)
+                {
+                    ExchangeMonitorConnection conn = null;
+                    lock (parent.__EMDict)
+                    {
+                        if (parent.__EMDict.ContainsKey(em.IP))
+                            conn = parent.__EMDict[em.IP];
+                    }
+                    if (conn != null && conn.tcpSSOClient.Connected)
+                    {
+                        conn.runCommand(new MyCommand(string.Format("set interval {0}\n", em.sessionCheckInterval)), connection_no);
+                    }
+                }
             }
         }
     }

@@ -11,11 +11,17 @@ namespace jalsavel
         {
             /// <summary>
             /// The users of si, one line each as formatUsersAndGroups gives them, with the command's
-            /// async prefix (and its event type for events).
+            /// async prefix (and its event type for events); "IP=&lt;ip&gt;" alone when it has none.
             /// </summary>
             public void sendUserAnswer(MyCommand cmd, ServerInfo si)
             {
-                foreach (string s in parent.formatUsersAndGroups(si))
+                string[] lines = parent.formatUsersAndGroups(si);
+                if (lines.Length == 0)
+                {
+                    // no user at the IP (for an event: the user logged off)
+                    lines = new string[] { string.Format("IP={0}", si.IP) };
+                }
+                foreach (string s in lines)
                 {
                     if (cmd.EventType != null)
                     {

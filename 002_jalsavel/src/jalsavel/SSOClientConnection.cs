@@ -104,11 +104,160 @@ namespace jalsavel
             }
 
             /// <summary>
-            /// One reply line of the contact. (The lookup issue writes the handling of the replies.)
+            /// Connects to IP:port within the given time; false when the contact does not answer.
+            /// </summary>
+            public bool Connect(int milliseconds)
+            {
+                try
+                {
+                    System.Net.IPAddress ip;
+                    tcpSSOClient = new TcpClient(getAddressFamily(IP, out ip));
+                    tcpSSOClient.NoDelay = true;
+                    IAsyncResult iar = tcpSSOClient.BeginConnect(ip, port, null, null);
+                    if (iar.AsyncWaitHandle.WaitOne(milliseconds, false) && tcpSSOClient.Connected)
+                    {
+                        tcpSSOClient.EndConnect(iar);
+                        JALSAVEL.log("{0}{1} connected to {2}:{3}", "[Connection Process] ", class_info_.class_name, IP, port);
+                        return true;
+                    }
+                    JALSAVEL.log("{0}{1} failed to connect to {2}:{3}", "[Connection Process] ", class_info_.class_name, IP, port);
+                }
+                catch (Exception e)
+                {
+                    JALSAVEL.log("{0}{1} failed to connect to {2}:{3}, exp={4}", "[Connection Process] ", class_info_.class_name, IP, port, e.Message);
+                }
+                CloseConnection();
+                return false;
+            }
+
+            /// <summary>
+            /// The console connection with this number and the prefix its command had ("async-0000"
+            /// is the agent's own, no prefix); null when it is gone or the number is 0.
+            /// </summary>
+            private MyConnectionThread findAsker(uint connection_no, string strCommandMark, out MyCommand askerCmd)
+            {
+                askerCmd = new MyCommand("");
+                string[] components = strCommandMark.Split('-');
+                string asyncID = components[0] + "-" + components[1];
+                if (asyncID != "async-0000")
+                {
+                    askerCmd.asyncPrefix = asyncID;
+                }
+                if (connection_no == 0)
+                {
+                    return null;
+                }
+                lock (parent.mctsList)
+                {
+                    foreach (MyConnectionThread mct in parent.mctsList)
+                    {
+                        if (mct.connection_no == connection_no && mct.isRunning)
+                        {
+                            return mct;
+                        }
+                    }
+                }
+                return null;
+            }
+
+            /// <summary>
+            /// One reply line of the contact: the mark tells the command and the connection that
+            /// asked; the answer goes to that connection.
             /// </summary>
             private void parseResponse(SSOClientResponse sm)
             {
-                JALSAVEL.log("{0}{1} response from {2}: '{3}'", "[All CMDs Agent Received] ", class_info_.class_name, sm.providerIP, sm.originalCommand);
+                if (!sm.originalCommand.Contains("keep alive"))
+                {
+                    JALSAVEL.log("{0}{1} response from {2}: '{3}'", "[All CMDs Agent Received] ", class_info_.class_name, sm.providerIP, sm.originalCommand);
+                }
+                SSOClientResponse.COMMAND_TYPE cmdType;
+                string markIP;
+                string prioritySettings;
+                uint connection_no;
+                try
+                {
+                    if (sm.asyncPrefix == null || !getCommandParamsFromMark(sm.asyncPrefix, out cmdType, out markIP, out prioritySettings, out connection_no))
+                    {
+                        JALSAVEL.log("{0}Discarded the unmarked response '{1}'", "[All CMDs Agent Received] ", sm.originalCommand);
+                        return;
+                    }
+                }
+                catch (Exception e)
+                {
+                    JALSAVEL.log("{0}Discarded the response with a bad mark '{1}', exp={2}", "[All CMDs Agent Received] ", sm.originalCommand, e.Message);
+                    return;
+                }
+                MyCommand askerCmd;
+                MyConnectionThread asker = findAsker(connection_no, sm.asyncPrefix, out askerCmd);
+                string line = sm.originalCommand.Trim();
+                string text = line.IndexOf(' ') < 0 ? "" : line.Substring(line.IndexOf(' ') + 1);
+
+                switch (cmdType)
+                {
+                    case SSOClientResponse.COMMAND_TYPE.CMD_GET_USER:
+                        {
+                            SSOAgentContactsPriority query_priority;
+                            string reserved;
+                            parseOutQueryPriorityFromPrioritySettings(prioritySettings, out query_priority, out reserved);
+                            GetUserCommandParams gucp = null;
+                            lock (parent.processingList)
+                            {
+                                gucp = parent.processingList.Find(delegate (GetUserCommandParams p) { return p.server == markIP && p.query_priority == query_priority; });
+                            }
+                            parent.StatusCollect(port, IP, false, sm.originalCommand);
+                            ServerInfo si = sm.getServerInfo();
+                            if (si != null && si.users.Count > 0)
+                            {
+                                parent.AddOrReplaceServers(si, gucp != null && gucp.conThread != null);
+                                if (gucp != null && gucp.conThread != null && gucp.conThread.connection_no == connection_no)
+                                {
+                                    gucp.conThread.sendUserAnswer(gucp.cmd, si);
+                                }
+                                else if (asker != null)
+                                {
+                                    asker.sendUserAnswer(askerCmd, si);
+                                }
+                                if (gucp != null)
+                                {
+                                    gucp.found = true;
+                                }
+                            }
+                            else
+                            {
+                                JALSAVEL.log("{0}{1} {2} has no user for {3}", "[Get User Command] ", class_info_.class_name, IP, markIP);
+                            }
+                            if (gucp != null)
+                            {
+                                gucp.replyEvent.Set();
+                            }
+                        }
+                        break;
+                    case SSOClientResponse.COMMAND_TYPE.CMD_GET_VERSION:
+                        {
+                            GetVersionResponse gvr = sm.getVersionResponse();
+                            if (gvr != null && !gvr.isResponseError)
+                            {
+                                clientVersion = gvr.version;
+                            }
+                            if (asker != null && gvr != null)
+                            {
+                                asker.NsWriteLine(askerCmd, gvr.ToString());
+                            }
+                        }
+                        break;
+                    case SSOClientResponse.COMMAND_TYPE.CMD_GET_CLEAR_CACHE_STATUS:
+                    case SSOClientResponse.COMMAND_TYPE.CMD_GET_ELM_DEBUG_STATUS:
+                        if (asker != null)
+                        {
+                            asker.NsWriteLine(askerCmd, text);
+                        }
+                        break;
+                    case SSOClientResponse.COMMAND_TYPE.CMD_EVENT:
+                        parent.takeLogEvent(sm, this);
+                        break;
+                    default:
+                        break;
+                }
             }
         }
     }

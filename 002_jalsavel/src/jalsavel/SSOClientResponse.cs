@@ -105,7 +105,7 @@ namespace jalsavel
 						// based on the next response index
 						// to calculate the length
 						int nlastindex = indexArray[i + 1] - 1;
-						nLen = nlastindex - start;
+						nLen = nlastindex - start + 1;
 					}
 					else
 					{

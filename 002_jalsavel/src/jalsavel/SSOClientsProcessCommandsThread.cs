@@ -1,12 +1,15 @@
+using System;
+using System.Collections.Generic;
 using System.ServiceProcess;
 using System.Threading;
+using structs_namespace;
 
 namespace jalsavel
 {
     public partial class JALSAVEL : ServiceBase
     {
         /// <summary>
-        /// Hands each line of cmdList to its connection (written under the lookup issue).
+        /// Hands each text of cmdList to the connection it came from (by its address and port).
         /// </summary>
         public class SSOClientsProcessCommandsThread
         {
@@ -23,7 +26,29 @@ namespace jalsavel
             {
                 while (isRunning)
                 {
-                    Thread.Sleep(250);
+                    try
+                    {
+                        parent.threadProcessEvent.WaitOne(500);
+                        List<Commands> commands;
+                        lock (parent.cmdList)
+                        {
+                            commands = new List<Commands>(parent.cmdList);
+                            parent.cmdList.Clear();
+                            parent.threadProcessEvent.Reset();
+                        }
+                        foreach (Commands c in commands)
+                        {
+                            SSOClientConnection conn = parent.findConnection(c.strIP, c.port);
+                            if (conn != null)
+                            {
+                                conn.processReceivedResponse(c);
+                            }
+                        }
+                    }
+                    catch (Exception e)
+                    {
+                        log("{0}Exception occurred in processing responses, exp={1}", "[All CMDs Agent Received] ", e.Message);
+                    }
                 }
             }
         }
