@@ -172,18 +172,26 @@ namespace jalsavel
         }
 
         /// <summary>
-        /// The memberOf values of a group.
+        /// The memberOf values of a group, read by a base search (under Mono, disposing an entry
+        /// that read its own properties can break the LDAP reader thread; a searcher's cannot).
         /// </summary>
         private List<string> getMemberOf(string dn)
         {
             List<string> list = new List<string>();
             DirectoryEntry entry = null;
+            DirectorySearcher mySearcher = null;
+            SearchResultCollection results = null;
             try
             {
                 entry = getEntry(dn);
-                if (entry.Properties.Contains("memberOf"))
+                mySearcher = new DirectorySearcher(entry);
+                mySearcher.SearchScope = System.DirectoryServices.SearchScope.Base;
+                mySearcher.Filter = "(objectClass=*)";
+                mySearcher.PropertiesToLoad.Add("memberOf");
+                results = mySearcher.FindAll();
+                if (results != null && results.Count > 0 && results[0].Properties["memberOf"] != null)
                 {
-                    foreach (object o in entry.Properties["memberOf"])
+                    foreach (object o in results[0].Properties["memberOf"])
                     {
                         list.Add(o.ToString());
                     }
@@ -191,6 +199,14 @@ namespace jalsavel
             }
             finally
             {
+                if (results != null)
+                {
+                    results.Dispose();
+                }
+                if (mySearcher != null)
+                {
+                    mySearcher.Dispose();
+                }
                 if (entry != null)
                 {
                     entry.Dispose();
