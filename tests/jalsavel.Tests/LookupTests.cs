@@ -6,6 +6,7 @@ using System.Net.Sockets;
 using System.Reflection;
 using System.Threading;
 using jalsavel;
+using structs_namespace;
 using types_namespace;
 using Xunit;
 
@@ -75,6 +76,20 @@ namespace jalsavel.Tests
             Assert.Equal(2, si.users.Count);
             Assert.Equal(new List<string> { "g1" }, si.users[0].groups);
             Assert.Equal(new List<string> { "g2" }, si.users[1].groups);
+        }
+
+        [Fact]
+        public void VersionReplyKeepsVersionAndBuildForTheStatusWindow()
+        {
+            JALSAVEL agent = new JALSAVEL();
+            var conn = new JALSAVEL.SSOClientConnection(agent, "127.0.0.1", JALSAVEL.SSO_CLIENT_PORT);
+            Commands c = new Commands();
+            c.strCommand = "async-0000-000G-127.0.0.1-00-0 N=1 IP=127.0.0.1 product=\"SSO Client\" version=1.2.3 build=45 OS=\"Unix\"\r\n";
+            c.strIP = conn.IP;
+            c.port = conn.port;
+            conn.processReceivedResponse(c);
+            // the tool's StatusForm.parseIPVersion reads "<ip> Version:<version>(build <build>)"
+            Assert.Equal("1.2.3 (build 45)", conn.clientVersion);
         }
     }
 }

@@ -237,7 +237,8 @@ namespace jalsavel
                             GetVersionResponse gvr = sm.getVersionResponse();
                             if (gvr != null && !gvr.isResponseError)
                             {
-                                clientVersion = gvr.version;
+                                // "<version> (build <build>)": the tool's Status window reads both from it
+                                clientVersion = string.Format("{0} (build {1})", gvr.version, gvr.build);
                             }
                             if (asker != null && gvr != null)
                             {
