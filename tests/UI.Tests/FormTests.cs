@@ -56,6 +56,20 @@ namespace UI.Tests
         }
 
         [Fact]
+        public void MonitorForm_IPListIsSavedWithoutSpaces_AsTheAgentSplitsIt()
+        {
+            EventLogMonitorForm form = new EventLogMonitorForm();
+            form.formParam = new EventLogMonitorForm.FormParam();
+            form.formParam.IsELM = true;
+            form.formParam.parentListView = new ListView();
+            Call(form, "EventLogMonitorForm_Load");
+            Field<TextBox>(form, "txtDomain").Text = "example.com";
+            Field<TextBox>(form, "txtIP").Text = "127.0.0.5; 127.0.0.7";
+            Call(form, "btnOK_Click");
+            Assert.Equal("127.0.0.5;127.0.0.7", form.formParam.IP);
+        }
+
+        [Fact]
         public void AgentInfo_CacheTimeAndApiVersionReachSSOConfigXml()
         {
             SSOAgentInfo form = new SSOAgentInfo();

@@ -100,6 +100,8 @@ namespace UI
 
         private void btnOK_Click(object sender, EventArgs e)
         {
+            // The agent splits the IP list on ';' and takes each piece as it is: no spaces.
+            txtIP.Text = txtIP.Text.Replace(" ", "");
             if (!IsValidFields())
             {
                 return;
