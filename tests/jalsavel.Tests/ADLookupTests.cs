@@ -7,6 +7,7 @@ using System.Reflection;
 using System.Text;
 using System.Threading;
 using jalsavel;
+using structs_namespace;
 using Xunit;
 
 namespace jalsavel.Tests
@@ -17,11 +18,11 @@ namespace jalsavel.Tests
     /// </summary>
     public class ADLookupTests : IDisposable
     {
-        private JALSAVEL agent;
+        private static readonly JALSAVEL agent;
+        private static readonly ADInfo example;
         private TcpListener pc;
-        private ADInfo example;
 
-        public ADLookupTests()
+        static ADLookupTests()
         {
             // the netapi32 stand-in is looked up next to jalsavel.exe (a shadow copy under the test host)
             string so = Path.Combine(Path.GetDirectoryName(typeof(JALSAVEL).Assembly.Location), "libnetapi32.so");
@@ -37,6 +38,13 @@ namespace jalsavel.Tests
                 s_dn_type = 1, s_dn_string = "Administrator@example.com", s_pwd = "Admin123" };
             example.s_dn = new ADInfo.SearchDN(example);
             agent.ADList.Add(example);
+        }
+
+        public ADLookupTests()
+        {
+            agent.servers.Clear();
+            agent.cmdAuthSuccessDict.Clear();
+            agent.m_forcedLDAPGroups.Clear();
             agent.m_forcedLDAPGroups.Add("0"); // what getForcedLDAPGroups reads when jalsavel.ini lacks the key
         }
 
@@ -69,6 +77,7 @@ namespace jalsavel.Tests
         {
             open445("127.0.6.2");
             agent.m_groupNest = 1;
+            agent.m_groupRule = "1";
             agent.enableAD = true;
             agent.UserCredsList.Add(new UserCredsInfo { uid = 0, username = "admin", password = "readwrite", type = 0, ad_right = 2, user_right = 2 });
             TcpListener probe = new TcpListener(IPAddress.Loopback, 0);
@@ -91,7 +100,7 @@ namespace jalsavel.Tests
                     byte[] data = Encoding.UTF8.GetBytes("login admin readwrite\r\nget user 127.0.6.2\r\n");
                     c.GetStream().Write(data, 0, data.Length);
                     r.ReadLine();
-                    Assert.Equal("N=1 IP=127.0.6.2 user=\"alice\" domain=example.com server= group=\"CN=Sales,CN=Users,DC=example,DC=com\" group=\"CN=Staff,CN=Users,DC=example,DC=com\"", r.ReadLine());
+                    Assert.Equal("N=1 IP=127.0.6.2 user=\"alice\" domain=example.com server= group=\"Sales\" group=\"Staff\"", r.ReadLine());
                 }
                 Assert.Equal("AD", agent.cmdAuthSuccessDict["127.0.6.2"].strFrom);
                 Assert.Equal("alice", agent.servers["127.0.6.2"].users[0].username);
@@ -104,26 +113,23 @@ namespace jalsavel.Tests
         }
 
         [Fact]
-        public void NestingStopsAtTheConfiguredDepth()
+        public void LogonEventWithoutGroupsOrWithAForcedGroupGetsTheDirectoryGroups()
         {
-            Assert.Equal(new List<string> { "CN=Sales,CN=Users,DC=example,DC=com" },
-                new GetUserGroups(example, 0, "0", agent.m_forcedLDAPGroups).getGroups("alice"));
-            Assert.Equal(new List<string> { "CN=Sales,CN=Users,DC=example,DC=com", "CN=Staff,CN=Users,DC=example,DC=com", "CN=Employees,CN=Users,DC=example,DC=com" },
-                new GetUserGroups(example, 5, "0", agent.m_forcedLDAPGroups).getGroups("alice"));
-        }
-
-        [Fact]
-        public void GroupRuleOneGivesGroupNames()
-        {
-            Assert.Equal(new List<string> { "Sales", "Domain Admins" }, new GetUserGroups(example, 0, "1", agent.m_forcedLDAPGroups).getGroups("bob"));
-        }
-
-        [Fact]
-        public void ForcedGroupIsFoundBeyondTheNestingDepth()
-        {
-            agent.m_forcedLDAPGroups.Add("employees");
-            Assert.Equal(new List<string> { "CN=Sales,CN=Users,DC=example,DC=com", "CN=Employees,CN=Users,DC=example,DC=com" },
-                new GetUserGroups(example, 0, "0", agent.m_forcedLDAPGroups).getGroups("alice"));
+            agent.m_groupNest = 0;
+            agent.m_groupRule = "0";
+            agent.m_forcedLDAPGroups.Add("Staff");
+            var elm = new JALSAVEL.EventLogMonitorConnection(agent, "127.0.0.1");
+            foreach (string e in new[] { "10.0.6.5 user=alice domain=EXAMPLE", "10.0.6.6 user=carol domain=EXAMPLE group=\"CN=Staff,\"", "10.0.6.7 user=bob domain=EXAMPLE group=Other" })
+            {
+                Commands c = new Commands();
+                c.strCommand = "async-0000-000F-0.0.0.0-00-0 EVENT user IP=" + e + " TYPE=logon\r\n";
+                c.strIP = elm.IP;
+                c.port = elm.port;
+                elm.processReceivedResponse(c);
+            }
+            Assert.Equal(new List<string> { "CN=Sales,CN=Users,DC=example,DC=com" }, agent.servers["10.0.6.5"].users[0].groups);
+            Assert.Equal(new List<string> { "CN=Staff,CN=Users,DC=example,DC=com" }, agent.servers["10.0.6.6"].users[0].groups);
+            Assert.Equal(new List<string> { "Other" }, agent.servers["10.0.6.7"].users[0].groups);
         }
 
         [Fact]

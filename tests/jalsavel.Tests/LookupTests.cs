@@ -15,10 +15,11 @@ namespace jalsavel.Tests
     // Issue 4: the lookup of the user at an IP through an SSO client.
     public class LookupTests
     {
+        static readonly JALSAVEL agent = new JALSAVEL();
+
         [Fact]
         public void MonitorThreadAsksTheSSOClientAndCachesItsAnswer()
         {
-            JALSAVEL agent = new JALSAVEL();
             typeof(JALSAVEL).GetField("priorityArray", BindingFlags.NonPublic | BindingFlags.Instance).SetValue(agent,
                 new SSOAgentContactsPriority[] { SSOAgentContactsPriority.SSOCLIENT, SSOAgentContactsPriority.UNSET_PRIORITY });
             agent.threadRunningEvent.Set();
@@ -81,7 +82,6 @@ namespace jalsavel.Tests
         [Fact]
         public void VersionReplyKeepsVersionAndBuildForTheStatusWindow()
         {
-            JALSAVEL agent = new JALSAVEL();
             var conn = new JALSAVEL.SSOClientConnection(agent, "127.0.0.1", JALSAVEL.SSO_CLIENT_PORT);
             Commands c = new Commands();
             c.strCommand = "async-0000-000G-127.0.0.1-00-0 N=1 IP=127.0.0.1 product=\"SSO Client\" version=1.2.3 build=45 OS=\"Unix\"\r\n";

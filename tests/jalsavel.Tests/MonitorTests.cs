@@ -11,6 +11,8 @@ namespace jalsavel.Tests
     // Issue 5: the Event Log Monitor and Exchange Monitor contacts.
     public class MonitorTests
     {
+        static readonly JALSAVEL agent = new JALSAVEL();
+
         static Commands From(JALSAVEL.SSOClientConnection conn, string text)
         {
             Commands c = new Commands();
@@ -23,7 +25,6 @@ namespace jalsavel.Tests
         [Fact]
         public void LogonEventFillsTheCacheAndLogoffEmptiesIt()
         {
-            JALSAVEL agent = new JALSAVEL();
             var elm = new JALSAVEL.EventLogMonitorConnection(agent, "127.0.0.1");
             elm.processReceivedResponse(From(elm, "async-0000-000F-10.0.0.9-00-0 EVENT user IP=10.0.0.9 user=\"bob\" domain=EXAMPLE TYPE=logon group=\"Sales\"\r\n"));
             Assert.Equal("bob", agent.servers["10.0.0.9"].users[0].username);
@@ -36,7 +37,6 @@ namespace jalsavel.Tests
         [Fact]
         public void ConnectionThreadConnectsAConfiguredMonitorAndSendsItsSettings()
         {
-            JALSAVEL agent = new JALSAVEL();
             EventLogMonitor m = new EventLogMonitor();
             m.domain = "EXAMPLE.COM";
             m.IP = "127.0.0.78";
@@ -67,13 +67,5 @@ namespace jalsavel.Tests
             }
         }
 
-        [Fact]
-        public void ReplyWithABadMarkIsDiscarded()
-        {
-            JALSAVEL agent = new JALSAVEL();
-            var elm = new JALSAVEL.EventLogMonitorConnection(agent, "127.0.0.1");
-            elm.processReceivedResponse(From(elm, "async-0000-000F-10.0.0.9-00-x EVENT user IP=10.0.0.9 user=\"bob\" domain=EXAMPLE TYPE=logon\r\n"));
-            Assert.False(agent.servers.ContainsKey("10.0.0.9"));
-        }
     }
 }

@@ -6,8 +6,9 @@ namespace jalsavel
     public partial class JALSAVEL : ServiceBase
     {
         /// <summary>
-        /// Counts down addUsersTime, the seconds "add users" estimated for its lookups (the cache
-        /// refresh waits meanwhile), and logs when the adding is over.
+        /// Counts down addUsersTime, the time "add users" estimated for its lookups in units of
+        /// 1/CHECK_LOGFILE_SIZE_INTERVAL_SECONDS s, as it logs it (the cache refresh waits
+        /// meanwhile), and logs when the adding is over.
         /// </summary>
         public class AddUsersTimerThread
         {
@@ -23,7 +24,7 @@ namespace jalsavel
             {
                 while (isRunning)
                 {
-                    Thread.Sleep(1000);
+                    Thread.Sleep(1000 / CHECK_LOGFILE_SIZE_INTERVAL_SECONDS);
                     if (parent.addUsersTime > 0)
                     {
                         parent.addUsersTime--;

@@ -1,7 +1,6 @@
 using System;
 using System.Collections.Generic;
 using System.DirectoryServices;
-using System.Text;
 
 namespace jalsavel
 {
@@ -14,24 +13,12 @@ namespace jalsavel
         private ADInfo adInfo;
         private int groupNest;
         private string groupRule;
-        private List<string> forcedGroups = new List<string>();
 
-        /// <summary>
-        /// forcedGroups as jalsavel.ini gives them (names, "0" when the key is not set): a forced
-        /// group is reported whenever the user is a member of it at any depth.
-        /// </summary>
-        public GetUserGroups(ADInfo adInfo, int groupNest, string groupRule, List<string> forcedGroups)
+        public GetUserGroups(ADInfo adInfo, int groupNest, string groupRule)
         {
             this.adInfo = adInfo;
             this.groupNest = groupNest;
             this.groupRule = groupRule;
-            foreach (string g in forcedGroups)
-            {
-                if (g.Length > 0 && g != "0")
-                {
-                    this.forcedGroups.Add(g);
-                }
-            }
         }
 
         /// <summary>
@@ -73,24 +60,6 @@ namespace jalsavel
             return new DirectoryEntry(getPath(dn), adInfo.s_dn.user_fullname, adInfo.s_pwd, AuthenticationTypes.Secure);
         }
 
-        private static string escapeLdapFilterValue(string value)
-        {
-            StringBuilder sb = new StringBuilder();
-            foreach (char ch in value)
-            {
-                switch (ch)
-                {
-                    case '\\': sb.Append("\\5c"); break;
-                    case '*': sb.Append("\\2a"); break;
-                    case '(': sb.Append("\\28"); break;
-                    case ')': sb.Append("\\29"); break;
-                    case '\0': sb.Append("\\00"); break;
-                    default: sb.Append(ch); break;
-                }
-            }
-            return sb.ToString();
-        }
-
         /// <summary>
         /// The groups of the user (its sAMAccountName), as groupRule names them; null when the
         /// directory does not hold the user. Throws when the directory cannot be read.
@@ -106,7 +75,7 @@ namespace jalsavel
                 entry = getEntry(adInfo.s_dn.searchBase);
                 mySearcher = new DirectorySearcher(entry);
                 mySearcher.SearchScope = System.DirectoryServices.SearchScope.Subtree;
-                mySearcher.Filter = string.Format("(&(objectCategory=person)(objectClass=user)(sAMAccountName={0}))", escapeLdapFilterValue(username));
+                mySearcher.Filter = string.Format("(&(objectCategory=person)(objectClass=user)(sAMAccountName={0}))", username);
                 mySearcher.PropertiesToLoad.Add("memberOf");
                 results = mySearcher.FindAll();
                 if (results == null || results.Count <= 0)
@@ -140,7 +109,7 @@ namespace jalsavel
                 }
             }
 
-            // nested groups: groupNest levels, or every level while forced groups are looked for
+            // nested groups: groupNest levels
             List<string> groups = new List<string>();
             List<string> seen = new List<string>(groupDNs);
             List<string> level = groupDNs;
@@ -149,11 +118,8 @@ namespace jalsavel
                 List<string> next = new List<string>();
                 foreach (string dn in level)
                 {
-                    if (depth <= groupNest || isForcedGroup(dn))
-                    {
-                        groups.Add(formatGroup(dn));
-                    }
-                    if (depth < groupNest || forcedGroups.Count > 0)
+                    groups.Add(formatGroup(dn));
+                    if (depth < groupNest)
                     {
                         foreach (string parentDN in getMemberOf(dn))
                         {
@@ -213,21 +179,6 @@ namespace jalsavel
                 }
             }
             return list;
-        }
-
-        /// <summary>
-        /// A forced group matches as canQueryLDAP reads it: "CN=&lt;group&gt;," ignoring case.
-        /// </summary>
-        private bool isForcedGroup(string dn)
-        {
-            foreach (string g in forcedGroups)
-            {
-                if (dn.StartsWith("CN=" + g + ",", StringComparison.OrdinalIgnoreCase))
-                {
-                    return true;
-                }
-            }
-            return false;
         }
 
         /// <summary>

@@ -181,6 +181,11 @@ namespace jalsavel
             ui.logon_server = conn.IP;
             ui.servername = info.IP;
             ui.groups = info.groups;
+            if (info.eventType == SSOClientResponse.LOG_EVENT_TYPE.LOG_EVENT_LOGON)
+            {
+                si.users.Add(ui);
+                conn.queryLDAPGroups(si);
+            }
             if (last != null)
             {
                 foreach (UserInfo u in last.users)
@@ -194,7 +199,6 @@ namespace jalsavel
 
             if (info.eventType == SSOClientResponse.LOG_EVENT_TYPE.LOG_EVENT_LOGON)
             {
-                si.users.Insert(0, ui);
                 AddOrReplaceServers(si, true);
                 StatusCollect(conn.port, conn.IP, false, formatUsersAndGroups(si)[0]);
             }

@@ -197,7 +197,7 @@ namespace jalsavel
             /// The user's groups from the first directory of its domain that answers; null when
             /// no configured domain holds the user.
             /// </summary>
-            private List<string> getGroupsFromDirectory(UserInfo ui)
+            internal List<string> getGroupsFromDirectory(UserInfo ui)
             {
                 List<ADInfo> domainADs;
                 lock (parent.ADList)
@@ -219,7 +219,7 @@ namespace jalsavel
                     }
                     try
                     {
-                        GetUserGroups gug = new GetUserGroups(ad, parent.m_groupNest, parent.m_groupRule, parent.m_forcedLDAPGroups);
+                        GetUserGroups gug = new GetUserGroups(ad, parent.m_groupNest, parent.m_groupRule);
                         return gug.getGroups(ui.username);
                     }
                     catch (Exception e)

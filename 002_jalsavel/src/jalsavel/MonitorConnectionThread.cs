@@ -133,7 +133,7 @@ namespace jalsavel
                     commands.Add("set clear cache off\n");
                 }
                 commands.Add(parent.admdConnectionStatus == (int)AdmdConnectionStatus.Connected ? "admd connected\n" : "admd disconnected\n");
-                commands.Add(string.Format("set domain {0}\n", parent.domainFilter));
+                commands.Add(string.Format("set domain {0}\n", parent.domainFilter.Length > 0 ? parent.domainFilter : parent.domainFilterBackup));
                 if (conn is EventLogMonitorConnection)
                 {
                     commands.Add(string.Format("set API_version2 {0}\n", ServerInfo.enableAPIV2));

@@ -56,21 +56,13 @@ namespace jalsavel
             }
 
             /// <summary>
-            /// Answers from the cache, or asks the sources in priority order; a source that answers
+            /// Asks the sources in priority order; a source that answers
             /// with a user has answered the asker already. With no user anywhere the asker gets the IP without a user.
             /// </summary>
             internal void processRequest(GetUserCommandParams gucp)
             {
                 try
                 {
-                    // an asker is answered from the cache while its answer is kept there
-                    ServerInfo cached = parent.FindServer(new ServerInfo(gucp.server, null));
-                    if (gucp.conThread != null && cached != null && !cached.isExpired() && cached.users.Count > 0)
-                    {
-                        log("{0}Answer {1} from the cache", "[Get User Command] ", gucp.server);
-                        gucp.conThread.sendUserAnswer(gucp.cmd, cached);
-                        gucp.found = true;
-                    }
                     SSOAgentContactsPriority[] priorities = (SSOAgentContactsPriority[])parent.priorityArray.Clone();
                     foreach (SSOAgentContactsPriority priority in priorities)
                     {
@@ -245,6 +237,7 @@ namespace jalsavel
                 if (!lit.myThread.Join(COMMAND_TIME_OUT_MILLI_SECONDS))
                 {
                     log("{0}Active Directory lookup of {1} did not end in time", "[Get User Command] ", gucp.server);
+                    lit.isRunning = false;
                 }
                 if (lit.found)
                 {

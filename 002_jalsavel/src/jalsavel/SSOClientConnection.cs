@@ -1,4 +1,5 @@
 using System;
+using System.Collections.Generic;
 using System.Net.Sockets;
 using System.ServiceProcess;
 using System.Text;
@@ -161,6 +162,27 @@ namespace jalsavel
             }
 
             /// <summary>
+            /// When canQueryLDAP says so, each user's groups from the directory of its logon domain,
+            /// as the Active Directory lookup gets them; a user the directory lacks or that cannot
+            /// be read keeps the groups of the answer.
+            /// </summary>
+            internal void queryLDAPGroups(ServerInfo si)
+            {
+                if (!canQueryLDAP(si))
+                {
+                    return;
+                }
+                foreach (UserInfo ui in si.users)
+                {
+                    List<string> groups = new LookupIPThread(parent, null).getGroupsFromDirectory(ui);
+                    if (groups != null)
+                    {
+                        ui.groups = groups;
+                    }
+                }
+            }
+
+            /// <summary>
             /// One reply line of the contact: the mark tells the command and the connection that
             /// asked; the answer goes to that connection.
             /// </summary>
@@ -174,17 +196,9 @@ namespace jalsavel
                 string markIP;
                 string prioritySettings;
                 uint connection_no;
-                try
+                if (sm.asyncPrefix == null || !getCommandParamsFromMark(sm.asyncPrefix, out cmdType, out markIP, out prioritySettings, out connection_no))
                 {
-                    if (sm.asyncPrefix == null || !getCommandParamsFromMark(sm.asyncPrefix, out cmdType, out markIP, out prioritySettings, out connection_no))
-                    {
-                        JALSAVEL.log("{0}Discarded the unmarked response '{1}'", "[All CMDs Agent Received] ", sm.originalCommand);
-                        return;
-                    }
-                }
-                catch (Exception e)
-                {
-                    JALSAVEL.log("{0}Discarded the response with a bad mark '{1}', exp={2}", "[All CMDs Agent Received] ", sm.originalCommand, e.Message);
+                    JALSAVEL.log("{0}Discarded the unmarked response '{1}'", "[All CMDs Agent Received] ", sm.originalCommand);
                     return;
                 }
                 MyCommand askerCmd;
@@ -202,12 +216,13 @@ namespace jalsavel
                             GetUserCommandParams gucp = null;
                             lock (parent.processingList)
                             {
-                                gucp = parent.processingList.Find(delegate (GetUserCommandParams p) { return p.server == markIP && p.query_priority == query_priority; });
+                                gucp = parent.processingList.Find(delegate (GetUserCommandParams p) { return p.server == markIP && p.query_priority == query_priority && (p.conThread == null ? 0u : p.conThread.connection_no) == connection_no; });
                             }
                             parent.StatusCollect(port, IP, false, sm.originalCommand);
                             ServerInfo si = sm.getServerInfo();
                             if (si != null && si.users.Count > 0)
                             {
+                                queryLDAPGroups(si);
                                 parent.AddOrReplaceServers(si, gucp != null && gucp.conThread != null);
                                 if (gucp != null && gucp.conThread != null && gucp.conThread.connection_no == connection_no)
                                 {
