@@ -66,47 +66,12 @@ namespace jalsavel
         /// </summary>
         public List<string> getGroups(string username)
         {
-            List<string> groupDNs = new List<string>();
-            DirectoryEntry entry = null;
-            DirectorySearcher mySearcher = null;
-            SearchResultCollection results = null;
-            try
+            List<string> groupDNs = getMemberOf(adInfo.s_dn.searchBase, System.DirectoryServices.SearchScope.Subtree,
+                string.Format("(&(objectCategory=person)(objectClass=user)(sAMAccountName={0}))", username));
+            if (groupDNs == null)
             {
-                entry = getEntry(adInfo.s_dn.searchBase);
-                mySearcher = new DirectorySearcher(entry);
-                mySearcher.SearchScope = System.DirectoryServices.SearchScope.Subtree;
-                mySearcher.Filter = string.Format("(&(objectCategory=person)(objectClass=user)(sAMAccountName={0}))", username);
-                mySearcher.PropertiesToLoad.Add("memberOf");
-                results = mySearcher.FindAll();
-                if (results == null || results.Count <= 0)
-                {
-                    JALSAVEL.log("{0}User {1} is not in the directory of {2} ({3})", "[Get User Command] ", username, adInfo.DomainName, adInfo.IP);
-                    return null;
-                }
-                // under Mono a missing attribute is null
-                ResultPropertyValueCollection memberOf = results[0].Properties["memberOf"];
-                if (memberOf != null)
-                {
-                    foreach (object o in memberOf)
-                    {
-                        groupDNs.Add(o.ToString());
-                    }
-                }
-            }
-            finally
-            {
-                if (results != null)
-                {
-                    results.Dispose();
-                }
-                if (mySearcher != null)
-                {
-                    mySearcher.Dispose();
-                }
-                if (entry != null)
-                {
-                    entry.Dispose();
-                }
+                JALSAVEL.log("{0}User {1} is not in the directory of {2} ({3})", "[Get User Command] ", username, adInfo.DomainName, adInfo.IP);
+                return null;
             }
 
             // nested groups: groupNest levels
@@ -121,7 +86,7 @@ namespace jalsavel
                     groups.Add(formatGroup(dn));
                     if (depth < groupNest)
                     {
-                        foreach (string parentDN in getMemberOf(dn))
+                        foreach (string parentDN in getMemberOf(dn, System.DirectoryServices.SearchScope.Base, "(objectClass=*)") ?? new List<string>())
                         {
                             if (!seen.Exists(delegate (string s) { return s.Equals(parentDN, StringComparison.OrdinalIgnoreCase); }))
                             {
@@ -138,10 +103,11 @@ namespace jalsavel
         }
 
         /// <summary>
-        /// The memberOf values of a group, read by a base search (under Mono, disposing an entry
-        /// that read its own properties can break the LDAP reader thread; a searcher's cannot).
+        /// The memberOf values of the first entry the search finds under dn, null when it finds
+        /// none. Read through a searcher (under Mono, disposing an entry that read its own
+        /// properties can break the LDAP reader thread; a searcher's cannot).
         /// </summary>
-        private List<string> getMemberOf(string dn)
+        private List<string> getMemberOf(string dn, System.DirectoryServices.SearchScope scope, string filter)
         {
             List<string> list = new List<string>();
             DirectoryEntry entry = null;
@@ -151,11 +117,16 @@ namespace jalsavel
             {
                 entry = getEntry(dn);
                 mySearcher = new DirectorySearcher(entry);
-                mySearcher.SearchScope = System.DirectoryServices.SearchScope.Base;
-                mySearcher.Filter = "(objectClass=*)";
+                mySearcher.SearchScope = scope;
+                mySearcher.Filter = filter;
                 mySearcher.PropertiesToLoad.Add("memberOf");
                 results = mySearcher.FindAll();
-                if (results != null && results.Count > 0 && results[0].Properties["memberOf"] != null)
+                if (results == null || results.Count <= 0)
+                {
+                    return null;
+                }
+                // under Mono a missing attribute is null
+                if (results[0].Properties["memberOf"] != null)
                 {
                     foreach (object o in results[0].Properties["memberOf"])
                     {

@@ -14,33 +14,24 @@ namespace jalsavel
         /// </summary>
         internal void buildELMAnd__EM_Dicts()
         {
-            lock (DomainELMs_Dict)
+            groupByDomain(ELMList, DomainELMs_Dict);
+            groupByDomain(__EMList, Domain__EMs_Dict);
+        }
+
+        private static void groupByDomain<T>(List<T> monitors, Dictionary<string, List<T>> domainDict) where T : EventLogMonitor
+        {
+            lock (domainDict)
             {
-                DomainELMs_Dict.Clear();
-                lock (ELMList)
+                domainDict.Clear();
+                lock (monitors)
                 {
-                    foreach (EventLogMonitor elm in ELMList)
+                    foreach (T monitor in monitors)
                     {
-                        if (!DomainELMs_Dict.ContainsKey(elm.domain))
+                        if (!domainDict.ContainsKey(monitor.domain))
                         {
-                            DomainELMs_Dict.Add(elm.domain, new List<EventLogMonitor>());
+                            domainDict.Add(monitor.domain, new List<T>());
                         }
-                        DomainELMs_Dict[elm.domain].Add(elm);
-                    }
-                }
-            }
-            lock (Domain__EMs_Dict)
-            {
-                Domain__EMs_Dict.Clear();
-                lock (__EMList)
-                {
-                    foreach (ExchangeMonitor em in __EMList)
-                    {
-                        if (!Domain__EMs_Dict.ContainsKey(em.domain))
-                        {
-                            Domain__EMs_Dict.Add(em.domain, new List<ExchangeMonitor>());
-                        }
-                        Domain__EMs_Dict[em.domain].Add(em);
+                        domainDict[monitor.domain].Add(monitor);
                     }
                 }
             }
