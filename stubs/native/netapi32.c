@@ -1,8 +1,7 @@
 /*
- * Stand-in for netapi32.dll (Windows): NetWkstaUserEnum (level 1, WKSTA_USER_INFO_1),
- * NetUserGetGroups (level 0, GROUP_USERS_INFO_0) and NetApiBufferFree. Built into
- * bin/libnetapi32.so; reached from the agent's DllImport("netapi32.dll") through the dllmap line of
- * jalsavel.exe.config. It plays the Windows PCs that the agent asks for their logged-on users.
+ * Stand-in for netapi32.dll (Windows): NetWkstaUserEnum (level 1, WKSTA_USER_INFO_1) and
+ * NetApiBufferFree. Built into bin/libnetapi32.so; reached from the agent's
+ * DllImport("netapi32.dll") through the dllmap line of jalsavel.exe.config. It plays the Windows PCs that the agent asks for their logged-on users.
  *
  * Users file: the file named by the environment variable NETAPI32_USERS_FILE, otherwise
  * netapi32-users.txt in the folder of this library (the programs' output folder). One line per
@@ -10,40 +9,29 @@
  *     <address> <user> <logon domain>
  *     e.g.  127.0.0.2  alice  EXAMPLE
  * The server name asked ("127.0.0.2", "\\127.0.0.2", or a host name) is matched against <address>
- * without regard to case. A server with lines answers those users. This machine (no server name,
- * localhost, its host name or one of its addresses) without lines answers the user logged on here
- * (getlogin(), else the process's user), logon domain = this machine's name. Any other server is
- * not reachable: ERROR_BAD_NETPATH (53), as Windows answers.
+ * without regard to case. A server with lines answers those users; any other server is not
+ * reachable: ERROR_BAD_NETPATH (53), as Windows answers.
  * Strings go out as UTF-16 (CharSet.Unicode under Mono); each answer is one malloc'ed block that
  * NetApiBufferFree frees.
  */
 #define _GNU_SOURCE
-#include <ctype.h>
 #include <dlfcn.h>
-#include <ifaddrs.h>
-#include <netdb.h>
-#include <pwd.h>
 #include <stdint.h>
 #include <stdio.h>
 #include <stdlib.h>
 #include <string.h>
 #include <strings.h>
-#include <unistd.h>
-#include <arpa/inet.h>
-#include <netinet/in.h>
 
 #define NERR_Success 0
 #define ERROR_BAD_NETPATH 53
 #define ERROR_INVALID_LEVEL 124
-#define NERR_UserNotFound 2221
 #define MAX_USERS 64
 
 typedef uint16_t WCHAR;
 typedef struct { WCHAR *username, *logon_domain, *oth_domains, *logon_server; } WKSTA_USER_INFO_1;
-typedef struct { WCHAR *name; } GROUP_USERS_INFO_0;
 typedef struct { char user[256], domain[256]; } entry_t;
 
-/* UTF-16 -> UTF-8 (for the server and user names asked). */
+/* UTF-16 -> UTF-8 (for the server name asked). */
 static void from_utf16(const WCHAR *in, char *out, size_t outsz)
 {
     size_t o = 0;
@@ -88,28 +76,6 @@ static void users_file(char *path, size_t sz)
     snprintf(path, sz, "netapi32-users.txt");
 }
 
-static int is_this_machine(const char *server)
-{
-    char host[256] = "", addr[INET6_ADDRSTRLEN];
-    struct ifaddrs *ifs, *i;
-    int found = 0;
-    if (!*server || strcasecmp(server, "localhost") == 0) return 1;
-    gethostname(host, sizeof host - 1);
-    if (strcasecmp(server, host) == 0) return 1;
-    if (getifaddrs(&ifs) != 0) return 0;
-    for (i = ifs; i && !found; i = i->ifa_next) {
-        if (!i->ifa_addr) continue;
-        if (i->ifa_addr->sa_family == AF_INET)
-            inet_ntop(AF_INET, &((struct sockaddr_in *)i->ifa_addr)->sin_addr, addr, sizeof addr);
-        else if (i->ifa_addr->sa_family == AF_INET6)
-            inet_ntop(AF_INET6, &((struct sockaddr_in6 *)i->ifa_addr)->sin6_addr, addr, sizeof addr);
-        else continue;
-        found = strcasecmp(server, addr) == 0;
-    }
-    freeifaddrs(ifs);
-    return found;
-}
-
 /* Fills e with the users logged on to the server asked; returns their count, -1 when unreachable. */
 static int logged_on_users(const WCHAR *servername, entry_t *e)
 {
@@ -127,17 +93,6 @@ static int logged_on_users(const WCHAR *servername, entry_t *e)
             if (strcasecmp(addr, s) == 0) n++;
         }
         fclose(f);
-    }
-    if (n == 0 && is_this_machine(s)) {
-        const char *user = getlogin();
-        struct passwd *pw = getpwuid(geteuid());
-        char *dot;
-        if (!user && pw) user = pw->pw_name;
-        snprintf(e[0].user, sizeof e[0].user, "%s", user ? user : "");
-        gethostname(e[0].domain, sizeof e[0].domain - 1);
-        if ((dot = strchr(e[0].domain, '.')) != NULL) *dot = '\0';
-        for (dot = e[0].domain; *dot; dot++) *dot = (char)toupper((unsigned char)*dot);
-        return 1;
     }
     return n > 0 ? n : -1;
 }
@@ -167,32 +122,6 @@ unsigned int NetWkstaUserEnum(const WCHAR *servername, unsigned int level, void 
     }
     *bufptr = info;
     *entriesread = *totalentries = (unsigned int)n;
-    return NERR_Success;
-}
-
-/* The global groups of a user of a workstation: "None", as a Windows PC answers; domain groups
-   come from the directory (LDAP), not from here. */
-unsigned int NetUserGetGroups(const WCHAR *servername, const WCHAR *username, unsigned int level, void **bufptr,
-                              unsigned int prefmaxlen, unsigned int *entriesread, unsigned int *totalentries)
-{
-    entry_t e[MAX_USERS];
-    char user[512];
-    GROUP_USERS_INFO_0 *info;
-    int n, i;
-    (void)prefmaxlen;
-
-    *bufptr = NULL;
-    *entriesread = *totalentries = 0;
-    if (level != 0) return ERROR_INVALID_LEVEL;
-    if ((n = logged_on_users(servername, e)) < 0) return ERROR_BAD_NETPATH;
-    from_utf16(username, user, sizeof user);
-    for (i = 0; i < n && strcasecmp(e[i].user, user) != 0; i++) ;
-    if (i == n) return NERR_UserNotFound;
-    info = malloc(sizeof *info + 5 * sizeof(WCHAR));
-    info->name = (WCHAR *)(info + 1);
-    to_utf16("None", info->name);
-    *bufptr = info;
-    *entriesread = *totalentries = 1;
     return NERR_Success;
 }
 

@@ -10,8 +10,7 @@ namespace gzip_namespace
     class GZip
     {
         /// <summary>
-        /// Returns false when the source cannot be read or the target cannot be written; a partly
-        /// written target is removed then.
+        /// Returns false when the source cannot be read or the target cannot be written.
         /// </summary>
         public bool GZipCompress(string sourceFile, string targetFile)
         {
@@ -28,16 +27,6 @@ namespace gzip_namespace
             }
             catch (Exception)
             {
-                try
-                {
-                    if (File.Exists(targetFile))
-                    {
-                        File.Delete(targetFile);
-                    }
-                }
-                catch (Exception)
-                {
-                }
             }
             return ret;
         }

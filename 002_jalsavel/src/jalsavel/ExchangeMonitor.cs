@@ -16,11 +16,6 @@ namespace jalsavel
             this.port = 4136;
         }
 
-        public override Object Clone()
-        {
-            return MemberwiseClone();
-        }
-
         public override string ToString()
         {
             return string.Format("domain={0}, IP={1}, port={2}, local={3}, interval={4}, Exchange Monitor",
