@@ -1,7 +1,8 @@
 /*
  * Stand-in for netapi32.dll (Windows): NetWkstaUserEnum (level 1, WKSTA_USER_INFO_1) and
  * NetApiBufferFree. Built into bin/libnetapi32.so; reached from the agent's
- * DllImport("netapi32.dll") through the dllmap line of jalsavel.exe.config. It plays the Windows PCs that the agent asks for their logged-on users.
+ * DllImport("netapi32.dll") through the dllmap line of jalsavel.exe.config. It plays the Windows
+ * PCs that the agent asks for their logged-on users.
  *
  * Users file: the file named by the environment variable NETAPI32_USERS_FILE, otherwise
  * netapi32-users.txt in the folder of this library (the programs' output folder). One line per
