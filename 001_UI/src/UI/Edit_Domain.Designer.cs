@@ -286,26 +286,26 @@ namespace UI
 
         private System.Windows.Forms.Button btnCancel;
 
-        private System.Windows.Forms.Button btnOK;
-        private System.Windows.Forms.TextBox txtSearchingPwd;
-        private System.Windows.Forms.TextBox txtPort;
+        protected System.Windows.Forms.Button btnOK;
+        protected System.Windows.Forms.TextBox txtSearchingPwd;
+        protected System.Windows.Forms.TextBox txtPort;
         private System.Windows.Forms.Label label3;
-        private System.Windows.Forms.TextBox txtIP;
+        protected System.Windows.Forms.TextBox txtIP;
         private System.Windows.Forms.Label label2;
-        private System.Windows.Forms.TextBox txtDomainName;
+        protected System.Windows.Forms.TextBox txtDomainName;
         private System.Windows.Forms.Label label1;
-        private System.Windows.Forms.TextBox txtCfmPwd;
+        protected System.Windows.Forms.TextBox txtCfmPwd;
         private System.Windows.Forms.Label label6;
-        private System.Windows.Forms.TextBox txtNetbiosDomain;
+        protected System.Windows.Forms.TextBox txtNetbiosDomain;
         private System.Windows.Forms.Label label7;
         private System.Windows.Forms.Label label5;
         private System.Windows.Forms.GroupBox groupBox1;
         private System.Windows.Forms.RadioButton rbtnUpnPre;
-        private System.Windows.Forms.RadioButton rbtnUpnPost;
-        private System.Windows.Forms.RadioButton rbtnDn;
-        private System.Windows.Forms.TextBox txtUpnPre;
-        private System.Windows.Forms.TextBox txtUpnPost;
-        private System.Windows.Forms.TextBox txtSearchingDN;
+        protected System.Windows.Forms.RadioButton rbtnUpnPost;
+        protected System.Windows.Forms.RadioButton rbtnDn;
+        protected System.Windows.Forms.TextBox txtUpnPre;
+        protected System.Windows.Forms.TextBox txtUpnPost;
+        protected System.Windows.Forms.TextBox txtSearchingDN;
 
     }
 }

@@ -10,7 +10,7 @@ namespace UI
     public partial class Edit_Domain : Form
     {
         private int m_iSelectID;
-        private ADInfo m_oADInfo;
+        protected ADInfo m_oADInfo;
 
         public Edit_Domain()
         {
@@ -66,7 +66,7 @@ namespace UI
         /// </summary>
         /// <param name="sender"></param>
         /// <param name="e"></param>
-        private void EditDomain_Load(object sender, EventArgs e)
+        protected virtual void EditDomain_Load(object sender, EventArgs e)
         {
             // -1 is the constructor's "no selection" value. SetSelectAdInfoId must be called
             // before the dialog is shown.
@@ -141,7 +141,7 @@ namespace UI
         /// </summary>
         /// <param name="sender"></param>
         /// <param name="e"></param>
-        private void btnOK_Click(object sender, EventArgs e)
+        protected virtual void btnOK_Click(object sender, EventArgs e)
         {
             if (!IsValidFields())
             {
@@ -503,7 +503,7 @@ namespace UI
         /// Validate fields.
         /// </summary>
         /// <returns></returns>
-        private bool IsValidFields()
+        protected bool IsValidFields()
         {
             // This compares the raw text, so a difference only in trailing spaces fails, even
             // though both values are trimmed later.
