@@ -78,20 +78,6 @@ namespace UI
                 oUserManager.Add(txtUserName.Text.Trim(), txtPwd.Text.Trim(), (Model.UserType)cbUserType.SelectedItem,
                                  (Model.Right)cbADRight.SelectedItem, (Model.Right)cbUserRight.SelectedItem);
             }
-            catch (BLL.BllException ex)
-            {
-                if (ex.exceptionType == BLL.ExceptionType.UserAlreadyExist)
-                {
-                    MessageBox.Show(this, Properties.Resources.MSG_USER_EXISTS, Text, MessageBoxButtons.OK, MessageBoxIcon.Error);
-                    Utils.Log.log("UI Exception: Add User Failed. Reason: The user already exists.");
-                }
-                else
-                {
-                    MessageBox.Show(this, "Unknown exception occurred!", Text, MessageBoxButtons.OK, MessageBoxIcon.Error);
-                    Utils.Log.log("UI Exception: Add User Failed. Reason: Unknown reason.");
-                }
-                return;
-            }
             catch (Exception ex)
             {
                 MessageBox.Show(this, ex.Message, Text, MessageBoxButtons.OK, MessageBoxIcon.Error);
