@@ -40,15 +40,12 @@ namespace jalsavel
             private bool isValidIPstring(string ip)
             {
                 IPAddress address;
-                if (!IPAddress.TryParse(ip, out address))
-                {
-                    return false;
-                }
-                if (address.AddressFamily == AddressFamily.InterNetwork)
+                AddressFamily family = getAddressFamily(ip, out address);
+                if (family == AddressFamily.InterNetwork)
                 {
                     return ip.Split('.').Length == 4;
                 }
-                return address.AddressFamily == AddressFamily.InterNetworkV6;
+                return family == AddressFamily.InterNetworkV6;
             }
         }
     }

@@ -224,7 +224,7 @@ namespace jalsavel
                             {
                                 queryLDAPGroups(si);
                                 parent.AddOrReplaceServers(si, gucp != null && gucp.conThread != null);
-                                if (gucp != null && gucp.conThread != null && gucp.conThread.connection_no == connection_no)
+                                if (gucp != null && gucp.conThread != null)
                                 {
                                     gucp.conThread.sendUserAnswer(gucp.cmd, si);
                                 }
