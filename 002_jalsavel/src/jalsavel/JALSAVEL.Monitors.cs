@@ -53,37 +53,28 @@ namespace jalsavel
 
         internal void CloseAllSSOClientConnections()
         {
-            lock (scctDict)
-            {
-                foreach (KeyValuePair<string, SSOClientConnection> pair in scctDict)
-                {
-                    pair.Value.CloseConnection();
-                }
-                scctDict.Clear();
-            }
+            closeAll(scctDict);
         }
 
         internal void CloseAllELMConnections()
         {
-            lock (ELMDict)
-            {
-                foreach (KeyValuePair<string, EventLogMonitorConnection> pair in ELMDict)
-                {
-                    pair.Value.CloseConnection();
-                }
-                ELMDict.Clear();
-            }
+            closeAll(ELMDict);
         }
 
         internal void CloseAllExchMonConnections()
         {
-            lock (__EMDict)
+            closeAll(__EMDict);
+        }
+
+        private static void closeAll<T>(Dictionary<string, T> dict) where T : SSOClientConnection
+        {
+            lock (dict)
             {
-                foreach (KeyValuePair<string, ExchangeMonitorConnection> pair in __EMDict)
+                foreach (KeyValuePair<string, T> pair in dict)
                 {
                     pair.Value.CloseConnection();
                 }
-                __EMDict.Clear();
+                dict.Clear();
             }
         }
 
@@ -115,22 +106,23 @@ namespace jalsavel
             conn.CloseConnection();
             if (conn is EventLogMonitorConnection)
             {
-                lock (ELMDict)
-                    if (ELMDict.ContainsKey(conn.IP) && ELMDict[conn.IP] == conn)
-                        ELMDict.Remove(conn.IP);
+                removeIfKept(ELMDict, (EventLogMonitorConnection)conn);
             }
             else if (conn is ExchangeMonitorConnection)
             {
-                lock (__EMDict)
-                    if (__EMDict.ContainsKey(conn.IP) && __EMDict[conn.IP] == conn)
-                        __EMDict.Remove(conn.IP);
+                removeIfKept(__EMDict, (ExchangeMonitorConnection)conn);
             }
             else
             {
-                lock (scctDict)
-                    if (scctDict.ContainsKey(conn.IP) && scctDict[conn.IP] == conn)
-                        scctDict.Remove(conn.IP);
+                removeIfKept(scctDict, conn);
             }
+        }
+
+        private static void removeIfKept<T>(Dictionary<string, T> dict, T conn) where T : SSOClientConnection
+        {
+            lock (dict)
+                if (dict.ContainsKey(conn.IP) && dict[conn.IP] == conn)
+                    dict.Remove(conn.IP);
         }
 
         /// <summary>

@@ -77,14 +77,9 @@ namespace jalsavel
                                 askSSOClient(gucp);
                                 break;
                             case SSOAgentContactsPriority.EVENT_LOG_MONITOR:
-                                foreach (SSOClientConnection conn in connectedOf(parent.ELMDict))
-                                {
-                                    if (gucp.found || askContact(conn, gucp))
-                                        break;
-                                }
-                                break;
                             case SSOAgentContactsPriority.EXCHANGE_MONITOR:
-                                foreach (SSOClientConnection conn in connectedOf(parent.__EMDict))
+                                foreach (SSOClientConnection conn in priority == SSOAgentContactsPriority.EVENT_LOG_MONITOR ?
+                                         connectedOf(parent.ELMDict) : connectedOf(parent.__EMDict))
                                 {
                                     if (gucp.found || askContact(conn, gucp))
                                         break;
