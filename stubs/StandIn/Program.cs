@@ -162,8 +162,8 @@ namespace StandIn
             }
         }
 
-        // Splits on spaces; a "quoted" part keeps its spaces. Quotes are kept when keepQuotes is set.
-        internal static List<string> Tokens(string s, bool keepQuotes)
+        // Splits on spaces; a "quoted" part keeps its spaces.
+        internal static List<string> Tokens(string s)
         {
             List<string> list = new List<string>();
             StringBuilder cur = new StringBuilder();
@@ -174,8 +174,6 @@ namespace StandIn
                 {
                     inQuotes = !inQuotes;
                     any = true;
-                    if (keepQuotes)
-                        cur.Append(c);
                 }
                 else if ((c == ' ' || c == '\t') && !inQuotes)
                 {
@@ -331,7 +329,7 @@ namespace StandIn
 
         internal static void TakeEventLine(string line)
         {
-            List<string> t = Tokens(line, false);
+            List<string> t = Tokens(line);
             if (t.Count == 0 || t[0].StartsWith("#"))
                 return;
             if (t[0] == "logon" && t.Count >= 4)
@@ -532,7 +530,7 @@ namespace StandIn
                 mark = first;
                 rest = sp < 0 ? "" : line.Substring(sp + 1);
             }
-            List<string> t = Program.Tokens(rest, false);
+            List<string> t = Program.Tokens(rest);
             bool keepAlive = t.Count >= 2 && t[0] == "keep" && t[1] == "alive";
             if (!keepAlive)
                 Program.Log("[{0}] received: {1}", Remote, line);

@@ -3,7 +3,6 @@ using System.Collections.Generic;
 using System.IO;
 using System.Net;
 using System.Net.Sockets;
-using System.Reflection;
 using System.Text;
 using System.Threading;
 using jalsavel;
@@ -80,14 +79,8 @@ namespace jalsavel.Tests
             agent.m_groupRule = "1";
             agent.enableAD = true;
             agent.UserCredsList.Add(new UserCredsInfo { uid = 0, username = "admin", password = "readwrite", type = 0, ad_right = 2, user_right = 2 });
-            TcpListener probe = new TcpListener(IPAddress.Loopback, 0);
-            probe.Start();
-            int port = ((IPEndPoint)probe.LocalEndpoint).Port;
-            probe.Stop();
-            TcpServer server = new TcpServer(port);
-            MethodInfo onConnected = typeof(JALSAVEL).GetMethod("OnConnected", BindingFlags.NonPublic | BindingFlags.Instance);
-            server.Connected += (TcpServer.TcpServerEventDlgt)Delegate.CreateDelegate(typeof(TcpServer.TcpServerEventDlgt), agent, onConnected);
-            server.StartListening();
+            int port;
+            TcpServer server = AgentDomain.ServeConsole(agent, out port);
             JALSAVEL.MonitorThread monitor = new JALSAVEL.MonitorThread(agent, 64);
             new Thread(monitor.beginThread).Start();
             try
@@ -121,11 +114,7 @@ namespace jalsavel.Tests
             var elm = new JALSAVEL.EventLogMonitorConnection(agent, "127.0.0.1");
             foreach (string e in new[] { "10.0.6.5 user=alice domain=EXAMPLE", "10.0.6.6 user=carol domain=EXAMPLE group=\"CN=Staff,\"", "10.0.6.7 user=bob domain=EXAMPLE group=Other" })
             {
-                Commands c = new Commands();
-                c.strCommand = "async-0000-000F-0.0.0.0-00-0 EVENT user IP=" + e + " TYPE=logon\r\n";
-                c.strIP = elm.IP;
-                c.port = elm.port;
-                elm.processReceivedResponse(c);
+                elm.processReceivedResponse(MonitorTests.From(elm, "async-0000-000F-0.0.0.0-00-0 EVENT user IP=" + e + " TYPE=logon\r\n"));
             }
             Assert.Equal(new List<string> { "CN=Sales,CN=Users,DC=example,DC=com" }, agent.servers["10.0.6.5"].users[0].groups);
             Assert.Equal(new List<string> { "CN=Staff,CN=Users,DC=example,DC=com" }, agent.servers["10.0.6.6"].users[0].groups);

@@ -1,13 +1,8 @@
 using System;
 using System.Collections.Generic;
 using System.IO;
-using System.Net;
 using System.Net.Sockets;
-using System.Reflection;
 using System.Text;
-using System.Threading;
-using System.Xml;
-using des_namespace;
 using jalsavel;
 using Microsoft.Win32;
 using Xunit;
@@ -29,14 +24,7 @@ namespace jalsavel.Tests
             JALSAVEL.logToFile = false;
             agent = new JALSAVEL();
             agent.UserCredsList.Add(new UserCredsInfo { uid = 0, username = "admin", password = "readwrite", type = 0, ad_right = 2, user_right = 2 });
-            TcpListener probe = new TcpListener(IPAddress.Loopback, 0);
-            probe.Start();
-            port = ((IPEndPoint)probe.LocalEndpoint).Port;
-            probe.Stop();
-            server = new TcpServer(port);
-            MethodInfo onConnected = typeof(JALSAVEL).GetMethod("OnConnected", BindingFlags.NonPublic | BindingFlags.Instance);
-            server.Connected += (TcpServer.TcpServerEventDlgt)Delegate.CreateDelegate(typeof(TcpServer.TcpServerEventDlgt), agent, onConnected);
-            server.StartListening();
+            server = AgentDomain.ServeConsole(agent, out port);
         }
 
         public void Dispose()

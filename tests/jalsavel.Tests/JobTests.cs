@@ -40,14 +40,7 @@ namespace jalsavel.Tests
         {
             JALSAVEL.logToFile = false;
             agent.UserCredsList.Add(new UserCredsInfo { username = "admin", password = "readwrite", ad_right = 2, user_right = 2 });
-            TcpListener probe = Listen("127.0.0.1", 0);
-            port = ((IPEndPoint)probe.LocalEndpoint).Port;
-            probe.Stop();
-            TcpServer server = new TcpServer(port);
-            server.Connected += (TcpServer.TcpServerEventDlgt)Delegate.CreateDelegate(typeof(TcpServer.TcpServerEventDlgt), agent,
-                typeof(JALSAVEL).GetMethod("OnConnected", BindingFlags.NonPublic | BindingFlags.Instance));
-            server.StartListening();
-            stops.Add(server.StopListening);
+            stops.Add(AgentDomain.ServeConsole(agent, out port).StopListening);
             stops.Add(() => { agent.CloseAllSSOClientConnections(); agent.CloseAllELMConnections(); agent.CloseAllExchMonConnections(); });
         }
 
@@ -223,8 +216,12 @@ namespace jalsavel.Tests
             Run(new JALSAVEL.MonitorThread(agent, 64));
             Run(new JALSAVEL.RefreshCacheThread(agent));
             Line c = Accept(pc);
-            c.Say(Mark(c.Wait(" get user 127.0.9.5")) + " N=1 IP=127.0.9.5 user=\"bob\" domain=EXAMPLE");
+            string mark = Mark(c.Wait(" get user 127.0.9.5"));
+            Assert.StartsWith("async-0000-000A-127.0.9.5-00-0", mark);
+            c.Say(mark + " N=1 IP=127.0.9.5 user=\"bob\" domain=EXAMPLE group=\"Sales\"");
             Poll(() => agent.servers["127.0.9.5"].iSecondsTillExpiration() > 30 && !agent.servers.ContainsKey("10.1.2.6"));
+            Assert.Equal(new List<string> { "Sales" }, agent.servers["127.0.9.5"].users[0].groups);
+            Assert.True(agent.cmdAuthSuccessDict.ContainsKey("127.0.9.5"));
         }
 
         [Fact]
@@ -265,14 +262,12 @@ namespace jalsavel.Tests
             }
         }
 
-        // an object of T in an AppDomain in which jalsavel.exe is the entry assembly, as in ReloadTests
         private T In<T>()
         {
-            string exe = typeof(JALSAVEL).Assembly.Location;
-            AppDomain d = AppDomain.CreateDomain("job", null, new AppDomainSetup { ApplicationBase = Path.GetDirectoryName(exe) });
-            d.ExecuteAssembly(exe);
+            AppDomain d;
+            T t = AgentDomain.Create<T>(out d);
             stops.Add(() => AppDomain.Unload(d));
-            return (T)d.CreateInstanceFromAndUnwrap(typeof(T).Assembly.Location, typeof(T).FullName);
+            return t;
         }
 
         [Fact]

@@ -13,7 +13,7 @@ namespace jalsavel.Tests
     {
         static readonly JALSAVEL agent = new JALSAVEL();
 
-        static Commands From(JALSAVEL.SSOClientConnection conn, string text)
+        internal static Commands From(JALSAVEL.SSOClientConnection conn, string text)
         {
             Commands c = new Commands();
             c.strCommand = text;

@@ -47,15 +47,37 @@ namespace jalsavel.Tests
             JALSAVEL.logToFile = false;
             agent = new JALSAVEL();
             agent.loadUserCreds("Users.xml");
+            int port;
+            server = ServeConsole(agent, out port);
+            return port;
+        }
+
+        /// <summary>
+        /// The agent's console, served by its own OnConnected on a free port.
+        /// </summary>
+        internal static TcpServer ServeConsole(JALSAVEL agent, out int port)
+        {
             TcpListener probe = new TcpListener(IPAddress.Loopback, 0);
             probe.Start();
-            int port = ((IPEndPoint)probe.LocalEndpoint).Port;
+            port = ((IPEndPoint)probe.LocalEndpoint).Port;
             probe.Stop();
-            server = new TcpServer(port);
+            TcpServer server = new TcpServer(port);
             MethodInfo onConnected = typeof(JALSAVEL).GetMethod("OnConnected", BindingFlags.NonPublic | BindingFlags.Instance);
             server.Connected += (TcpServer.TcpServerEventDlgt)Delegate.CreateDelegate(typeof(TcpServer.TcpServerEventDlgt), agent, onConnected);
             server.StartListening();
-            return port;
+            return server;
+        }
+
+        /// <summary>
+        /// An object of T in a new AppDomain in which jalsavel.exe is the entry assembly.
+        /// </summary>
+        internal static T Create<T>(out AppDomain domain)
+        {
+            string exe = typeof(JALSAVEL).Assembly.Location;
+            domain = AppDomain.CreateDomain("agent", null, new AppDomainSetup { ApplicationBase = Path.GetDirectoryName(exe) });
+            // Main only reports that it needs mono-service, and makes jalsavel.exe the entry assembly
+            domain.ExecuteAssembly(exe);
+            return (T)domain.CreateInstanceFromAndUnwrap(typeof(T).Assembly.Location, typeof(T).FullName);
         }
 
         public void Stop()
@@ -73,11 +95,7 @@ namespace jalsavel.Tests
 
         public ReloadTests()
         {
-            string exe = typeof(JALSAVEL).Assembly.Location;
-            domain = AppDomain.CreateDomain("agent", null, new AppDomainSetup { ApplicationBase = Path.GetDirectoryName(exe) });
-            // Main only reports that it needs mono-service, and makes jalsavel.exe the entry assembly
-            domain.ExecuteAssembly(exe);
-            runner = (AgentDomain)domain.CreateInstanceFromAndUnwrap(typeof(AgentDomain).Assembly.Location, typeof(AgentDomain).FullName);
+            runner = AgentDomain.Create<AgentDomain>(out domain);
             exePath = runner.ExePath();
             foreach (string f in new string[] { "Users.xml", "AdInfos.xml", "SSOConfig.xml" })
                 File.Delete(Path.Combine(exePath, f));
