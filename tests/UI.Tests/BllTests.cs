@@ -29,6 +29,10 @@ namespace UI.Tests
                 Assert.Equal("admin", auth.getSession().getUser().UserName);
                 Assert.True(auth.getSession().IsGERight(Right.ReadWrite, true));
                 Assert.True(auth.getSession().IsGERight(Right.ReadWrite, false));
+                // A second user signs on; the first one signing off leaves the second current.
+                auth.Logon("status", "readonly");
+                auth.LogOff("admin");
+                Assert.Equal("status", auth.getSession().getUser().UserName);
             }
             finally
             {
@@ -90,8 +94,12 @@ namespace UI.Tests
             ad.SearchingPwd = "Admin123";
             list.Add(ad);
 
-            // MainForm.WriteXml saves its list so.
+            // MainForm.WriteXml saves its list so; another thread (or tool) can save after it.
             mgr.Flush(list);
+            System.Threading.Thread other = new System.Threading.Thread(() => mgr.Flush(list));
+            other.IsBackground = true;
+            other.Start();
+            Assert.True(other.Join(5000));
 
             IList<ADInfo> stored = new XmlDAL.ADInfoDAL().Load();
             Assert.Single(stored);

@@ -51,7 +51,7 @@ namespace UI.Tests
         }
 
         // A monitor or client: answers "get encrypt" with echo + hash(challenge, key), then sends the payload for "get log".
-        private int StartPeer(string echo, byte[] key, byte[] payload, uint announced)
+        private int StartPeer(string echo, byte[] key, byte[] payload, uint announced, int answerBytes = int.MaxValue)
         {
             TcpListener listener = new TcpListener(IPAddress.Loopback, 0);
             listener.Start();
@@ -65,8 +65,8 @@ namespace UI.Tests
                     byte[] challenge = request.Skip(12).ToArray();
                     byte[] hash = SHA1.Create().ComputeHash(challenge.Concat(key).ToArray());
                     byte[] answer = Encoding.ASCII.GetBytes(echo).Concat(hash).ToArray();
-                    ns.Write(answer, 0, answer.Length);
-                    string line = new StreamReader(ns).ReadLine();
+                    ns.Write(answer, 0, Math.Min(answerBytes, answer.Length));
+                    string line = answerBytes < answer.Length ? null : new StreamReader(ns).ReadLine();
                     lock (m_peerReceived)
                         m_peerReceived.Add(line);
                     if (line != null)
@@ -131,6 +131,12 @@ namespace UI.Tests
         public void GetLog_PeerClosingBeforeTheAnnouncedLength_Fails()
         {
             Assert.Equal(DiagFileForm.RET_FAIL, GetLog(StartPeer("get encrypt 20 ", Secret.hashKey, new byte[10], 1000)));
+        }
+
+        [Fact]
+        public void GetLog_PeerClosingInsideTheHash_Fails()
+        {
+            Assert.Equal(DiagFileForm.RET_FAIL, GetLog(StartPeer("get encrypt 20 ", Secret.hashKey, Zip(), 0, 25)));
         }
 
         [Fact]

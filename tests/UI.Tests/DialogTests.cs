@@ -148,6 +148,158 @@ namespace UI.Tests
         }
 
         [Fact]
+        public void DeleteKey_WithReadOnlyDomainRight_DeletesNothing()
+        {
+            MainForm main = MainWithDomain("example.com", "EXAMPLE");
+            main.m_rightModifyConfig = Right.ReadOnly;
+            FieldInfo listField = typeof(MainForm).GetField("m_ADInfoslistView", BindingFlags.Instance | BindingFlags.NonPublic);
+            object shown = listField.GetValue(main);
+            FocusedListView list = new FocusedListView();
+            list.CreateControl();
+            list.Items.Add(new ListViewItem("example.com")).Selected = true;
+            Assert.Equal(1, list.SelectedItems.Count);
+            listField.SetValue(main, list);
+            try
+            {
+                MethodInfo onKeyDown = typeof(MainForm).GetMethod("OnKeyDown", BindingFlags.Instance | BindingFlags.NonPublic, null,
+                    new[] { typeof(object), typeof(KeyEventArgs) }, null);
+                Drive(() => { onKeyDown.Invoke(main, new object[] { list, new KeyEventArgs(Keys.Delete) }); return DialogResult.None; });
+            }
+            finally
+            {
+                listField.SetValue(main, shown);
+            }
+
+            Assert.Empty(m_messages);
+            Assert.Single(main.m_listViewAdinfos);
+        }
+
+        private class FocusedListView : ListView
+        {
+            public override bool Focused { get { return true; } }
+        }
+
+        [Fact]
+        public void UserDialogs_UserGoneBeforeLoad_OKDoesNothing()
+        {
+            UserManager.getIntance().Load();
+            ChangePassword pwd = new ChangePassword();
+            pwd.SetSelectUserId(999);
+            EditUser edit = new EditUser();
+            edit.SetSelectUserId(999);
+            Exception error = null;
+            foreach (Form dlg in new Form[] { pwd, edit })
+            {
+                Drive(dlg.ShowDialog, () =>
+                {
+                    if (!dlg.Visible)
+                        return false;
+                    if (dlg == pwd)
+                        Field<TextBox>(dlg, "txtPwd").Text = Field<TextBox>(dlg, "txtCfmPwd").Text = "new";
+                    try
+                    {
+                        Field<Button>(dlg, "btnOK").PerformClick();
+                    }
+                    catch (Exception e)
+                    {
+                        error = e;
+                    }
+                    dlg.Close();
+                    return true;
+                });
+            }
+            Assert.Null(error);
+            Assert.Equal(new[] { UI.Properties.Resources.MSG_USER_NOT_FOUND, UI.Properties.Resources.MSG_USER_NOT_FOUND }, m_messages);
+        }
+
+        [Fact]
+        public void EditUser_SaveFailsOnce_FailureShownAndOKAgainSaves()
+        {
+            UserManager mgr = UserManager.getIntance();
+            mgr.Load();
+            if (mgr.FindUser("dave") == null)
+                mgr.Add("dave", "pw", UserType.user, Right.ReadOnly, Right.None);
+            EditUser dlg = new EditUser();
+            dlg.SetSelectUserId(mgr.FindUser("dave").UID);
+            // Users.xml cannot be written while a folder stands in its place.
+            System.IO.File.Move("Users.xml", "Users.xml.bak");
+            System.IO.Directory.CreateDirectory("Users.xml");
+            DialogResult result;
+            try
+            {
+                // The clicks are queued, so their message boxes open outside the timer's tick.
+                result = Drive(dlg.ShowDialog, Step<EditUser>(d =>
+                {
+                    Field<RadioButton>(d, "rBtnRW").Checked = true;
+                    d.BeginInvoke(new Action(Field<Button>(d, "btnOK").PerformClick));
+                }), () =>
+                {
+                    if (m_messages.Count == 0)
+                        return false;
+                    System.IO.Directory.Delete("Users.xml");
+                    System.IO.File.Move("Users.xml.bak", "Users.xml");
+                    return true;
+                }, Step<EditUser>(d => d.BeginInvoke(new Action(Field<Button>(d, "btnOK").PerformClick))));
+            }
+            finally
+            {
+                if (System.IO.Directory.Exists("Users.xml"))
+                {
+                    System.IO.Directory.Delete("Users.xml");
+                    System.IO.File.Move("Users.xml.bak", "Users.xml");
+                }
+            }
+
+            Assert.Equal(2, m_messages.Count);
+            Assert.NotEqual(UI.Properties.Resources.MSG_SUCCEED, m_messages[0]);
+            Assert.Equal(UI.Properties.Resources.MSG_SUCCEED, m_messages[1]);
+            Assert.Equal(DialogResult.OK, result);
+            Assert.Contains(new XmlDAL.UserDAL().Load(), u => u.UserName == "dave" && u.ADRight == Right.ReadWrite);
+        }
+
+        [Fact]
+        public void Diagnostics_RunAfterAFailedRun_ReportsSuccess()
+        {
+            // A file where the processors' temp folder goes makes the agent's part fail once.
+            DiagFileForm form = new DiagFileForm();
+            string temp = System.IO.Path.Combine(Utils.Utils.getLogRootPath(), "Diagnostics", "temp");
+            if (System.IO.Directory.Exists(temp))
+                System.IO.Directory.Delete(temp, true);
+            System.IO.File.WriteAllText(temp, "");
+            Environment.SetEnvironmentVariable("TEMP", System.IO.Path.GetTempPath());
+            Action retrieveAgentLogs = () =>
+            {
+                Field<CheckBox>(form, "checkBoxELM").Checked = false;
+                Field<CheckBox>(form, "checkBoxEXMON").Checked = false;
+                Field<CheckBox>(form, "checkBoxClient").Checked = false;
+                Field<Button>(form, "BtnRetrieve").PerformClick();
+            };
+            try
+            {
+                Drive(form.ShowDialog, Step<DiagFileForm>(d => retrieveAgentLogs()), () =>
+                {
+                    if (m_messages.Count == 0)
+                        return false;
+                    System.IO.File.Delete(temp);
+                    retrieveAgentLogs();
+                    return true;
+                }, () =>
+                {
+                    if (m_messages.Count < 2)
+                        return false;
+                    form.Close();
+                    return true;
+                });
+            }
+            finally
+            {
+                System.IO.File.Delete(temp);
+            }
+
+            Assert.Equal(new[] { UI.Properties.Resources.MSG_DIAG_FILE_SOMEFAIL, UI.Properties.Resources.MSG_DIAG_FILE_SUCCESS }, m_messages);
+        }
+
+        [Fact]
         public void Status_AgentReplyFillsTheLists()
         {
             // "get status info" as NotifySSOAgent returned it from the agent (greeting, login answer,
@@ -177,6 +329,29 @@ namespace UI.Tests
             Assert.Contains("example.com|127.0.0.7|ELM|bob|", Field<ListView>(form, "m_authListView").Items.Cast<ListViewItem>().Select(row).First(r => r.Contains("bob")));
             Assert.Equal("Processing IP list: 6", Field<Label>(form, "m_processingLabel").Text);
             Assert.Contains("127.0.0.9|SSOClient", Field<ListView>(form, "m_processinglistView").Items.Cast<ListViewItem>().Select(row));
+            form.Dispose();
+        }
+
+        [Fact]
+        public void Status_ReplyCutShort_IsReadWithoutThrowing()
+        {
+            StatusForm form = new StatusForm();
+            form.GetType().GetField("running", BindingFlags.Instance | BindingFlags.NonPublic).SetValue(form, false);
+            System.Threading.Thread.Sleep(500);
+            // Each section is the last of its reply; versions lack their build.
+            object[] version = { "Agent Version 1.0.0", null, null };
+            Call(form, "parseSSOagentVersion", version);
+            Call(form, "parseConnectionResult", new[] { "## Event Log Monitor domains count: 1", "example.com: IP=127.0.0.5(Local)" },
+                ConnectionType.ELMConnection, "Event Log Monitor domains count", "Event Log Monitor connections list");
+            Call(form, "parseConnectionResult", new[] { "## Exchange Monitor domains count: 1", "example.com: IP=127.0.0.6(Local)", "", "## Exchange Monitor connections list: 1", "127.0.0.6 Version:1.0.0" },
+                ConnectionType.EMConnection, "Exchange Monitor domains count", "Exchange Monitor connections list");
+            Call(form, "parseClientConnectionResult", new[] { "## SSO Client connections list: 1", "127.0.0.2 Version:1.0.0" }, "SSO Client connections list", "[Success]:");
+            object[] info = { new[] { "## Authentication Info:" }, "Authentication Info:", null };
+            Call(form, "parseAuthInfoResult", info);
+            Call(form, "parseAuthUsersResult", new[] { "[Success]:", "127.0.0.7       - \"bob\"       , example.com" }, "[Success]:");
+
+            Assert.Equal(new object[] { "1.0.0", "" }, version.Skip(1));
+            Assert.Equal("Authentication Info: ", info[2]);
             form.Dispose();
         }
     }

@@ -136,6 +136,17 @@ namespace jalsavel.Tests
         }
 
         [Fact]
+        public void CommandsMissingWordsAreAnsweredWithError()
+        {
+            using (Console4114 c = new Console4114(port))
+            {
+                c.Send("login admin readwrite", "admin");
+                Assert.Equal("ERROR", c.Send("set clear cache", "ERROR")[0]);
+                Assert.Equal("ERROR", c.Send("get clear", "ERROR")[0]);
+            }
+        }
+
+        [Fact]
         public void DomainFilterOffIsKeptInRegistry()
         {
             const string key = "HKEY_CURRENT_USER\\Software\\SyriRio\\SSOAgent";

@@ -25,7 +25,7 @@ namespace BLL
 		/// </summary>
 		private static ADInfoManager m_soADInfoManager = new ADInfoManager();
 
-		private static Mutex m_oMutex = new Mutex(true, "WG_SSO_MUITI_AD_CONFIG_MUTEX");
+		private static Mutex m_oMutex = new Mutex(false, "WG_SSO_MUITI_AD_CONFIG_MUTEX");
 		/// <summary>
 		/// Set after each write so a process waiting on this event can reload the settings file.
 		/// </summary>
@@ -89,14 +89,19 @@ namespace BLL
 			
 			// Wait until it is safe to enter.
 			MutexSafeWaitOne(m_oMutex);
-			// getMaxUid reloads the list from the DAL, so it must run before the new entry is
-			// added or the reload would drop it. Stored IDs 1, 4 and 2 give the new entry ID 5.
-			getMaxUid();
-			oADInfo.ID = m_iNextUid;
-			m_oADInfosList.Add(oADInfo);
-			m_oADInfoDAL.Flush(m_oADInfosList);
-			
-			m_oMutex.ReleaseMutex();
+			try
+			{
+				// getMaxUid reloads the list from the DAL, so it must run before the new entry is
+				// added or the reload would drop it. Stored IDs 1, 4 and 2 give the new entry ID 5.
+				getMaxUid();
+				oADInfo.ID = m_iNextUid;
+				m_oADInfosList.Add(oADInfo);
+				m_oADInfoDAL.Flush(m_oADInfosList);
+			}
+			finally
+			{
+				m_oMutex.ReleaseMutex();
+			}
 
 			m_oNameEvent.Set();
 		}
@@ -128,19 +133,23 @@ namespace BLL
 			
 			// Wait until it is safe to enter.
 			MutexSafeWaitOne(m_oMutex);
-			
-			// Fields are copied onto the stored object, so references obtained from the indexer
-			// see the new values. NetbiosDomain and DnType are not copied and keep their stored
-			// values.
-			oldAdInfo.ID = oADInfo.ID;
-			oldAdInfo.DomainName = oADInfo.DomainName;
-			oldAdInfo.IP = oADInfo.IP;
-			oldAdInfo.Port = oADInfo.Port;
-			oldAdInfo.SearchingDN = oADInfo.SearchingDN;
-			oldAdInfo.SearchingPwd = oADInfo.SearchingPwd;
-			m_oADInfoDAL.Flush(m_oADInfosList);
-
-			m_oMutex.ReleaseMutex();
+			try
+			{
+				// Fields are copied onto the stored object, so references obtained from the indexer
+				// see the new values. NetbiosDomain and DnType are not copied and keep their stored
+				// values.
+				oldAdInfo.ID = oADInfo.ID;
+				oldAdInfo.DomainName = oADInfo.DomainName;
+				oldAdInfo.IP = oADInfo.IP;
+				oldAdInfo.Port = oADInfo.Port;
+				oldAdInfo.SearchingDN = oADInfo.SearchingDN;
+				oldAdInfo.SearchingPwd = oADInfo.SearchingPwd;
+				m_oADInfoDAL.Flush(m_oADInfosList);
+			}
+			finally
+			{
+				m_oMutex.ReleaseMutex();
+			}
 
 			m_oNameEvent.Set();
 		}
@@ -156,11 +165,15 @@ namespace BLL
 			
 			// Wait until it is safe to enter.
 			MutexSafeWaitOne(m_oMutex);
-		
-			m_oADInfosList.Remove(oAdInfo);
-			m_oADInfoDAL.Flush(m_oADInfosList);
-			
-			m_oMutex.ReleaseMutex();
+			try
+			{
+				m_oADInfosList.Remove(oAdInfo);
+				m_oADInfoDAL.Flush(m_oADInfosList);
+			}
+			finally
+			{
+				m_oMutex.ReleaseMutex();
+			}
 
 			m_oNameEvent.Set();
 		}
@@ -176,11 +189,15 @@ namespace BLL
 			
 			// Wait until it is safe to enter.
 			MutexSafeWaitOne(m_oMutex);
-		
-			m_oADInfosList.Remove(oAdInfo);
-			m_oADInfoDAL.Flush(m_oADInfosList);
-			
-			m_oMutex.ReleaseMutex();
+			try
+			{
+				m_oADInfosList.Remove(oAdInfo);
+				m_oADInfoDAL.Flush(m_oADInfosList);
+			}
+			finally
+			{
+				m_oMutex.ReleaseMutex();
+			}
 
 			m_oNameEvent.Set();
 		}
@@ -189,11 +206,15 @@ namespace BLL
 		{
 			// Wait until it is safe to enter.
 			MutexSafeWaitOne(m_oMutex);
-			
-			m_oADInfosList.Clear();
-			m_oADInfoDAL.Flush(m_oADInfosList);
-			
-			m_oMutex.ReleaseMutex();
+			try
+			{
+				m_oADInfosList.Clear();
+				m_oADInfoDAL.Flush(m_oADInfosList);
+			}
+			finally
+			{
+				m_oMutex.ReleaseMutex();
+			}
 
 			m_oNameEvent.Set();
 		}
@@ -217,10 +238,14 @@ namespace BLL
 		{
 			// Wait until it is safe to enter.
 			MutexSafeWaitOne(m_oMutex);
-			
-			m_oADInfoDAL.Flush(m_oADInfosList);
-			
-			m_oMutex.ReleaseMutex();
+			try
+			{
+				m_oADInfoDAL.Flush(m_oADInfosList);
+			}
+			finally
+			{
+				m_oMutex.ReleaseMutex();
+			}
 
 			m_oNameEvent.Set();
 		}
@@ -232,10 +257,14 @@ namespace BLL
 		{
 			// Wait until it is safe to enter.
 			MutexSafeWaitOne(m_oMutex);
-			
-			m_oADInfoDAL.Flush(oAdInfoList);
-			
-			m_oMutex.ReleaseMutex();
+			try
+			{
+				m_oADInfoDAL.Flush(oAdInfoList);
+			}
+			finally
+			{
+				m_oMutex.ReleaseMutex();
+			}
 
 			m_oNameEvent.Set();
 		}

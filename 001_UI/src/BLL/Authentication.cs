@@ -41,8 +41,11 @@ namespace BLL
             {
                 if (oSession.IsSameUser(szUser))
                 {
-                    if (m_iCurSession >= 0 && oSession == m_oSessions[m_iCurSession])
+                    int iIdx = m_oSessions.IndexOf(oSession);
+                    if (m_iCurSession == iIdx)
                         m_iCurSession = -1;
+                    else if (m_iCurSession > iIdx)
+                        m_iCurSession--;
 
                     m_oSessions.Remove(oSession);
                     break;

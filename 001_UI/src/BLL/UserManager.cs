@@ -92,8 +92,18 @@ namespace BLL
                 throw new BllException(ExceptionType.UserNotFound);
             }
 
+            // A failed save puts the old password back, so the stored user and the list agree.
+            string szOldPassword = oUser.Password;
             oUser.Password = szPassword;
-            m_iUserDal.Flush(m_oUsersList);
+            try
+            {
+                m_iUserDal.Flush(m_oUsersList);
+            }
+            catch (Exception)
+            {
+                oUser.Password = szOldPassword;
+                throw;
+            }
         }
 
         public void Delete(int iUid)

@@ -122,7 +122,7 @@ namespace UI
                                 MessageBoxIcon.Error);
 
                 Utils.Log.log("UI Error: Load change password dialog failed. Reason: The selected id is invalid.");
-
+                btnOK.Enabled = false;
                 return;
             }
 
@@ -140,7 +140,7 @@ namespace UI
                                 MessageBoxIcon.Error);
 
                 Utils.Log.log("UI Error: Load change password dialog failed. Reason: Can not find the specified user in DB.");
-
+                btnOK.Enabled = false;
                 return;
             }
 

@@ -310,6 +310,7 @@ namespace UI
                 Utils.Log.log(UI.Properties.Resources.MSG_FAILED_SAVE_ELM_SETTINGS);
 
                 MessageBox.Show(this, UI.Properties.Resources.MSG_FAILED_SAVE_ELM_SETTINGS, this.Text, MessageBoxButtons.OK, MessageBoxIcon.Exclamation);
+                return;
             }
             this.DialogResult = DialogResult.OK;
             this.Close();

@@ -30,6 +30,7 @@ namespace UI
             {
                 MessageBox.Show(this, Properties.Resources.MSG_INVALID_SEL_ID, Text, MessageBoxButtons.OK, MessageBoxIcon.Error);
                 Utils.Log.log("UI Error: Load delete user dialog failed. Reason: The selected id is invalid.");
+                btnOK.Enabled = false;
                 return;
             }
 
@@ -39,6 +40,7 @@ namespace UI
             {
                 MessageBox.Show(this, Properties.Resources.MSG_USER_NOT_FOUND, Text, MessageBoxButtons.OK, MessageBoxIcon.Error);
                 Utils.Log.log("UI Error: Load delete user dialog failed. Reason: The selected user can not be found in DB.");
+                btnOK.Enabled = false;
                 return;
             }
 

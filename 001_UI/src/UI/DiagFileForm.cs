@@ -60,9 +60,8 @@ namespace UI
         public DiagFileForm()
         {
             InitializeComponent();
-            // This switch is static and process-wide. With it off, TransferDone can set labels and
-            // the button without marshalling to the UI thread when a processor calls it from
-            // another thread.
+            // This switch is static and process-wide. TransferDone moves itself to the UI thread
+            // while the form is shown.
             Control.CheckForIllegalCrossThreadCalls = false;
             m_pathLogRoot = Utils.Utils.getLogRootPath();
             m_pathLogDiag = m_pathLogRoot + SLASH + DIAGNOSTIC;
@@ -116,6 +115,13 @@ namespace UI
 
         public void TransferDone(string compnonentName, bool retVal)
         {
+            // A processor reports from its own thread; the form's controls and message box are
+            // used on the UI thread.
+            if (InvokeRequired)
+            {
+                BeginInvoke(new Action<string, bool>(TransferDone), compnonentName, retVal);
+                return;
+            }
             // Calls are serialised on the form, so the shared counters and m_erroroccur are
             // updated one call at a time.
             lock (this)
@@ -456,6 +462,7 @@ namespace UI
                 UpdateSSOAgentControls(m_agentAvail);
 
                 //Clear temp variables
+                m_erroroccur = false;
                 elmFinishCount = 0;
                 ExMonFinishCount = 0;
                 targetFinishCount = 0;

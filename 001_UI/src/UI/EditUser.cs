@@ -34,7 +34,8 @@ namespace UI
                 MessageBox.Show(this, Properties.Resources.MSG_INVALID_SEL_ID, this.Text,
                         MessageBoxButtons.OK, MessageBoxIcon.Error);
                 Utils.Log.log("UI Error: Load edit user dialog failed. Reason: The selected id is invalid.");
-                // The dialog stays open after these load errors.
+                // The dialog stays open after these load errors, with OK disabled.
+                btnOK.Enabled = false;
                 return;
             }
 
@@ -45,6 +46,7 @@ namespace UI
                 MessageBox.Show(this, Properties.Resources.MSG_USER_NOT_FOUND, this.Text,
                         MessageBoxButtons.OK, MessageBoxIcon.Error);
                 Utils.Log.log("UI Error: Load edit user dialog failed. Reason: The selected user can not be found in DB.");
+                btnOK.Enabled = false;
                 return;
             }
 
@@ -76,6 +78,7 @@ namespace UI
             }
 
             // Neither checked maps back to Right.None.
+            Model.Right oldRight = m_oUser.ADRight;
             if (this.rBtnRW.Checked)
             {
                 m_oUser.ADRight = Model.Right.ReadWrite;
@@ -89,8 +92,8 @@ namespace UI
                 m_oUser.ADRight = Model.Right.None;
             }
 
-            // m_oUser already holds the new right when Update runs. On any failure the dialog
-            // stays open.
+            // m_oUser already holds the new right when Update runs. On any failure the old right
+            // is put back and the dialog stays open.
             try
             {
                 BLL.UserManager manager = BLL.UserManager.getIntance();
@@ -98,6 +101,7 @@ namespace UI
             }
             catch (BLL.BllException bllError)
             {
+                m_oUser.ADRight = oldRight;
                 // BllException is caught ahead of the general catch so its type can choose the
                 // message.
                 BLL.ExceptionType eType = bllError.exceptionType;
@@ -118,6 +122,7 @@ namespace UI
             }
             catch (Exception ex)
             {
+                m_oUser.ADRight = oldRight;
                 MessageBox.Show(this, ex.Message, this.Text,
                         MessageBoxButtons.OK, MessageBoxIcon.Error);
                 Utils.Log.log("UI Exception: Edit user information failed. Reason: " + ex.Message);

@@ -204,9 +204,11 @@ namespace UI
                         // reading until reading back what we send.
                         while (nRecvSize < nTotalResponseBytes)
                         {
-                            // Read returns 0 when the peer closes the connection, and this loop
-                            // then spins without advancing.
-                            nRecvSize += netstream.Read(rhv, nRecvSize, nTotalResponseBytes - nRecvSize);
+                            // Read returns 0 when the peer closes the connection.
+                            int nRead = netstream.Read(rhv, nRecvSize, nTotalResponseBytes - nRecvSize);
+                            if (0 == nRead)
+                                throw new Exception("Could not read from peer.");
+                            nRecvSize += nRead;
                         }
 
                         string strValidationMarkRecv = System.Text.Encoding.Default.GetString(rhv);
@@ -220,7 +222,10 @@ namespace UI
                         nRecvSize = 0;
                         while (nRecvSize < HASH_BYTES)
                         {
-                            nRecvSize += netstream.Read(hash, nRecvSize, HASH_BYTES - nRecvSize);
+                            int nRead = netstream.Read(hash, nRecvSize, HASH_BYTES - nRecvSize);
+                            if (0 == nRead)
+                                throw new Exception("Could not read from peer.");
+                            nRecvSize += nRead;
                         }
                         bret = hash;
                         DateTime end = DateTime.Now;
@@ -303,20 +308,24 @@ namespace UI
                 netstream.Flush();
 
                 byte[] byteBuf = new byte[RECV_BUF];
-                // The first read must hold at least 4 bytes: a little-endian length prefix,
-                // followed by the start of the zip data. A shorter first read makes the write
-                // below fail.
-                int nrecv = netstream.Read(byteBuf, 0, RECV_BUF);
-                if (0 == nrecv)
+                // The reply starts with a 4-byte little-endian length prefix, followed by the zip
+                // data; reads go on until the prefix is complete.
+                int nrecv = 0;
+                int nRead;
+                do
+                {
+                    nRead = netstream.Read(byteBuf, nrecv, RECV_BUF - nrecv);
+                    nrecv += nRead;
+                } while (nRead > 0 && nrecv < 4);
+                if (nrecv < 4)
                     throw new Exception("Could not read from peer.");
 
                 // The length counts only the payload, not the 4-byte prefix itself.
                 uint bytesToReceive = BitConverter.ToUInt32(byteBuf, 0);
 
                 string strLogFileName = GetLogZipFileFullPath(m_targetIP, m_componentname);
-                // The file is opened in Append mode, so an existing file with the same name keeps
-                // its old content in front of the new data.
-                m_logfileStm = new FileStream(strLogFileName, FileMode.Append);
+                // An existing file with the same name is replaced.
+                m_logfileStm = new FileStream(strLogFileName, FileMode.Create);
 
                 m_logfileStm.Write(byteBuf, 4, nrecv - 4); //write log.
 
@@ -346,7 +355,7 @@ namespace UI
             }
             catch (Exception e)
             {
-                Log.log("[get log]Error occur while try to get log from target: {0}:{1}.", m_targetIP, m_port, e.Message);
+                Log.log("[get log]Error occur while try to get log from target: {0}:{1}. {2}", m_targetIP, m_port, e.Message);
             }
 
             //Clear up

@@ -497,7 +497,8 @@ namespace UI
 
         private void OnKeyDown(object sender, KeyEventArgs e)
         {
-            if (!m_ADInfoslistView.Focused || m_ADInfoslistView.SelectedItems.Count == 0)
+            if (!m_ADInfoslistView.Focused || m_ADInfoslistView.SelectedItems.Count == 0
+                || m_rightModifyConfig != Model.Right.ReadWrite)
             {
                 return;
             }

@@ -107,7 +107,7 @@ namespace UI
                 String[] tempString1 = tempString[1].Split(new string[] { "(build" }, StringSplitOptions.RemoveEmptyEntries);
                 version = tempString1[0].Replace(',', '.');
                 version = version.Replace(" ", "");
-                build = tempString1[1].Split(new string[] { ")" }, StringSplitOptions.RemoveEmptyEntries)[0];
+                build = tempString1.Length > 1 ? tempString1[1].Split(new string[] { ")" }, StringSplitOptions.RemoveEmptyEntries)[0] : "";
                 return 0;
             }
             return -1;
@@ -126,7 +126,7 @@ namespace UI
             {                
                 String[] tempString1 = tempString[1].Split(new string[] { " Build " }, StringSplitOptions.RemoveEmptyEntries);
                 version = tempString1[0];
-                build = tempString1[1].Split(new string[] { "." }, StringSplitOptions.RemoveEmptyEntries)[0];
+                build = tempString1.Length > 1 ? tempString1[1].Split(new string[] { "." }, StringSplitOptions.RemoveEmptyEntries)[0] : "";
                 return 0;
             }
             return -1;
@@ -145,6 +145,11 @@ namespace UI
             {
                 IP = tempString[0].Trim();
                 String[] tempString1 = tempString[1].Split(new string[] { "," }, StringSplitOptions.RemoveEmptyEntries);
+                // A line without three comma fields and a last-auth marker is not an auth line.
+                if (tempString1.Length < 3 || !tempString1[2].Contains("Last Auth:"))
+                {
+                    return -1;
+                }
                 username = tempString1[0].Trim();
                 domain = tempString1[1].Trim();
                 // The first tag found wins, checked in this order. Contains is case-sensitive.
@@ -175,8 +180,8 @@ namespace UI
             while (running)
             {
                 this.getStatusInfo();
-                // The sleep happens only after a refresh has been queued. Until the window handle
-                // exists, the loop goes straight to the next poll.
+                // Each poll is followed by one refresh interval. Until the window handle exists,
+                // no refresh is queued.
                 if (this.IsHandleCreated)
                 {
                     MyInvoke method = new MyInvoke(this.refreshConnection);                    
@@ -189,6 +194,7 @@ namespace UI
                 else
                 {
                     Log.log("The handle is null.");                   
+                    Thread.Sleep(m_refreshTime);
                 }              
             }
         }
@@ -203,9 +209,8 @@ namespace UI
             }
             index = index + 1;
             int clientNumber = 0;
-            // There is no bound check here. The list has to end with an empty line before the
-            // reply ends.
-            for (; recvArray[index].Length > 0; index++)
+            // The list ends at an empty line or at the end of the reply.
+            for (; index < recvArray.Length && recvArray[index].Length > 0; index++)
             {
                 String ip = "";
                 String version = "";
@@ -277,7 +282,7 @@ namespace UI
                 return -1;
             }
             index = index + 1;
-            for (; recvArray[index].Length > 0; index++)
+            for (; index < recvArray.Length && recvArray[index].Length > 0; index++)
             {
                 String[] tempString = recvArray[index].Split(new string[] { ": IP=" }, StringSplitOptions.RemoveEmptyEntries);
                 if (tempString.Length == 2)
@@ -301,7 +306,7 @@ namespace UI
                 return -1;
             }
             index = index + 1;
-            for (; recvArray[index].Length > 0; index++)
+            for (; index < recvArray.Length && recvArray[index].Length > 0; index++)
             {
                 for (int i = 0; i < m_connectionList.Count; i++)
                 {
@@ -336,7 +341,10 @@ namespace UI
             }
             index = index + 1;
             // The info is the line right after the header, not the header itself.
-            authInfo = authInfo + recvArray[index].Trim();
+            if (index < recvArray.Length)
+            {
+                authInfo = authInfo + recvArray[index].Trim();
+            }
             return 0;
         }
         private int parseAuthUsersResult(String[] recvArray, String search1)
@@ -421,21 +429,21 @@ namespace UI
                 {                   
                     processingUser user = new processingUser();
                     user.IP = tempString1[0];
-                    // A tag counts only when it appears after the first character of the text
-                    // following the dash. The check order here differs from parseDomain.
-                    if (tempString1[1].IndexOf("ELM") > 0)
+                    // A tag counts anywhere in the text following the dash. The check order here
+                    // differs from parseDomain.
+                    if (tempString1[1].IndexOf("ELM") >= 0)
                     {
                         user.AuthType = AuthType.ELMAuth;
                     }
-                    else if (tempString1[1].IndexOf("EM") > 0)
+                    else if (tempString1[1].IndexOf("EM") >= 0)
                     {
                         user.AuthType = AuthType.EMAuth;
                     }
-                    else if (tempString1[1].IndexOf("SSOClient") > 0)
+                    else if (tempString1[1].IndexOf("SSOClient") >= 0)
                     {
                         user.AuthType = AuthType.SSOClientAuth;
                     }
-                    else if(tempString1[1].IndexOf("AD") > 0)
+                    else if(tempString1[1].IndexOf("AD") >= 0)
                     {
                         user.AuthType = AuthType.AdAuth;
                     }

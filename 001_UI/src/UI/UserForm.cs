@@ -130,6 +130,7 @@ namespace UI
 				RefreshUserList();
 				SendLoadUserCmdToSSOAgent();
 			}
+			addUserDlg.Dispose();
 		}
 
 		private void btnEditUser_Click(object sender, EventArgs e)
@@ -148,6 +149,7 @@ namespace UI
 				RefreshUserList();
 				SendLoadUserCmdToSSOAgent();
 			}
+			editUserDlg.Dispose();
 		}
 
 
@@ -168,6 +170,7 @@ namespace UI
 				RefreshUserList();
 				SendLoadUserCmdToSSOAgent();
 			}
+			deleteUserDlg.Dispose();
 
 		}
 
@@ -185,6 +188,7 @@ namespace UI
 			// The agent is told to reload whatever the dialog returns, unlike add, edit and
 			// delete, which notify only on OK.
 			changePasswordDlg.ShowDialog();
+			changePasswordDlg.Dispose();
 			SendLoadUserCmdToSSOAgent();
 		}
 		

@@ -142,7 +142,7 @@ namespace XmlDAL
             catch (Exception exp)
             {
                 Log.log("Save file failed. Reason:{0}", exp.Message);
-                return;
+                throw;
             }
 
         }
@@ -244,7 +244,7 @@ namespace XmlDAL
             catch (Exception exp)
             {
                 Log.log("Save file failed. Reason:{0}", exp.Message);
-                return;
+                throw;
             }
         }
 
@@ -279,7 +279,7 @@ namespace XmlDAL
                         catch (Exception exp)
                         {
                             Log.log("Save file failed. Reason:{0}", exp.Message);
-                            return;
+                            throw;
                         }
                         return;
                     }
@@ -317,7 +317,7 @@ namespace XmlDAL
                         catch (Exception exp)
                         {
                             Log.log("Save file failed. Reason:{0}", exp.Message);
-                            return;
+                            throw;
                         }
                         return;
                     }

@@ -129,7 +129,7 @@ namespace XmlDAL
             catch (Exception exp)
             {
                 Log.log("Save file failed. Reason:{0}", exp.Message);
-                return;
+                throw;
             }
 
 
@@ -233,7 +233,7 @@ namespace XmlDAL
             catch (Exception exp)
             {
                 Log.log("Save file failed. Reason:{0}", exp.Message);
-                return;
+                throw;
             }
         }
 
@@ -268,7 +268,7 @@ namespace XmlDAL
                         catch (Exception exp)
                         {
                             Log.log("Save file failed. Reason:{0}", exp.Message);
-                            return;
+                            throw;
                         }
                         return;
                     }
@@ -308,7 +308,7 @@ namespace XmlDAL
                         catch (Exception exp)
                         {
                             Log.log("Save file failed. Reason:{0}", exp.Message);
-                            return;
+                            throw;
                         }
                         return;
                     }

@@ -62,9 +62,9 @@ namespace des_namespace
                 cryptoProvider.Key = bytekey;
                 cryptoProvider.IV = byteiv;
             }
-            catch (Exception e)
+            catch (Exception)
             {
-                string msg = e.Message;
+                throw;
             }
             return cryptoProvider;
         }
@@ -79,9 +79,9 @@ namespace des_namespace
                 cryptoProvider.Key = bytekey;
                 cryptoProvider.IV = byteiv;
             }
-            catch (Exception e)
+            catch (Exception)
             {
-                string msg = e.Message;
+                throw;
             }
             return cryptoProvider;
         }

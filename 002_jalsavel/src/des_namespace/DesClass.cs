@@ -51,9 +51,9 @@ namespace des_namespace
 				localcrypt.Key = bytekey;
 				localcrypt.IV = byteiv;
 			}
-			catch (Exception ex)
+			catch (Exception)
 			{
-				string mess = ex.Message;
+				throw;
 			}
 
 			return localcrypt;
@@ -67,9 +67,9 @@ namespace des_namespace
 				localcrypt.Key = bytekey;
 				localcrypt.IV = byteiv;
 			}
-			catch (Exception ex)
+			catch (Exception)
 			{
-				string mess = ex.Message;
+				throw;
 			}
 			return localcrypt;
 		}

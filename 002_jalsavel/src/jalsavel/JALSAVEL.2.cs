@@ -659,6 +659,7 @@ namespace jalsavel
 
                     DirectoryEntry deRootDomain = new DirectoryEntry("LDAP://" + name);
                     log("{0}deRootDomain.Path={1}", "[SSOAgent Initialize Or Uninitialize] ", deRootDomain.Path);
+                    deRootDomain.Dispose();
                 }
             }
             catch (System.Exception e)
@@ -929,6 +930,7 @@ namespace jalsavel
             catch (System.Exception e)
             {
                 critical_log("Error saving {0} : exception {1}", xmlConfig, e);
+                return false;
             }
             return true;
         }

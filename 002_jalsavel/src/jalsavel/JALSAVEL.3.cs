@@ -767,7 +767,7 @@ namespace jalsavel
                 string element = cmd.cmdArray[i3];
                 log("[set user] Found token {0}={1}", i3, element);
                 int index = element.IndexOf('=');
-                if (index > 0 && index < element.Length - 2)
+                if (index > 0 && index < element.Length - 1)
                 {
                     string[] tmp = { element.Substring(0, index), element.Substring(index + 1) };
                     tmp[1] = tmp[1].Replace("\"", "");

@@ -259,7 +259,10 @@ namespace jalsavel
                                         int iExistd = -1;
                                         try
                                         {
-                                            iExistd = parent.pendingList.FindIndex(gucp.findMatchWithIP);
+                                            lock (parent.pendingList)
+                                            {
+                                                iExistd = parent.pendingList.FindIndex(gucp.findMatchWithIP);
+                                            }
                                         }
                                         catch (Exception)
                                         {
@@ -322,7 +325,7 @@ namespace jalsavel
                                         }
                                     }
                                 }
-                            } else if (cmd.cmdArray[1].Equals("clear") && cmd.cmdArray[2].Equals("cache")) {
+                            } else if (cmd.cmdArray.Length > 3 && cmd.cmdArray[1].Equals("clear") && cmd.cmdArray[2].Equals("cache")) {
                                 retVal = "ERROR";
                                 if (cmd.cmdArray[3].Equals("on")) {
                                     parent.clearCache = (int)ClearCache.On;
@@ -519,7 +522,7 @@ namespace jalsavel
 
                                 string retValue = "ERROR";
 
-                                lock (parent.domainFilter) {
+                                lock (parent.domainFilterLock) {
                                     bool resetDomainFilter = false;
                                     if (cmd.cmdArray.Length == 2) {
                                         retValue = "OK - domain filter is off";
@@ -564,7 +567,7 @@ namespace jalsavel
 
                                     if (resetDomainFilter)
                                     {
-                                        lock (parent.domainFilter)
+                                        lock (parent.domainFilterLock)
                                         {                                            
                                             if (parent.turnOffDomainFilter)
                                             {
@@ -607,7 +610,7 @@ namespace jalsavel
                                                 parent.scctDict.Remove(s);
                                             }
                                         }
-                                        lock (parent.ELMList)
+                                        lock (parent.ELMDict)
                                         {
                                             List<string> closeIpList = new List<string>();
                                             foreach (KeyValuePair<string, EventLogMonitorConnection> pair in parent.ELMDict)
@@ -923,7 +926,7 @@ namespace jalsavel
                                         NsWriteLine(cmd, "");
                                         strTmp = string.Format("## Exchange Monitor connections list: {0}", parent.__EMDict.Count);
                                         NsWriteLine(cmd, strTmp);
-                                        lock (parent.__EMList)
+                                        lock (parent.__EMDict)
                                         {
                                             foreach (KeyValuePair<string, ExchangeMonitorConnection> pair in parent.__EMDict)
                                             {
@@ -953,24 +956,27 @@ namespace jalsavel
                                         int elmAuthCount = 0;
                                         int emAuthCount = 0;
                                         int sscAuthCount = 0;
-                                        foreach (KeyValuePair<string, stCmdAuthStatus> pairTmp in parent.cmdAuthSuccessDict)
+                                        lock (parent.cmdAuthSuccessDict)
                                         {
-                                            stCmdAuthStatus  entryTmp = pairTmp.Value;
-                                            if (entryTmp.strFrom == "AD")
+                                            foreach (KeyValuePair<string, stCmdAuthStatus> pairTmp in parent.cmdAuthSuccessDict)
                                             {
-                                                adAuthCount++;
-                                            }
-                                            else if (entryTmp.strFrom == "ELM")
-                                            {
-                                                elmAuthCount++;
-                                            }
-                                            else if (entryTmp.strFrom == "EM")
-                                            {
-                                                emAuthCount++;
-                                            }
-                                            else if (entryTmp.strFrom == "SSOClient")
-                                            {
-                                                sscAuthCount++;
+                                                stCmdAuthStatus  entryTmp = pairTmp.Value;
+                                                if (entryTmp.strFrom == "AD")
+                                                {
+                                                    adAuthCount++;
+                                                }
+                                                else if (entryTmp.strFrom == "ELM")
+                                                {
+                                                    elmAuthCount++;
+                                                }
+                                                else if (entryTmp.strFrom == "EM")
+                                                {
+                                                    emAuthCount++;
+                                                }
+                                                else if (entryTmp.strFrom == "SSOClient")
+                                                {
+                                                    sscAuthCount++;
+                                                }
                                             }
                                         }
 
@@ -987,42 +993,45 @@ namespace jalsavel
                                         NsWriteLine(cmd, "");
                                         NsWriteLine(cmd, "## Authentication Details:");
                                         NsWriteLine(cmd, "[Success]:");
-                                        foreach (KeyValuePair<string, stCmdAuthStatus> pairTmp in parent.cmdAuthSuccessDict)
+                                        lock (parent.cmdAuthSuccessDict)
                                         {
-                                            stCmdAuthStatus entryTmp = pairTmp.Value;
-                                            strTmp = "";
-                                            if (entryTmp.strFrom.CompareTo("AD") == 0)
+                                            foreach (KeyValuePair<string, stCmdAuthStatus> pairTmp in parent.cmdAuthSuccessDict)
                                             {
-                                                if (cmd.cmdArray[2] == "info")
+                                                stCmdAuthStatus entryTmp = pairTmp.Value;
+                                                strTmp = "";
+                                                if (entryTmp.strFrom.CompareTo("AD") == 0)
                                                 {
-                                                    strTmp = string.Format("{0,-15} - {1,-12}, {2}, {3, -9}. Last Auth: {4}",
-                                                        entryTmp.strUserIP, entryTmp.strUserName, entryTmp.strDomain, entryTmp.strFrom, entryTmp.getDatetimeString());
-                                                }
-                                                else
-                                                {
-                                                    strTmp = string.Format("{0,-15} - {1,-12}, {2,-9}. Last Auth: {3}",
-                                                                                            entryTmp.strUserIP, entryTmp.strUserName, entryTmp.strFrom, entryTmp.getDatetimeString());
-                                                }
+                                                    if (cmd.cmdArray[2] == "info")
+                                                    {
+                                                        strTmp = string.Format("{0,-15} - {1,-12}, {2}, {3, -9}. Last Auth: {4}",
+                                                            entryTmp.strUserIP, entryTmp.strUserName, entryTmp.strDomain, entryTmp.strFrom, entryTmp.getDatetimeString());
+                                                    }
+                                                    else
+                                                    {
+                                                        strTmp = string.Format("{0,-15} - {1,-12}, {2,-9}. Last Auth: {3}",
+                                                                                                entryTmp.strUserIP, entryTmp.strUserName, entryTmp.strFrom, entryTmp.getDatetimeString());
+                                                    }
                                                                
-                                            }
-                                            else
-                                            {
-                                                if (cmd.cmdArray[2] == "info")
-                                                {
-                                                    strTmp = string.Format("{0,-15} - {1,-12}, {2}, {3,-9}({4}:{5}). Last Auth: {6}",
-                                                        entryTmp.strUserIP, entryTmp.strUserName, entryTmp.strDomain, entryTmp.strFrom,
-                                                        (0 == entryTmp.strIP.Length ? "-" : entryTmp.strIP), entryTmp.nPort, entryTmp.getDatetimeString());
-
                                                 }
                                                 else
                                                 {
-                                                    strTmp = string.Format("{0,-15} - {1,-12}, {2,-9}({3}:{4}). Last Auth: {5}",
-                                                        entryTmp.strUserIP, entryTmp.strUserName, entryTmp.strFrom,
-                                                        (0 == entryTmp.strIP.Length ? "-" : entryTmp.strIP), entryTmp.nPort, entryTmp.getDatetimeString());
-                                                }  
-                                            }
+                                                    if (cmd.cmdArray[2] == "info")
+                                                    {
+                                                        strTmp = string.Format("{0,-15} - {1,-12}, {2}, {3,-9}({4}:{5}). Last Auth: {6}",
+                                                            entryTmp.strUserIP, entryTmp.strUserName, entryTmp.strDomain, entryTmp.strFrom,
+                                                            (0 == entryTmp.strIP.Length ? "-" : entryTmp.strIP), entryTmp.nPort, entryTmp.getDatetimeString());
+
+                                                    }
+                                                    else
+                                                    {
+                                                        strTmp = string.Format("{0,-15} - {1,-12}, {2,-9}({3}:{4}). Last Auth: {5}",
+                                                            entryTmp.strUserIP, entryTmp.strUserName, entryTmp.strFrom,
+                                                            (0 == entryTmp.strIP.Length ? "-" : entryTmp.strIP), entryTmp.nPort, entryTmp.getDatetimeString());
+                                                    }  
+                                                }
                                             
-                                            NsWriteLine(cmd, strTmp);
+                                                NsWriteLine(cmd, strTmp);
+                                            }
                                         }
                                         
                                         
@@ -1073,7 +1082,10 @@ namespace jalsavel
                             int iExistd = -1;
                             try
                             {
-                                iExistd = parent.pendingList.FindIndex(gucp.findMatchWithIP);
+                                lock (parent.pendingList)
+                                {
+                                    iExistd = parent.pendingList.FindIndex(gucp.findMatchWithIP);
+                                }
                             }
                             catch (Exception)
                             {
@@ -1099,13 +1111,16 @@ namespace jalsavel
                             {
                                 try
                                 {
-                                    foreach (KeyValuePair<string, SSOClientConnection> pair in parent.scctDict)
+                                    lock (parent.scctDict)
                                     {
-                                        SSOClientConnection sscc = pair.Value;
-                                        if (sscc.tcpSSOClient.Connected)
+                                        foreach (KeyValuePair<string, SSOClientConnection> pair in parent.scctDict)
                                         {
-                                            string strTmp2 = string.Format("get version {0}", sscc.IP);
-                                            sscc.runCommand(new MyCommand(strTmp2), connection_no);
+                                            SSOClientConnection sscc = pair.Value;
+                                            if (sscc.tcpSSOClient.Connected)
+                                            {
+                                                string strTmp2 = string.Format("get version {0}", sscc.IP);
+                                                sscc.runCommand(new MyCommand(strTmp2), connection_no);
+                                            }
                                         }
                                     }
                                 }
@@ -1116,13 +1131,16 @@ namespace jalsavel
 
                                 try
                                 {
-                                    foreach (KeyValuePair<string, EventLogMonitorConnection> pair in parent.ELMDict)
+                                    lock (parent.ELMDict)
                                     {
-                                        EventLogMonitorConnection elm = pair.Value;
-                                        if (elm.tcpSSOClient.Connected)
+                                        foreach (KeyValuePair<string, EventLogMonitorConnection> pair in parent.ELMDict)
                                         {
-                                            string strTmp2 = string.Format("get version {0}", elm.IP);
-                                            elm.runCommand(new MyCommand(strTmp2), connection_no);
+                                            EventLogMonitorConnection elm = pair.Value;
+                                            if (elm.tcpSSOClient.Connected)
+                                            {
+                                                string strTmp2 = string.Format("get version {0}", elm.IP);
+                                                elm.runCommand(new MyCommand(strTmp2), connection_no);
+                                            }
                                         }
                                     }
                                 }
@@ -1133,13 +1151,16 @@ namespace jalsavel
 
                                 try
                                 {
-                                    foreach (KeyValuePair<string, ExchangeMonitorConnection> pair in parent.__EMDict)
+                                    lock (parent.__EMDict)
                                     {
-                                        ExchangeMonitorConnection em = pair.Value;
-                                        if (em.tcpSSOClient.Connected)
+                                        foreach (KeyValuePair<string, ExchangeMonitorConnection> pair in parent.__EMDict)
                                         {
-                                            string strTmp2 = string.Format("get version {0}", em.IP);
-                                            em.runCommand(new MyCommand(strTmp2), connection_no);
+                                            ExchangeMonitorConnection em = pair.Value;
+                                            if (em.tcpSSOClient.Connected)
+                                            {
+                                                string strTmp2 = string.Format("get version {0}", em.IP);
+                                                em.runCommand(new MyCommand(strTmp2), connection_no);
+                                            }
                                         }
                                     }
                                 }
@@ -1226,7 +1247,7 @@ namespace jalsavel
                                 log("{0}[get version] Exception occurred in get version command. Details:{1}", "[Received] ", e.Message);                                                                
                             }                        
                         }// get clear cache status
-                        else if (cmd.cmdArray[0].Equals("get") && cmd.cmdArray[1].Equals("clear") && cmd.cmdArray[2].Equals("cache") && cmd.cmdArray[3].Equals("status"))
+                        else if (cmd.cmdArray[0].Equals("get") && cmd.cmdArray.Length > 3 && cmd.cmdArray[1].Equals("clear") && cmd.cmdArray[2].Equals("cache") && cmd.cmdArray[3].Equals("status"))
                         {
                             try {
                                 string str1 = string.Format("SSO agent: ADMD_connected={0}, clear_cache={1}", parent.admdConnectionStatus, parent.clearCache);
@@ -1243,7 +1264,7 @@ namespace jalsavel
                                 log("{0}[get clear cache] all SSO Client: Exception occurred in get clear cache status command. Details:{1}", "[Received] ", e.Message);
                             }
                         }// get agent log path
-                        else if (cmd.cmdArray[0].Equals("get") && cmd.cmdArray[1].Equals("agent") && cmd.cmdArray[2].Equals("log") && cmd.cmdArray[3].Equals("path"))
+                        else if (cmd.cmdArray[0].Equals("get") && cmd.cmdArray.Length > 3 && cmd.cmdArray[1].Equals("agent") && cmd.cmdArray[2].Equals("log") && cmd.cmdArray[3].Equals("path"))
                         {
                             try
                             {
@@ -1256,7 +1277,7 @@ namespace jalsavel
                                 log("{0}[get agent log ] all SSO Client: Exception occurred in get agent log path command. Details:{1}", "[Received] ", e.Message);
                             }
                         } // get elm debug status
-                        else if (cmd.cmdArray[0].Equals("get") && cmd.cmdArray[1].Equals("elm") && cmd.cmdArray[2].Equals("debug") && cmd.cmdArray[3].Equals("status"))
+                        else if (cmd.cmdArray[0].Equals("get") && cmd.cmdArray.Length > 3 && cmd.cmdArray[1].Equals("elm") && cmd.cmdArray[2].Equals("debug") && cmd.cmdArray[3].Equals("status"))
                         {
                             try
                             {
@@ -1425,7 +1446,7 @@ namespace jalsavel
                         } // reset 
                         else if (cmd.cmdArray[0].Equals("reset"))
                         {
-                            lock (parent.ELMList)
+                            lock (parent.ELMDict)
                             {
                                 List<string> closeIpList = new List<string>();
                                 foreach (KeyValuePair<string, EventLogMonitorConnection> pair in parent.ELMDict)
@@ -1455,7 +1476,7 @@ namespace jalsavel
                                 }
                             }
 
-                            lock (parent.__EMList)
+                            lock (parent.__EMDict)
                             {
                                 List<string> closeIpList = new List<string>();
                                 foreach (KeyValuePair<string, ExchangeMonitorConnection> pair in parent.__EMDict)

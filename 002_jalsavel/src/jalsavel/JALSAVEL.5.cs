@@ -373,7 +373,7 @@ namespace jalsavel
                                 if (firtSpaceIndex == -1 || cmdlen == 0)
                                 {
                                     JALSAVEL.log("{0}Invalid command '{1}'", "[All CMDs Agent Received] ", cmdObj1.originalCommand);
-                                    return 1;
+                                    return 0;
                                 }
                                 string asyncID = cmdObj1.originalCommand.Substring(0, firtSpaceIndex);
                                 string actualStr = cmdObj1.originalCommand.Substring(firtSpaceIndex + 1);

@@ -44,6 +44,8 @@ namespace jalsavel
         public JALSAVEL service;
         internal bool turnOffDomainFilter;
         internal string domainFilter = "";
+        // domainFilter is replaced on each set domain, so its changes lock this object instead.
+        internal readonly object domainFilterLock = new object();
         internal string domainFilterBackup = "";
         internal string thisComputersDomain = "";
         internal string thisComputersDomain_ADFormat = "";
@@ -267,12 +269,12 @@ namespace jalsavel
             // right most spaces are bad for IP[0]
             if (strCmd.Length > 0)
             {
-                int kk = strCmd.IndexOf("N=", StringComparison.OrdinalIgnoreCase);
+                int kk = strCmd.IndexOf(" N=", StringComparison.OrdinalIgnoreCase);
                 if (kk != -1)
                 {
-                    // Everything before the first "N=" (any case) is dropped before splitting. The
-                    // "IP=" test above has already run on the whole command.
-                    strCmd = strCmd.Substring(kk);
+                    // Everything before the first " N=" token (any case) is dropped before
+                    // splitting. The "IP=" test above has already run on the whole command.
+                    strCmd = strCmd.Substring(kk + 1);
                 }
             }
 
@@ -940,33 +942,37 @@ namespace jalsavel
                 error_logFile = logPath + "\\jalsavel_error.log";
             }
 
-            try
+            // Rotation and writing share one lock, so two threads never rotate at once.
+            lock (error_logFile_lockObject)
             {
-                // Every failure in rotation and writing is swallowed, so log_error never throws
-                // back into log() or critical paths.
-                if (error_logCheckTime < DateTime.Now)
+                try
                 {
-                    if (File.Exists(error_logFile))
+                    // Every failure in rotation and writing is swallowed, so log_error never throws
+                    // back into log() or critical paths.
+                    if (error_logCheckTime < DateTime.Now)
                     {
-                        FileInfo fi = new FileInfo(error_logFile);
-                        if (fi.Length > logFileMaxLength * 1048576)
+                        if (File.Exists(error_logFile))
                         {
-                            string errLogFile = logPath + "\\jalsavel_error.log.bak";
-                            if (File.Exists(errLogFile))
+                            FileInfo fi = new FileInfo(error_logFile);
+                            if (fi.Length > logFileMaxLength * 1048576)
                             {
-                                File.Delete(errLogFile);
+                                string errLogFile = logPath + "\\jalsavel_error.log.bak";
+                                if (File.Exists(errLogFile))
+                                {
+                                    File.Delete(errLogFile);
+                                }
+
+                                System.IO.File.Copy(error_logFile, errLogFile);
+                                System.IO.File.Delete(error_logFile);
                             }
-
-                            System.IO.File.Copy(error_logFile, errLogFile);
-                            System.IO.File.Delete(error_logFile);
                         }
+                        error_logCheckTime = DateTime.Now.AddSeconds(CHECK_LOGFILE_SIZE_INTERVAL_SECONDS);
                     }
-                    error_logCheckTime = DateTime.Now.AddSeconds(CHECK_LOGFILE_SIZE_INTERVAL_SECONDS);
                 }
-            }
-            catch (Exception)
-            {
+                catch (Exception)
+                {
 
+                }
             }
 
             lock (error_logFile_lockObject)

@@ -75,21 +75,26 @@ namespace jalsavel
             // service in any state other than Stopped is left as it is.
             if (controller.Status == System.ServiceProcess.ServiceControllerStatus.Stopped)
             {
-                // WaitForStatus has no timeout, so Commit blocks until the service reports
-                // Running. Only InvalidOperationException is caught and written to the console,
-                // and the install still completes; other exceptions propagate.
+                // Commit waits up to 30 seconds for the service to report Running. A start failure
+                // or a timeout is written to the console and the install still completes; other
+                // exceptions propagate.
                 try
                 {
                     // start the service after installation
                     controller.Start();
                     // allows service to reach appropriate status  
-                    controller.WaitForStatus(ServiceControllerStatus.Running);
+                    controller.WaitForStatus(ServiceControllerStatus.Running, TimeSpan.FromSeconds(30));
                 }
                 catch (System.InvalidOperationException)
                 {
                     Console.WriteLine("Could not start the Alerter service.");
                 }
+                catch (System.ServiceProcess.TimeoutException)
+                {
+                    Console.WriteLine("Could not start the Alerter service.");
+                }
             }
+            controller.Dispose();
         }
     }
 }

@@ -196,7 +196,8 @@ namespace jalsavel
 
 								if (0 == groups.Count)
 								{
-									retval.users_noGroup = new List<UserInfo>();
+									if (null == retval.users_noGroup)
+										retval.users_noGroup = new List<UserInfo>();
 									retval.users_noGroup.Add(info);
 								}
 
@@ -217,7 +218,7 @@ namespace jalsavel
 			}
 			catch (Exception ex)
 			{
-				ex.ToString();
+				JALSAVEL.log("Exception occurred in getServerInfo, exp={0}", ex.Message);
 			}
 			return null;
 		}
@@ -266,7 +267,7 @@ namespace jalsavel
 						// based on the next response index
 						// to calculate the length
 						int nlastindex = indexArray[i + 1] - 1;
-						nLen = nlastindex - start;
+						nLen = nlastindex - start + 1;
 					}
 					else
 					{
@@ -331,7 +332,7 @@ namespace jalsavel
 			}
 			catch (Exception ex)
 			{
-				ex.ToString();
+				JALSAVEL.log("Exception occurred in getVersionResponse, exp={0}", ex.Message);
 			}
 			return null;
 		}
