@@ -148,7 +148,7 @@ namespace UI.Tests
         }
 
         [Fact]
-        public void DeleteKey_WithReadOnlyDomainRight_DeletesNothing()
+        public void DeleteKey_ReadOnlyRightDeletesNothing_ConfirmClosedUnansweredKeepsTheDomain()
         {
             MainForm main = MainWithDomain("example.com", "EXAMPLE");
             main.m_rightModifyConfig = Right.ReadOnly;
@@ -164,13 +164,17 @@ namespace UI.Tests
                 MethodInfo onKeyDown = typeof(MainForm).GetMethod("OnKeyDown", BindingFlags.Instance | BindingFlags.NonPublic, null,
                     new[] { typeof(object), typeof(KeyEventArgs) }, null);
                 Drive(() => { onKeyDown.Invoke(main, new object[] { list, new KeyEventArgs(Keys.Delete) }); return DialogResult.None; });
+                Assert.Empty(m_messages);
+                // With the right, the key asks first; the box closed without Yes deletes nothing.
+                main.m_rightModifyConfig = Right.ReadWrite;
+                Drive(() => { onKeyDown.Invoke(main, new object[] { list, new KeyEventArgs(Keys.Delete) }); return DialogResult.None; });
             }
             finally
             {
                 listField.SetValue(main, shown);
             }
 
-            Assert.Empty(m_messages);
+            Assert.Equal(new[] { UI.Properties.Resources.MSG_DEL_CONFIRM }, m_messages);
             Assert.Single(main.m_listViewAdinfos);
         }
 

@@ -216,7 +216,7 @@ namespace UI
             }
 
             // Confirm to Delete
-            if (DialogResult.No == MessageBox.Show(this, Properties.Resources.MSG_DEL_CONFIRM, this.Text,
+            if (DialogResult.Yes != MessageBox.Show(this, Properties.Resources.MSG_DEL_CONFIRM, this.Text,
                                          MessageBoxButtons.YesNo, MessageBoxIcon.Question,
                                          MessageBoxDefaultButton.Button2))
             {
