@@ -228,6 +228,14 @@ namespace UI.Tests
             // Users.xml cannot be written while a folder stands in its place.
             System.IO.File.Move("Users.xml", "Users.xml.bak");
             System.IO.Directory.CreateDirectory("Users.xml");
+            Action restore = () =>
+            {
+                if (System.IO.Directory.Exists("Users.xml"))
+                {
+                    System.IO.Directory.Delete("Users.xml");
+                    System.IO.File.Move("Users.xml.bak", "Users.xml");
+                }
+            };
             DialogResult result;
             try
             {
@@ -240,18 +248,13 @@ namespace UI.Tests
                 {
                     if (m_messages.Count == 0)
                         return false;
-                    System.IO.Directory.Delete("Users.xml");
-                    System.IO.File.Move("Users.xml.bak", "Users.xml");
+                    restore();
                     return true;
                 }, Step<EditUser>(d => d.BeginInvoke(new Action(Field<Button>(d, "btnOK").PerformClick))));
             }
             finally
             {
-                if (System.IO.Directory.Exists("Users.xml"))
-                {
-                    System.IO.Directory.Delete("Users.xml");
-                    System.IO.File.Move("Users.xml.bak", "Users.xml");
-                }
+                restore();
             }
 
             Assert.Equal(2, m_messages.Count);
@@ -303,6 +306,15 @@ namespace UI.Tests
             Assert.Equal(new[] { UI.Properties.Resources.MSG_DIAG_FILE_SOMEFAIL, UI.Properties.Resources.MSG_DIAG_FILE_SUCCESS }, m_messages);
         }
 
+        // A Status window whose poller has stopped, so the test alone feeds its parsers.
+        private static StatusForm StoppedStatusForm()
+        {
+            StatusForm form = new StatusForm();
+            form.GetType().GetField("running", BindingFlags.Instance | BindingFlags.NonPublic).SetValue(form, false);
+            System.Threading.Thread.Sleep(500); // the poller's pass under way ends
+            return form;
+        }
+
         [Fact]
         public void Status_AgentReplyFillsTheLists()
         {
@@ -311,9 +323,7 @@ namespace UI.Tests
             // PCs whose SSO client never answers (processing).
             string reply = System.IO.File.ReadAllText(System.IO.Path.Combine(
                 System.IO.Path.GetDirectoryName(new Uri(typeof(DialogTests).Assembly.CodeBase).LocalPath), "status-info.txt"));
-            StatusForm form = new StatusForm();
-            form.GetType().GetField("running", BindingFlags.Instance | BindingFlags.NonPublic).SetValue(form, false);
-            System.Threading.Thread.Sleep(500); // the poller's pass under way ends
+            StatusForm form = StoppedStatusForm();
             string[] lines = reply.Split(new string[] { "\r\n" }, StringSplitOptions.None);
             // getStatusInfo's parsers, in its order.
             object[] version = { lines[0], null, null };
@@ -339,9 +349,7 @@ namespace UI.Tests
         [Fact]
         public void Status_ReplyCutShort_IsReadWithoutThrowing()
         {
-            StatusForm form = new StatusForm();
-            form.GetType().GetField("running", BindingFlags.Instance | BindingFlags.NonPublic).SetValue(form, false);
-            System.Threading.Thread.Sleep(500);
+            StatusForm form = StoppedStatusForm();
             // Each section is the last of its reply; versions lack their build.
             object[] version = { "Agent Version 1.0.0", null, null };
             Call(form, "parseSSOagentVersion", version);
