@@ -69,31 +69,31 @@ namespace Utils
         /// </summary>
         public static bool isWithWritePermisstion(string folder)
         {
-            bool bright = false;
-            string uniqueFile = folder + "\\__tempxxfile";
+            bool canWrite = false;
+            string probeFile = folder + "\\__tempxxfile";
             try
             {
                 // A leftover probe file is removed first so the append below starts a new file.
-                if (File.Exists(uniqueFile))
+                if (File.Exists(probeFile))
                 {
-                    File.Delete(uniqueFile);
+                    File.Delete(probeFile);
                 }
 
-                using(StreamWriter sw = new StreamWriter(uniqueFile, true))
+                using(StreamWriter sw = new StreamWriter(probeFile, true))
                 {
                     sw.WriteLine("a");
                     sw.Close();
                 }
 
-                if (File.Exists(uniqueFile))
+                if (File.Exists(probeFile))
                 {
-                    File.Delete(uniqueFile);
-                    bright = true;;
+                    File.Delete(probeFile);
+                    canWrite = true;
                 }
             }
             catch (Exception) { }
 
-            return bright;
+            return canWrite;
         }
 
         /// <summary>
@@ -161,7 +161,7 @@ namespace Utils
             // Needs at least one dot and no empty label: "corp.local" passes, while "corp",
             // "corp.", ".corp" and "a..b" fail. Label characters are not checked.
             int index = domainName.IndexOf(".");
-            bool bRet = false;
+            bool hasEmptyLabel = false;
             string[] arySubDomains = domainName.Split(new char[] { '.' });
             if (index != -1)
             {
@@ -170,12 +170,12 @@ namespace Utils
                     // An empty label comes from a leading, trailing or doubled dot.
                     if (string.IsNullOrEmpty(arySubDomains[i]))
                     {
-                        bRet = true;
+                        hasEmptyLabel = true;
                         break;
                     }
                 }
             }
-            return ((index != -1) && (!bRet));
+            return ((index != -1) && (!hasEmptyLabel));
         }
 
         /// <summary>
@@ -423,19 +423,19 @@ namespace Utils
         {
             string adDomain = "";
             try{
-                string[] array = DCDomain.Split(new char[] { ',' });
-                foreach (string site in array)
+                string[] components = DCDomain.Split(new char[] { ',' });
+                foreach (string component in components)
                 {
-                    string[] arraytemp = site.Split(new char[] { '=' });
+                    string[] keyAndValue = component.Split(new char[] { '=' });
                     // The key compares case-insensitively. Other components such as OU are
                     // skipped.
-                    if ((arraytemp.Length > 1) && (arraytemp[0].Trim().ToUpper() == "DC"))
+                    if ((keyAndValue.Length > 1) && (keyAndValue[0].Trim().ToUpper() == "DC"))
                     {
                         if (adDomain.Length > 0)
                         {
                             adDomain += ".";
                         }
-                        adDomain += arraytemp[1].Trim();
+                        adDomain += keyAndValue[1].Trim();
                     }
                 }
             }catch(Exception ex)
@@ -456,14 +456,14 @@ namespace Utils
             string DCDomain = "";
             try
             {
-                string[] array = ADDomain.Split(new char[] { '.' });
-                foreach (string site in array)
+                string[] labels = ADDomain.Split(new char[] { '.' });
+                foreach (string label in labels)
                 {
                     if (DCDomain.Length > 0)
                     {
                         DCDomain += ",";
                     }
-                    DCDomain += "DC=" + site.Trim();
+                    DCDomain += "DC=" + label.Trim();
                 }
             }catch(Exception ex)
             {
