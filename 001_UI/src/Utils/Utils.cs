@@ -50,8 +50,7 @@ namespace Utils
             string path = Path.GetDirectoryName(System.Reflection.Assembly.GetExecutingAssembly().Location);
             try
             {
-                bool isWithRight = isWithWritePermisstion(path);
-                if (!isWithRight)
+                if (!isWithWritePermisstion(path))
                 {
                     path = Environment.ExpandEnvironmentVariables("%TEMP%");
                 }
@@ -107,8 +106,7 @@ namespace Utils
         public static int IsValidIP(string szIP, bool isEM)
         {
             IPAddress ipAddressObj;
-            bool isValid = IPAddress.TryParse(szIP, out ipAddressObj);
-            if (isValid)
+            if (IPAddress.TryParse(szIP, out ipAddressObj))
             {
                 switch (ipAddressObj.AddressFamily)
                 {
@@ -130,10 +128,9 @@ namespace Utils
 
         public static bool IsValidPort(string szPort)
         {
-            bool bRet = false;
             // The pattern also matches an empty string, which Convert then rejects by throwing.
             // Only digits pass, so no sign reaches the range check.
-            bRet = Regex.IsMatch(szPort, "^[0-9]*$");
+            bool bRet = Regex.IsMatch(szPort, "^[0-9]*$");
             if (true == bRet)
             {
                 int svrPort = -1;
@@ -255,8 +252,7 @@ namespace Utils
                 {
                     DateTime afterTime = DateTime.Now;
                     // One tick is 100 ns, so 10000 ticks make 1 ms: 2,500,000 ticks give 250.
-                    long tempDiff = (afterTime.Ticks - beforeTime.Ticks) / 10000;
-                    elapsed_milli_second = (int)tempDiff;
+                    elapsed_milli_second = (int)((afterTime.Ticks - beforeTime.Ticks) / 10000);
                     try
                     {
                         if (tcpclnt.Connected)
@@ -371,8 +367,7 @@ namespace Utils
                 {
                     // When several entries match, only the first is used.
                     SearchResult result = results[0];
-                    int count = result.Properties[strUserPrincipalNameAttr].Count;
-                    if ( count > 0)
+                    if (result.Properties[strUserPrincipalNameAttr].Count > 0)
                     {
                         bValid = true;
                         UPN = result.Properties[strUserPrincipalNameAttr][0].ToString();
@@ -381,8 +376,7 @@ namespace Utils
                     {
                         // Without a userPrincipalName, sAMAccountName goes into UPN and the call
                         // still reports success.
-                        int attCount = result.Properties[strUserNameAttr].Count;
-                        if (attCount > 0)
+                        if (result.Properties[strUserNameAttr].Count > 0)
                         {
                             bValid = true;
                             string accountName = result.Properties[strUserNameAttr][0].ToString();
@@ -479,11 +473,9 @@ namespace Utils
         public static int parseStrInArray(string[] strArray, string strSearch)
         {
             int i;
-            int pSearch = 0;
             for (i = 0; i < strArray.Length; i++)
             {
-                pSearch = strArray[i].IndexOf(strSearch);
-                if (pSearch >= 0)
+                if (strArray[i].IndexOf(strSearch) >= 0)
                 {
                     return i;
                 }
