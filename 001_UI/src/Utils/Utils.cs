@@ -111,19 +111,19 @@ namespace Utils
                 switch (ipAddressObj.AddressFamily)
                 {
                     case AddressFamily.InterNetwork:
-                        return 1;
+                        return Constants.IP_ADDRESS_V4;
                     case AddressFamily.InterNetworkV6:
                         // With isEM set, IPv6 counts as invalid (0). IPv4 is accepted either way.
                         if (isEM)
                         {
-                            return 0;
+                            return Constants.IP_ADDRESS_NONE;
                         }
-                        return 2;
+                        return Constants.IP_ADDRESS_V6;
                     default:
-                        return 0;
+                        return Constants.IP_ADDRESS_NONE;
                 }
             }
-            return 0;
+            return Constants.IP_ADDRESS_NONE;
         }
 
         public static bool IsValidPort(string szPort)
@@ -328,7 +328,7 @@ namespace Utils
             try
             {
                 string url;
-                if (IsValidIP(host, false) == 2)
+                if (IsValidIP(host, false) == Constants.IP_ADDRESS_V6)
                 {
                     url = "LDAP://[" + host + "]:" + port.ToString() + "/" + DN_withDCFormat;
                 }
