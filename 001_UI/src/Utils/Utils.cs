@@ -55,7 +55,7 @@ namespace Utils
                     path = Environment.ExpandEnvironmentVariables("%TEMP%");
                 }
             }
-            catch (Exception ex)
+            catch (Exception)
             {
             }
 
@@ -131,7 +131,7 @@ namespace Utils
             // The pattern also matches an empty string, which Convert then rejects by throwing.
             // Only digits pass, so no sign reaches the range check.
             bool bRet = Regex.IsMatch(szPort, "^[0-9]*$");
-            if (true == bRet)
+            if (bRet)
             {
                 int svrPort = -1;
                 try
@@ -139,7 +139,7 @@ namespace Utils
                     // More digits than an int holds throw OverflowException, which returns false.
                     svrPort = Convert.ToInt32(szPort);
                 }
-                catch (Exception e)
+                catch (Exception)
                 {
                     return false;
                 }
@@ -262,7 +262,7 @@ namespace Utils
                             tcpclnt.EndConnect(result);
                         }
                     }
-                    catch (Exception ex)
+                    catch (Exception)
                     {
 
                     }
@@ -483,7 +483,7 @@ namespace Utils
 
             return -1;
         }
-    };
+    }
 
     #endregion
 }
