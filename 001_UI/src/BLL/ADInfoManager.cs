@@ -91,9 +91,9 @@ namespace BLL
 			MutexSafeWaitOne(m_oMutex);
 			try
 			{
-				// getMaxUid reloads the list from the DAL, so it must run before the new entry is
+				// reloadAndSetNextUid reloads the list from the DAL, so it must run before the new entry is
 				// added or the reload would drop it. Stored IDs 1, 4 and 2 give the new entry ID 5.
-				getMaxUid();
+				reloadAndSetNextUid();
 				oADInfo.ID = m_iNextUid;
 				m_oADInfosList.Add(oADInfo);
 				m_oADInfoDAL.Flush(m_oADInfosList);
@@ -110,14 +110,14 @@ namespace BLL
 		/// </summary>
 		public void Add(string szDomainName, string szIP, string szPort, string szSearchingDN, string szSearchingPwd)
 		{
-			ADInfo userInfo = new ADInfo();
-			userInfo.ID = -1;
-			userInfo.DomainName = szDomainName;
-			userInfo.IP = szIP;
-			userInfo.Port = szPort;
-			userInfo.SearchingDN = szSearchingDN;
-			userInfo.SearchingPwd = szSearchingPwd;
-			Add(userInfo);
+			ADInfo oADInfo = new ADInfo();
+			oADInfo.ID = -1;
+			oADInfo.DomainName = szDomainName;
+			oADInfo.IP = szIP;
+			oADInfo.Port = szPort;
+			oADInfo.SearchingDN = szSearchingDN;
+			oADInfo.SearchingPwd = szSearchingPwd;
+			Add(oADInfo);
 		}
 
 
@@ -297,7 +297,7 @@ namespace BLL
 		/// The next ID is one above the highest stored ID, or 1 for an empty list. IDs freed by
 		/// deletes are not reused unless they were the highest.
 		/// </summary>
-		private void getMaxUid()
+		private void reloadAndSetNextUid()
 		{
 			m_iNextUid = 0;
 			Load();

@@ -42,7 +42,7 @@ namespace BLL
             }
 
             // Allot a UID for this user
-            getMaxUid();
+            reloadAndSetNextUid();
             oUser.UID = m_iNextUid;
 
             m_oUsersList.Add(oUser);
@@ -188,7 +188,7 @@ namespace BLL
 
         #region inner function
 
-        private void getMaxUid()
+        private void reloadAndSetNextUid()
         {
             m_iNextUid = 0;
             Load();

@@ -33,12 +33,12 @@ namespace XmlDAL
                 return null;
             }
             XmlNodeList nodeList = Root.ChildNodes;
-            foreach (XmlNode nodeUser in nodeList)
+            foreach (XmlNode nodeADInfo in nodeList)
             {
                 Model.ADInfo oADInfo= new Model.ADInfo();
 
-                XmlElement xmlUser = (XmlElement)nodeUser;
-                XmlNodeList subNodeList = xmlUser.ChildNodes;
+                XmlElement xmlADInfo = (XmlElement)nodeADInfo;
+                XmlNodeList subNodeList = xmlADInfo.ChildNodes;
                 foreach (XmlNode xmlNode in subNodeList)
                 {
                     switch (xmlNode.Name)
@@ -261,9 +261,9 @@ namespace XmlDAL
             XmlElement xmlADInfoElem = GetXmlAdInfoNode(oNewAdInfo);
 
             XmlNodeList nodeList = Root.ChildNodes;
-            foreach (XmlNode nodeUser in nodeList)
+            foreach (XmlNode nodeADInfo in nodeList)
             {
-                XmlElement xmlADinfo = (XmlElement)nodeUser;
+                XmlElement xmlADinfo = (XmlElement)nodeADInfo;
                 XmlNodeList subNodeList = xmlADinfo.ChildNodes;
                 foreach (XmlNode xmlNode in subNodeList)
                 {
@@ -299,15 +299,15 @@ namespace XmlDAL
             }
 
             XmlNodeList nodeList = Root.ChildNodes;
-            foreach (XmlNode nodeUser in nodeList)
+            foreach (XmlNode nodeADInfo in nodeList)
             {
-                XmlElement xmlADInfoElem = (XmlElement)nodeUser;
+                XmlElement xmlADInfoElem = (XmlElement)nodeADInfo;
                 XmlNodeList subNodeList = xmlADInfoElem.ChildNodes;
                 foreach (XmlNode xmlNode in subNodeList)
                 {
                     if (xmlNode.Name == "DomainName" && xmlNode.InnerText == strDomainName)
                     {
-                        Root.RemoveChild(nodeUser);
+                        Root.RemoveChild(nodeADInfo);
                         EncryptXml();
                         try
                         {
