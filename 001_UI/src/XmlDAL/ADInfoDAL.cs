@@ -62,8 +62,7 @@ namespace XmlDAL
                             oADInfo.SearchingDN = xmlNode.InnerText; 
                             break;
                         case "DnType":
-                            int iDnType = Convert.ToInt32(xmlNode.InnerText);
-                            oADInfo.DnType = (Model.DnType)iDnType; 
+                            oADInfo.DnType = (Model.DnType)Convert.ToInt32(xmlNode.InnerText); 
                             break;
                         case "SearchingPwd":
                             oADInfo.SearchingPwd = xmlNode.InnerText; 
@@ -198,7 +197,7 @@ namespace XmlDAL
             xmlAdinfoElem.AppendChild(xmlIP);
 
             XmlElement xmlPort = m_oXmlDoc.CreateElement("port");
-            xmlPort.InnerText = Convert.ToString(oADInfo.Port);
+            xmlPort.InnerText = oADInfo.Port;
             xmlAdinfoElem.AppendChild(xmlPort);
 
             XmlElement xmlSearchingDN = m_oXmlDoc.CreateElement("SearchingDN");
@@ -230,8 +229,7 @@ namespace XmlDAL
                 return;
             }
 
-            XmlElement xmlUserElem = GetXmlAdInfoNode(oADInfo);
-            Root.AppendChild(xmlUserElem);
+            Root.AppendChild(GetXmlAdInfoNode(oADInfo));
             EncryptXml();
 
 

@@ -52,16 +52,13 @@ namespace XmlDAL
                             oUser.Password = xmlNode.InnerText;
                             break;
                         case "type":
-                            int iUserType = Convert.ToInt32(xmlNode.InnerText);
-                            oUser.UserType = (Model.UserType)iUserType;
+                            oUser.UserType = (Model.UserType)Convert.ToInt32(xmlNode.InnerText);
                             break;
                         case "ADRight":
-                            int iADRight = Convert.ToInt32(xmlNode.InnerText);
-                            oUser.ADRight = (Model.Right)iADRight;
+                            oUser.ADRight = (Model.Right)Convert.ToInt32(xmlNode.InnerText);
                             break;
                         case "UserRight":
-                            int iUserRight = Convert.ToInt32(xmlNode.InnerText);
-                            oUser.UserRight = (Model.Right)iUserRight;
+                            oUser.UserRight = (Model.Right)Convert.ToInt32(xmlNode.InnerText);
                             break;
                         default:
 
@@ -221,8 +218,7 @@ namespace XmlDAL
                 return;
             }
 
-            XmlElement xmlUserElem = GetXmlUserNode(oUser);
-            Root.AppendChild(xmlUserElem);
+            Root.AppendChild(GetXmlUserNode(oUser));
             EncryptXml();
             try
             {
