@@ -26,7 +26,6 @@ namespace XmlDAL
             DescryptXml();
 
             XmlNode Root = m_oXmlDoc.SelectSingleNode("ADInfos");
-            //add NULL pointer detection
             if (Root == null)
             {
                 Log.log("Fatal error: Method Load(), Read AdInfo Xml node error!");
@@ -83,7 +82,6 @@ namespace XmlDAL
         {
             DescryptXml();
             XmlNode Root = m_oXmlDoc.SelectSingleNode("ADInfos");
-            //add NULL pointer detection
             if (Root == null)
             {
                 Log.log("Fatal error: Method Flush(IList<ADInfo>), Read AdInfo Xml node error!");

@@ -25,7 +25,6 @@ namespace XmlDAL
             DescryptXml();
 
             XmlNode Root = m_oXmlDoc.SelectSingleNode("Users");
-            //add NULL pointer detection
             if (Root == null)
             {
                 Log.log("Fatal error: Method Load(), Read User Xml node error!");
@@ -76,7 +75,6 @@ namespace XmlDAL
         {
             DescryptXml();
             XmlNode Root = m_oXmlDoc.SelectSingleNode("Users");
-            //add NULL pointer detection
             if (Root == null)
             {
                 Log.log("Fatal error: Method Flush(IList<User>) Read User Xml node error!");
