@@ -119,7 +119,7 @@ namespace XmlDAL
                 xmlADinfoElem.AppendChild(xmlSearchingDN);
 
                 XmlElement xmlDnType = m_oXmlDoc.CreateElement("DnType");
-                xmlDnType.InnerText = Convert.ToString((int)(oADInfo.DnType));
+                xmlDnType.InnerText = Convert.ToString((int)oADInfo.DnType);
                 xmlADinfoElem.AppendChild(xmlDnType);
 
                 XmlElement xmlSearchingPwd = m_oXmlDoc.CreateElement("SearchingPwd");
@@ -158,7 +158,6 @@ namespace XmlDAL
                 string strError = string.Format("File does not exit. File:{0}", XmlFileName);
                 Log.log(strError);
                 MessageBox.Show(strError);
-                return;
             }
         }
 
@@ -203,7 +202,7 @@ namespace XmlDAL
             xmlAdinfoElem.AppendChild(xmlSearchingDN);
 
             XmlElement xmlDnType = m_oXmlDoc.CreateElement("DnType");
-            xmlDnType.InnerText = Convert.ToString((int)(oADInfo.DnType));
+            xmlDnType.InnerText = Convert.ToString((int)oADInfo.DnType);
             xmlAdinfoElem.AppendChild(xmlDnType);
 
             XmlElement xmlSearchingPwd = m_oXmlDoc.CreateElement("SearchingPwd");

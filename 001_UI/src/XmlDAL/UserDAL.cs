@@ -100,15 +100,15 @@ namespace XmlDAL
                 xmlUserElem.AppendChild(xmlPassword);
 
                 XmlElement xmlType = m_oXmlDoc.CreateElement("type");
-                xmlType.InnerText = Convert.ToString((int)(oUser.UserType));
+                xmlType.InnerText = Convert.ToString((int)oUser.UserType);
                 xmlUserElem.AppendChild(xmlType);
 
                 XmlElement xmlADRight = m_oXmlDoc.CreateElement("ADRight");
-                xmlADRight.InnerText = Convert.ToString((int)(oUser.ADRight));
+                xmlADRight.InnerText = Convert.ToString((int)oUser.ADRight);
                 xmlUserElem.AppendChild(xmlADRight);
 
                 XmlElement xmlRight = m_oXmlDoc.CreateElement("UserRight");
-                xmlRight.InnerText = Convert.ToString((int)(oUser.UserRight));
+                xmlRight.InnerText = Convert.ToString((int)oUser.UserRight);
                 xmlUserElem.AppendChild(xmlRight);
 
                 Root.AppendChild(xmlUserElem);
@@ -189,15 +189,15 @@ namespace XmlDAL
             xmlUserElem.AppendChild(xmlPassword);
 
             XmlElement xmlType = m_oXmlDoc.CreateElement("type");
-            xmlType.InnerText = Convert.ToString((int)(oUser.UserType));
+            xmlType.InnerText = Convert.ToString((int)oUser.UserType);
             xmlUserElem.AppendChild(xmlType);
 
             XmlElement xmlADRight = m_oXmlDoc.CreateElement("ADRight");
-            xmlADRight.InnerText = Convert.ToString((int)(oUser.ADRight));
+            xmlADRight.InnerText = Convert.ToString((int)oUser.ADRight);
             xmlUserElem.AppendChild(xmlADRight);
 
             XmlElement xmlRight = m_oXmlDoc.CreateElement("UserRight");
-            xmlRight.InnerText = Convert.ToString((int)(oUser.UserRight));
+            xmlRight.InnerText = Convert.ToString((int)oUser.UserRight);
             xmlUserElem.AppendChild(xmlRight);
 
             return xmlUserElem;
