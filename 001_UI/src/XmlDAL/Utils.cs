@@ -29,8 +29,8 @@ namespace XmlDAL
 		{
 			//创造XmlDocument对象
 			XmlDocument xmldoc = new XmlDocument();
-			XmlNode node = xmldoc.CreateXmlDeclaration("1.0", "utf-8", null);
-			xmldoc.AppendChild(node); //建立XML的声明段：<?xmlversion="1.0"  encoding="UTF-8"?>
+			XmlNode declaration = xmldoc.CreateXmlDeclaration("1.0", "utf-8", null);
+			xmldoc.AppendChild(declaration); //建立XML的声明段：<?xmlversion="1.0"  encoding="UTF-8"?>
 
 			//创建根节点
 			XmlNode rootnode = xmldoc.CreateElement("Users");
@@ -61,10 +61,8 @@ namespace XmlDAL
 				{
 					// Every call appends both built-in users again, so running it twice on one
 					// file duplicates them.
-					XmlElement userNode = GetAdminNode(xmldoc);
-					rootNode.AppendChild(userNode);
-					XmlElement statusNode = GetStatusNode(xmldoc);
-					rootNode.AppendChild(statusNode);
+					rootNode.AppendChild(GetAdminNode(xmldoc));
+					rootNode.AppendChild(GetStatusNode(xmldoc));
 				}
 				xmldoc.Save(fileName);
 
