@@ -94,15 +94,15 @@ namespace XmlDAL
 			// The admin entry stores type 0 and 2 for both rights. GetStatusNode writes 1 for all
 			// three.
 			XmlElement typeNode = xmldoc.CreateElement("type");
-			typeNode.InnerText = Convert.ToString(0);
+			typeNode.InnerText = Convert.ToString((int)Model.UserType.admin);
 			userNode.AppendChild(typeNode);
 
 			XmlElement adrightNode = xmldoc.CreateElement("ADRight");
-			adrightNode.InnerText = Convert.ToString(2);
+			adrightNode.InnerText = Convert.ToString((int)Model.Right.ReadWrite);
 			userNode.AppendChild(adrightNode); 
 
 			XmlElement userRightNode = xmldoc.CreateElement("UserRight");
-			userRightNode.InnerText = Convert.ToString(2);
+			userRightNode.InnerText = Convert.ToString((int)Model.Right.ReadWrite);
 			userNode.AppendChild(userRightNode);
 			return userNode;
 		}
@@ -127,15 +127,15 @@ namespace XmlDAL
 			userNode.AppendChild(pwdNode);
 
 			XmlElement typeNode = xmldoc.CreateElement("type");
-			typeNode.InnerText = Convert.ToString(1);
+			typeNode.InnerText = Convert.ToString((int)Model.UserType.user);
 			userNode.AppendChild(typeNode);
 
 			XmlElement adrightNode = xmldoc.CreateElement("ADRight");
-			adrightNode.InnerText = Convert.ToString(1);
+			adrightNode.InnerText = Convert.ToString((int)Model.Right.ReadOnly);
 			userNode.AppendChild(adrightNode);
 
 			XmlElement userRightNode = xmldoc.CreateElement("UserRight");
-			userRightNode.InnerText = Convert.ToString(1);
+			userRightNode.InnerText = Convert.ToString((int)Model.Right.ReadOnly);
 			userNode.AppendChild(userRightNode);
 
 			return userNode;
