@@ -4,7 +4,6 @@ using DAL;
 using Utils;
 using UI.Properties;
 using des_namespace;
-using SAGTUserDefineDLL;
 
 namespace DAL
 {

@@ -1,7 +1,6 @@
 using System;
 using System.Xml;
 using Utils;
-using DllSAGT = SAGTUserDefineDLL.UserDefine;
 using des_namespace;
 
 
