@@ -37,13 +37,13 @@ namespace priority_settings_namespace
 			
 			String[] sArray = priority.Split(new Char[]{'>'});
 			int index = 0;
-			foreach(String i in sArray)
+			foreach(String name in sArray)
 			{
 				// Empty segments from ">>" or a trailing '>' take no slot. More named segments
 				// than slots throws IndexOutOfRangeException.
-				if( i.Length != 0 )
+				if( name.Length != 0 )
 				{
-					priorityItemTag.parsePriorityString(i);
+					priorityItemTag.parsePriorityString(name);
 					priorityArray[index++] = priorityItemTag.priority;
 				}
 			}
@@ -68,11 +68,11 @@ namespace priority_settings_namespace
 			ListViewPriorityItemTag_namespace.ListViewPriorityItemTag priorityItemTag = new ListViewPriorityItemTag_namespace.ListViewPriorityItemTag();
 			
 			String[] sArray = priority.Split(new Char[]{'>'});
-			foreach(String i in sArray)
+			foreach(String name in sArray)
 			{
-				if( i.Length != 0 )
+				if( name.Length != 0 )
 				{
-					priorityItemTag.parsePriorityString(i);
+					priorityItemTag.parsePriorityString(name);
 					// Order is lost here, and a repeated contact sets the same flag once.
 					contacts |= priorityItemTag.priorityToContact();
 				}
