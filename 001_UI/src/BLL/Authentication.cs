@@ -30,8 +30,7 @@ namespace BLL
                 throw new Exception("The User is already logon!");
             }
 
-            Session oNewSession = new Session(oUser);
-            m_oSessions.Add(oNewSession);
+            m_oSessions.Add(new Session(oUser));
             m_iCurSession = m_oSessions.Count - 1;
         }
 

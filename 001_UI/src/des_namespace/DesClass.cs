@@ -12,11 +12,8 @@ namespace des_namespace
     {
         public static void initKeyInfo(string key, string iv)
         {
-            string strKey = key;
-            string strIV = iv;
-
-            bytekey = System.Text.Encoding.ASCII.GetBytes(strKey);
-            byteiv = System.Text.Encoding.ASCII.GetBytes(strIV);
+            bytekey = System.Text.Encoding.ASCII.GetBytes(key);
+            byteiv = System.Text.Encoding.ASCII.GetBytes(iv);
         }
 
         public static DesClass DesClassObj;
