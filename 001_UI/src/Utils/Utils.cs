@@ -81,7 +81,6 @@ namespace Utils
                 using(StreamWriter sw = new StreamWriter(probeFile, true))
                 {
                     sw.WriteLine("a");
-                    sw.Close();
                 }
 
                 if (File.Exists(probeFile))
