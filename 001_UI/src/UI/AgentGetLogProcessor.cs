@@ -58,18 +58,18 @@ namespace UI
 
                 //get sso agent log path from ipc
                 //if failed to get path from ipc, will copy log from default path(aka: rootPath)
-                string agetLogPath = getAgentLogPath();
+                string agentLogPath = getAgentLogPath();
                 // When the agent does not report a path, backups are read from the default
                 // root\agent_logs set in the constructor.
-                if (agetLogPath != null)
+                if (agentLogPath != null)
                 {
-                    m_agentBakLogpath = agetLogPath + @"\agent_logs";
+                    m_agentBakLogpath = agentLogPath + @"\agent_logs";
                 }
-                Utils.Log.log("agentLogPath is {0}, m_agentBakLogpath is {1}", agetLogPath, m_agentBakLogpath);
+                Utils.Log.log("agentLogPath is {0}, m_agentBakLogpath is {1}", agentLogPath, m_agentBakLogpath);
 
                 List<string> fileList = new List<string>();
                 //#1 sso agent backup log
-                Utils.Log.log("agentLogPath is {0}, m_agentBakLogpath is {1}", agetLogPath, m_agentBakLogpath);
+                Utils.Log.log("agentLogPath is {0}, m_agentBakLogpath is {1}", agentLogPath, m_agentBakLogpath);
                 if (Directory.Exists(m_agentBakLogpath))
                 {
                     string[] files = Directory.GetFiles(m_agentBakLogpath, "*.gz");
@@ -115,11 +115,11 @@ namespace UI
                 }
 
                 //#3 sso agent current log
-                if (agetLogPath != null)
+                if (agentLogPath != null)
                 {
-                    if (File.Exists(agetLogPath + "\\jalsavel.log"))
+                    if (File.Exists(agentLogPath + "\\jalsavel.log"))
                     {
-                        fileList.Add(agetLogPath + "\\jalsavel.log");
+                        fileList.Add(agentLogPath + "\\jalsavel.log");
                     }
                 }
                 else if (File.Exists(rootPath + "jalsavel.log"))
@@ -156,8 +156,8 @@ namespace UI
                 {
                     if (File.Exists(file))
                     {
-                        FileInfo _tempFile = new FileInfo(file);
-                        _tempFile.CopyTo(tempPath + _tempFile.Name, true);
+                        FileInfo sourceFile = new FileInfo(file);
+                        sourceFile.CopyTo(tempPath + sourceFile.Name, true);
                     }
                 }
                 string zipFileName = GetLogZipFileFullPath("localhost", DiagFileForm.ComponentName.SSOAgent.ToString());

@@ -113,26 +113,26 @@ namespace UI
             }
         }
 
-        public void TransferDone(string compnonentName, bool retVal)
+        public void TransferDone(string componentName, bool retVal)
         {
             // A processor reports from its own thread; the form's controls and message box are
             // used on the UI thread.
             if (InvokeRequired)
             {
-                BeginInvoke(new Action<string, bool>(TransferDone), compnonentName, retVal);
+                BeginInvoke(new Action<string, bool>(TransferDone), componentName, retVal);
                 return;
             }
             // Calls are serialised on the form, so the shared counters and m_erroroccur are
             // updated one call at a time.
             lock (this)
             {
-                Utils.Log.log("{0} Transfer complete. Result: {1}", compnonentName, retVal);
+                Utils.Log.log("{0} Transfer complete. Result: {1}", componentName, retVal);
                 if (!retVal)
                 {
                     m_erroroccur = true;
                 }
 
-                if (ComponentName.SSOAgent.ToString() == compnonentName)
+                if (ComponentName.SSOAgent.ToString() == componentName)
                 {
                     targetFinishCount++;
 
@@ -140,7 +140,7 @@ namespace UI
                     labelAgent.Text = text;
                 }
 
-                if (ComponentName.SSOClient.ToString() == compnonentName)
+                if (ComponentName.SSOClient.ToString() == componentName)
                 {
                     targetFinishCount++;
 
@@ -148,7 +148,7 @@ namespace UI
                     labelClient.Text = text;
                 }
 
-                if (ComponentName.SSOELM.ToString() == compnonentName)
+                if (ComponentName.SSOELM.ToString() == componentName)
                 {
                     targetFinishCount++;
                     elmFinishCount++;
@@ -162,7 +162,7 @@ namespace UI
                     }
                 }
 
-                if (ComponentName.SSOExMon.ToString() == compnonentName)
+                if (ComponentName.SSOExMon.ToString() == componentName)
                 {
                     targetFinishCount++;
                     ExMonFinishCount++;
@@ -401,11 +401,11 @@ namespace UI
             if (checkBoxEXMON.Checked)
             {
                 Dictionary<string, int> exmonAvailList = new Dictionary<string, int>();
-                foreach (KeyValuePair<string, int> exp in m_exmonList)
+                foreach (KeyValuePair<string, int> exmon in m_exmonList)
                 {
-                    if (Utils.Utils.testTCPPortWithTimeout(exp.Key, 4136, 1000, out lastError, out lastMessage))   // OK
+                    if (Utils.Utils.testTCPPortWithTimeout(exmon.Key, 4136, 1000, out lastError, out lastMessage))   // OK
                     {
-                        exmonAvailList.Add(exp.Key, exp.Value);
+                        exmonAvailList.Add(exmon.Key, exmon.Value);
                     }
                 }
                 // Reset element in current dictionary.
@@ -504,11 +504,11 @@ namespace UI
                 if (checkBoxEXMON.Checked && m_exmonList.Count > 0)
                 {
                     int lastHours = Convert.ToInt32(numUpDownExMon.Value);
-                    foreach (KeyValuePair<string, int> exp in m_exmonList)
+                    foreach (KeyValuePair<string, int> exmon in m_exmonList)
                     {
                         GetLogProcessor lp = new GetLogProcessor();
                         lp.Init(ComponentName.SSOExMon.ToString(), this);
-                        lp.GetLogFile(exp.Key, 4136, lastHours);
+                        lp.GetLogFile(exmon.Key, 4136, lastHours);
                         m_glpList.Add(lp);
                     }
                 }

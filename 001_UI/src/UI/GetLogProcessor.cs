@@ -66,7 +66,7 @@ namespace UI
         }
 
         //component name save to result file name.
-        public void Init(string componentname, DiagFileForm tdd)
+        public void Init(string componentname, DiagFileForm form)
         {
             // An earlier connection left open is closed before the instance is reused for another
             // component.
@@ -74,7 +74,7 @@ namespace UI
             {
                 ClearupSocket();
             }
-            m_dff = tdd;
+            m_dff = form;
             m_componentname = componentname;
         }
 
@@ -115,14 +115,14 @@ namespace UI
             return zipFileFullPath;
         }
 
-        private static byte[] EncryptBytesWithSHA1(byte[] toEncrypt, byte[] hashKey)
+        private static byte[] HashWithKeySHA1(byte[] data, byte[] hashKey)
         {
             SHA1 sha1 = SHA1.Create();
             // The expected response is SHA1(challenge followed by key), and both sides must use
             // this exact order.
-            byte[] temp = new byte[toEncrypt.Length + hashKey.Length];
-            toEncrypt.CopyTo(temp, 0);
-            hashKey.CopyTo(temp, toEncrypt.Length);
+            byte[] temp = new byte[data.Length + hashKey.Length];
+            data.CopyTo(temp, 0);
+            hashKey.CopyTo(temp, data.Length);
             byte[] toReturn = sha1.ComputeHash(temp);
 
             return toReturn;
@@ -159,7 +159,7 @@ namespace UI
         //Return the target's response hash, or null if it could not be received.
         private static byte[] GetEncryptResponse(NetworkStream netstream, byte[] challenge, string strTargetIP)
         {
-            byte[] bret = null;
+            byte[] response = null;
 
             //request command
             StringBuilder strCmd = new StringBuilder();
@@ -182,7 +182,7 @@ namespace UI
                 // The peer first echoes the command followed by "20 ", and this many bytes are
                 // read before the hash.
                 Int32 nTotalResponseBytes = strGetEncryptResponseCmd.Length + responseString.Length;
-                byte[] rhv = new byte[nTotalResponseBytes];
+                byte[] echoBuffer = new byte[nTotalResponseBytes];
                 int HASH_BYTES = Secret.SHA1_HASH_LEN;
                 byte[] hash = new byte[HASH_BYTES];
                 int nRecvSize = 0;
@@ -205,13 +205,13 @@ namespace UI
                         while (nRecvSize < nTotalResponseBytes)
                         {
                             // Read returns 0 when the peer closes the connection.
-                            int nRead = netstream.Read(rhv, nRecvSize, nTotalResponseBytes - nRecvSize);
+                            int nRead = netstream.Read(echoBuffer, nRecvSize, nTotalResponseBytes - nRecvSize);
                             if (0 == nRead)
                                 throw new Exception("Could not read from peer.");
                             nRecvSize += nRead;
                         }
 
-                        string strValidationMarkRecv = System.Text.Encoding.Default.GetString(rhv);
+                        string strValidationMarkRecv = System.Text.Encoding.Default.GetString(echoBuffer);
                         // The echo must begin with the exact command sent, or the reply is
                         // rejected before the hash is read.
                         if (strValidationMarkRecv.IndexOf(strGetEncryptResponseCmd) != 0)
@@ -227,7 +227,7 @@ namespace UI
                                 throw new Exception("Could not read from peer.");
                             nRecvSize += nRead;
                         }
-                        bret = hash;
+                        response = hash;
                         DateTime end = DateTime.Now;
                         TimeSpan elapsedspan = end.Subtract(start);
                         Log.log("{0} Got authentication from '{1}' at {2}, elapsed: {3:f3}s", "[Connection Process] ", strTargetIP, DateTime.Now.ToString(), elapsedspan.TotalMilliseconds * 1.0 / 1000.0);
@@ -249,7 +249,7 @@ namespace UI
             }
 
             // After an exception this still holds null unless the hash was already read.
-            return bret;
+            return response;
         }
 
         public virtual void ProcessIt() //get log form target.
@@ -286,7 +286,7 @@ namespace UI
                 else
                 {
                 
-                    byte[] calculatedLocalResponse = EncryptBytesWithSHA1(challenge, Secret.hashKey);
+                    byte[] calculatedLocalResponse = HashWithKeySHA1(challenge, Secret.hashKey);
                     if (isByteArrayEuqal(targetResponse, calculatedLocalResponse))
                     {
                         Log.log("The SSO Client {0} authentication is successful", m_targetIP);
