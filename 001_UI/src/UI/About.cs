@@ -13,14 +13,14 @@ namespace UI
 
         private void About_Load(object sender, EventArgs e)
         {
-            Assembly myAss = Assembly.GetEntryAssembly();
-            string strVersion = myAss.GetName().Version.ToString();
+            Assembly entryAssembly = Assembly.GetEntryAssembly();
+            string strVersion = entryAssembly.GetName().Version.ToString();
 
             string strDesc = "";
-            if (Attribute.IsDefined(myAss, typeof(AssemblyDescriptionAttribute)))
+            if (Attribute.IsDefined(entryAssembly, typeof(AssemblyDescriptionAttribute)))
             {
-                AssemblyDescriptionAttribute ad = (AssemblyDescriptionAttribute)Attribute.GetCustomAttribute(myAss, typeof(AssemblyDescriptionAttribute));
-                strDesc = ad.Description;
+                AssemblyDescriptionAttribute descriptionAttribute = (AssemblyDescriptionAttribute)Attribute.GetCustomAttribute(entryAssembly, typeof(AssemblyDescriptionAttribute));
+                strDesc = descriptionAttribute.Description;
             }
             if (strDesc != null && strDesc != "")
             {

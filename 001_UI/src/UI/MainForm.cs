@@ -90,7 +90,7 @@ namespace UI
 
             checkSSOConfig();
 
-            LoadDataFromDB();
+            LoadADInfos();
             Visible = true;
             Authentication auth = Authentication.getInstance();
 
@@ -446,7 +446,7 @@ namespace UI
         }
 
         //load from file to list
-        public void LoadDataFromDB()
+        public void LoadADInfos()
         {
             if (!File.Exists("AdInfos.xml"))
             {

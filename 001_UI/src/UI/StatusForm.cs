@@ -87,10 +87,10 @@ namespace UI
             // The poller is a background thread, so it does not keep the process alive once the
             // form and application close. running is set before Start so the loop runs its first
             // pass.
-            Thread instance = new Thread(new ThreadStart(DoWork));
-            instance.IsBackground = true;
+            Thread pollThread = new Thread(new ThreadStart(DoWork));
+            pollThread.IsBackground = true;
             running = true;
-            instance.Start();          
+            pollThread.Start();          
         }
         #endregion
         #region Private Methods
@@ -100,14 +100,14 @@ namespace UI
             version ="";            
             build = "";     
 
-            String[] tempString = input.Split(new string[] { " Version:" }, StringSplitOptions.RemoveEmptyEntries);            
-            if (tempString.Length > 1)
+            String[] ipAndVersion = input.Split(new string[] { " Version:" }, StringSplitOptions.RemoveEmptyEntries);            
+            if (ipAndVersion.Length > 1)
             {
-                ip = tempString[0];
-                String[] tempString1 = tempString[1].Split(new string[] { "(build" }, StringSplitOptions.RemoveEmptyEntries);
-                version = tempString1[0].Replace(',', '.');
+                ip = ipAndVersion[0];
+                String[] versionAndBuild = ipAndVersion[1].Split(new string[] { "(build" }, StringSplitOptions.RemoveEmptyEntries);
+                version = versionAndBuild[0].Replace(',', '.');
                 version = version.Replace(" ", "");
-                build = tempString1.Length > 1 ? tempString1[1].Split(new string[] { ")" }, StringSplitOptions.RemoveEmptyEntries)[0] : "";
+                build = versionAndBuild.Length > 1 ? versionAndBuild[1].Split(new string[] { ")" }, StringSplitOptions.RemoveEmptyEntries)[0] : "";
                 return 0;
             }
             return -1;
@@ -121,12 +121,12 @@ namespace UI
             // RemoveEmptyEntries drops an empty leading piece. A line that starts with "Version "
             // therefore gives one piece and returns -1, so some text has to come before the
             // marker.
-            String[] tempString = input.Split(new string[] { "Version " }, StringSplitOptions.RemoveEmptyEntries);
-            if (tempString.Length > 1)
+            String[] versionParts = input.Split(new string[] { "Version " }, StringSplitOptions.RemoveEmptyEntries);
+            if (versionParts.Length > 1)
             {                
-                String[] tempString1 = tempString[1].Split(new string[] { " Build " }, StringSplitOptions.RemoveEmptyEntries);
-                version = tempString1[0];
-                build = tempString1.Length > 1 ? tempString1[1].Split(new string[] { "." }, StringSplitOptions.RemoveEmptyEntries)[0] : "";
+                String[] versionAndBuild = versionParts[1].Split(new string[] { " Build " }, StringSplitOptions.RemoveEmptyEntries);
+                version = versionAndBuild[0];
+                build = versionAndBuild.Length > 1 ? versionAndBuild[1].Split(new string[] { "." }, StringSplitOptions.RemoveEmptyEntries)[0] : "";
                 return 0;
             }
             return -1;
@@ -140,37 +140,37 @@ namespace UI
             authTime = "";
             authType = AuthType.NONE;
 
-            String[] tempString = input.Split(new string[] { " - " }, StringSplitOptions.RemoveEmptyEntries);
-            if (tempString.Length > 1)
+            String[] ipAndDetails = input.Split(new string[] { " - " }, StringSplitOptions.RemoveEmptyEntries);
+            if (ipAndDetails.Length > 1)
             {
-                IP = tempString[0].Trim();
-                String[] tempString1 = tempString[1].Split(new string[] { "," }, StringSplitOptions.RemoveEmptyEntries);
+                IP = ipAndDetails[0].Trim();
+                String[] detailFields = ipAndDetails[1].Split(new string[] { "," }, StringSplitOptions.RemoveEmptyEntries);
                 // A line without three comma fields and a last-auth marker is not an auth line.
-                if (tempString1.Length < 3 || !tempString1[2].Contains("Last Auth:"))
+                if (detailFields.Length < 3 || !detailFields[2].Contains("Last Auth:"))
                 {
                     return -1;
                 }
-                username = tempString1[0].Trim();
-                domain = tempString1[1].Trim();
+                username = detailFields[0].Trim();
+                domain = detailFields[1].Trim();
                 // The first tag found wins, checked in this order. Contains is case-sensitive.
                 // With no tag, the type stays NONE.
-                if (tempString1[2].Contains("SSOClient"))
+                if (detailFields[2].Contains("SSOClient"))
                 {
                     authType = AuthType.SSOClientAuth;
                 }
-                else if (tempString1[2].Contains("ELM"))
+                else if (detailFields[2].Contains("ELM"))
                 {
                     authType = AuthType.ELMAuth;
                 }
-                else if (tempString1[2].Contains("EM"))
+                else if (detailFields[2].Contains("EM"))
                 {
                     authType = AuthType.EMAuth;
                 }
-                else if(tempString1[2].Contains("AD"))
+                else if(detailFields[2].Contains("AD"))
                 {
                     authType = AuthType.AdAuth;
                 }
-                authTime = tempString1[2].Split(new string[] { "Last Auth:" }, StringSplitOptions.RemoveEmptyEntries)[1].Trim();
+                authTime = detailFields[2].Split(new string[] { "Last Auth:" }, StringSplitOptions.RemoveEmptyEntries)[1].Trim();
                 return 0;
             }
             return -1;
@@ -198,13 +198,13 @@ namespace UI
                 }              
             }
         }
-        private int parseClientConnectionResult(String[] recvArray, String search1, String search2)
+        private int parseClientConnectionResult(String[] recvArray, String connectionsHeader, String authUsersHeader)
         {
             //first parse SSO client connection
-            int index = Utils.Utils.parseStrInArray(recvArray, search1);
+            int index = Utils.Utils.parseStrInArray(recvArray, connectionsHeader);
             if (index < 0)
             {
-                Log.log("Cannot find {0}.", search1);
+                Log.log("Cannot find {0}.", connectionsHeader);
                 return -1;
             }
             index = index + 1;
@@ -236,10 +236,10 @@ namespace UI
             }    
          
             // parse SSO client authentication item
-            index = Utils.Utils.parseStrInArray(recvArray, search2);
+            index = Utils.Utils.parseStrInArray(recvArray, authUsersHeader);
             if (index < 0)
             {
-                Log.log("Cannot find {0}.", search2);
+                Log.log("Cannot find {0}.", authUsersHeader);
                 return -1;
             }
             index = index + 1;
@@ -272,20 +272,20 @@ namespace UI
             }
             return 0;
         }
-        private int parseConnectionResult(String[] recvArray, ConnectionType connectionType, String search1, String search2)
+        private int parseConnectionResult(String[] recvArray, ConnectionType connectionType, String domainsHeader, String connectionsHeader)
         {
             //first find the domains
-            int index = Utils.Utils.parseStrInArray(recvArray, search1);
+            int index = Utils.Utils.parseStrInArray(recvArray, domainsHeader);
             if (index < 0)
             {
-                Log.log("Cannot find {0}.", search1);
+                Log.log("Cannot find {0}.", domainsHeader);
                 return -1;
             }
             index = index + 1;
             for (; index < recvArray.Length && recvArray[index].Length > 0; index++)
             {
-                String[] tempString = recvArray[index].Split(new string[] { ": IP=" }, StringSplitOptions.RemoveEmptyEntries);
-                if (tempString.Length == 2)
+                String[] domainAndIP = recvArray[index].Split(new string[] { ": IP=" }, StringSplitOptions.RemoveEmptyEntries);
+                if (domainAndIP.Length == 2)
                 {
 
                     Connection conn = new Connection();
@@ -293,16 +293,16 @@ namespace UI
                     // connections list below marks them connected and adds version and build.
                     conn.ConnectionStatus = false;
                     conn.ConnectionType = connectionType;
-                    conn.Domain = tempString[0];
-                    conn.IP = tempString[1].Split(new string[] { "(" }, StringSplitOptions.None)[0];
+                    conn.Domain = domainAndIP[0];
+                    conn.IP = domainAndIP[1].Split(new string[] { "(" }, StringSplitOptions.None)[0];
                     m_connectionList.Add(conn);
                 }
             }
             //second parameter
-            index = Utils.Utils.parseStrInArray(recvArray, search2);
+            index = Utils.Utils.parseStrInArray(recvArray, connectionsHeader);
             if (index < 0)
             {
-                Log.log("Cannot find {0}.", search2);
+                Log.log("Cannot find {0}.", connectionsHeader);
                 return -1;
             }
             index = index + 1;
@@ -329,14 +329,14 @@ namespace UI
             }
             return 0;
         }
-        private int parseAuthInfoResult(String[] recvArray, String search1, out String authInfo)
+        private int parseAuthInfoResult(String[] recvArray, String search, out String authInfo)
         {
             // The prefix is set before the lookup, so on failure the label shows just the prefix.
             authInfo = "Authentication Info: ";
-            int index = Utils.Utils.parseStrInArray(recvArray, search1);
+            int index = Utils.Utils.parseStrInArray(recvArray, search);
             if (index < 0)
             {
-                Log.log("Cannot find {0}.", search1);
+                Log.log("Cannot find {0}.", search);
                 return -1;
             }
             index = index + 1;
@@ -347,12 +347,12 @@ namespace UI
             }
             return 0;
         }
-        private int parseAuthUsersResult(String[] recvArray, String search1)
+        private int parseAuthUsersResult(String[] recvArray, String search)
         {
-            int index = Utils.Utils.parseStrInArray(recvArray, search1);
+            int index = Utils.Utils.parseStrInArray(recvArray, search);
             if (index < 0)
             {
-                Log.log("Cannot find {0}.", search1);
+                Log.log("Cannot find {0}.", search);
                 return -1;
             }
             index = index + 1;
@@ -409,12 +409,12 @@ namespace UI
             // For example, "Processing IP list: 3" sets the count to 3. A count that does not
             // parse is logged and the previous count is kept. The label shows this count, not the
             // number of rows listed.
-            String[] tempString = recvArray[index].Split(new string[] { ": " }, StringSplitOptions.RemoveEmptyEntries);
-            if (tempString.Length > 1)
+            String[] headerParts = recvArray[index].Split(new string[] { ": " }, StringSplitOptions.RemoveEmptyEntries);
+            if (headerParts.Length > 1)
             {
                 try
                 {
-                    m_processingUserCount = int.Parse(tempString[1]);
+                    m_processingUserCount = int.Parse(headerParts[1]);
                 }
                 catch (FormatException exp)
                 {
@@ -424,26 +424,26 @@ namespace UI
             index = index + 1;
             for (; index < recvArray.Length && recvArray[index].Length > 0; index++)
             {
-                String[] tempString1 = recvArray[index].Split(new string[] { " - " }, StringSplitOptions.RemoveEmptyEntries);
-                if (tempString1.Length > 1)
+                String[] ipAndType = recvArray[index].Split(new string[] { " - " }, StringSplitOptions.RemoveEmptyEntries);
+                if (ipAndType.Length > 1)
                 {                   
                     processingUser user = new processingUser();
-                    user.IP = tempString1[0];
+                    user.IP = ipAndType[0];
                     // A tag counts anywhere in the text following the dash. The check order here
                     // differs from parseDomain.
-                    if (tempString1[1].IndexOf("ELM") >= 0)
+                    if (ipAndType[1].IndexOf("ELM") >= 0)
                     {
                         user.AuthType = AuthType.ELMAuth;
                     }
-                    else if (tempString1[1].IndexOf("EM") >= 0)
+                    else if (ipAndType[1].IndexOf("EM") >= 0)
                     {
                         user.AuthType = AuthType.EMAuth;
                     }
-                    else if (tempString1[1].IndexOf("SSOClient") >= 0)
+                    else if (ipAndType[1].IndexOf("SSOClient") >= 0)
                     {
                         user.AuthType = AuthType.SSOClientAuth;
                     }
-                    else if(tempString1[1].IndexOf("AD") >= 0)
+                    else if(ipAndType[1].IndexOf("AD") >= 0)
                     {
                         user.AuthType = AuthType.AdAuth;
                     }
@@ -465,12 +465,12 @@ namespace UI
                 Log.log("Cannot find {0}.", search);
                 return -1;
             }
-            String[] tempString = recvArray[index].Split(new string[] { ": " }, StringSplitOptions.RemoveEmptyEntries);
-            if (tempString.Length > 1)
+            String[] headerParts = recvArray[index].Split(new string[] { ": " }, StringSplitOptions.RemoveEmptyEntries);
+            if (headerParts.Length > 1)
             {
                 try
                 {
-                    m_pendingUserCount = int.Parse(tempString[1]);
+                    m_pendingUserCount = int.Parse(headerParts[1]);
                 }
                 catch (FormatException exp)
                 {
@@ -811,32 +811,32 @@ namespace UI
 
         private void refreshRate_ComboBox_SelectedIndexChanged(object sender, EventArgs e)
         {
-            int numSecsMillisec = 1000;
+            int millisecondsPerSecond = 1000;
             // Indexes follow the order of the combo box items: 5 s, 10 s, 30 s, 60 s, 2 min, 5
             // min. For example, index 4 gives 120 × 1000 = 120000 ms. No selection (-1) falls back
             // to 5 s.
             switch (this.refreshRate_ComboBox.SelectedIndex)
             {
                 case (0):
-                    m_refreshTime = 5 * numSecsMillisec;
+                    m_refreshTime = 5 * millisecondsPerSecond;
                     break;
                 case (1):
-                    m_refreshTime = 10 * numSecsMillisec;
+                    m_refreshTime = 10 * millisecondsPerSecond;
                     break;
                 case (2):
-                    m_refreshTime = 30 * numSecsMillisec;
+                    m_refreshTime = 30 * millisecondsPerSecond;
                     break;
                 case (3):
-                    m_refreshTime = 60 * numSecsMillisec;
+                    m_refreshTime = 60 * millisecondsPerSecond;
                     break;
                 case (4):
-                    m_refreshTime = 120 * numSecsMillisec;
+                    m_refreshTime = 120 * millisecondsPerSecond;
                     break;
                 case (5):
-                    m_refreshTime = 300 * numSecsMillisec;
+                    m_refreshTime = 300 * millisecondsPerSecond;
                     break;
                 default:
-                    m_refreshTime = 5 * numSecsMillisec;
+                    m_refreshTime = 5 * millisecondsPerSecond;
                     break;
             }
         }
