@@ -136,16 +136,14 @@ namespace UI
                 {
                     targetFinishCount++;
 
-                    string text = (retVal ? RET_OK : RET_FAIL);
-                    labelAgent.Text = text;
+                    labelAgent.Text = retVal ? RET_OK : RET_FAIL;
                 }
 
                 if (ComponentName.SSOClient.ToString() == componentName)
                 {
                     targetFinishCount++;
 
-                    string text = (retVal ? RET_OK : RET_FAIL);
-                    labelClient.Text = text;
+                    labelClient.Text = retVal ? RET_OK : RET_FAIL;
                 }
 
                 if (ComponentName.SSOELM.ToString() == componentName)
@@ -157,8 +155,7 @@ namespace UI
                     // m_erroroccur.
                     if (elmFinishCount == m_elmList.Count)
                     {
-                        string text = (retVal ? RET_OK : RET_FAIL);
-                        labelELM.Text = text;
+                        labelELM.Text = retVal ? RET_OK : RET_FAIL;
                     }
                 }
 
@@ -170,8 +167,7 @@ namespace UI
                     // monitor that reports last.
                     if (ExMonFinishCount == m_exmonList.Count)
                     {
-                        string text = (retVal ? RET_OK : RET_FAIL);
-                        labelExMon.Text = text;
+                        labelExMon.Text = retVal ? RET_OK : RET_FAIL;
                     }
                 }
 

@@ -110,9 +110,7 @@ namespace UI
             // "::1", "SSOAgent" and 2024-01-02 03:04:05 give
             // "__1-SSOAgent.2024-01-02-03-04-05.zip". Two calls in the same second get the same
             // name.
-            string zipFileFullPath = string.Format("{0}\\{1}-{2}.{3}.zip", tempLogFilePath, ip.Replace(":", "_"), compName, DateTime.Now.ToString(timeFormat));
-
-            return zipFileFullPath;
+            return string.Format("{0}\\{1}-{2}.{3}.zip", tempLogFilePath, ip.Replace(":", "_"), compName, DateTime.Now.ToString(timeFormat));
         }
 
         private static byte[] HashWithKeySHA1(byte[] data, byte[] hashKey)
@@ -123,9 +121,7 @@ namespace UI
             byte[] temp = new byte[data.Length + hashKey.Length];
             data.CopyTo(temp, 0);
             hashKey.CopyTo(temp, data.Length);
-            byte[] toReturn = sha1.ComputeHash(temp);
-
-            return toReturn;
+            return sha1.ComputeHash(temp);
         }
 
         private static byte[] CryptGenRandom(int length)
@@ -162,9 +158,7 @@ namespace UI
             byte[] response = null;
 
             //request command
-            StringBuilder strCmd = new StringBuilder();
-            strCmd.AppendFormat("{0} {1} ", "get", "encrypt");
-            string strGetEncryptResponseCmd = strCmd.ToString();
+            string strGetEncryptResponseCmd = string.Format("{0} {1} ", "get", "encrypt");
 
             // The request buffer is fixed at 100 bytes, so the command plus the challenge must fit
             // into it.
@@ -228,8 +222,7 @@ namespace UI
                             nRecvSize += nRead;
                         }
                         response = hash;
-                        DateTime end = DateTime.Now;
-                        TimeSpan elapsedspan = end.Subtract(start);
+                        TimeSpan elapsedspan = DateTime.Now.Subtract(start);
                         Log.log("{0} Got authentication from '{1}' at {2}, elapsed: {3:f3}s", "[Connection Process] ", strTargetIP, DateTime.Now.ToString(), elapsedspan.TotalMilliseconds * 1.0 / 1000.0);
                         bRecved = true;
                         break;
@@ -244,8 +237,7 @@ namespace UI
             }
             catch (Exception e)
             {
-                string msg = e.Message;
-                Log.log("{0} GetEncryptResponse for '{1}': network stream exception occurred, detail is {2}", "[Connection Process] ", strTargetIP, msg);
+                Log.log("{0} GetEncryptResponse for '{1}': network stream exception occurred, detail is {2}", "[Connection Process] ", strTargetIP, e.Message);
             }
 
             // After an exception this still holds null unless the hash was already read.

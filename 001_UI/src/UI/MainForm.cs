@@ -46,8 +46,7 @@ namespace UI
 
         private MainForm()
         {
-            AppDomain currentDomain = AppDomain.CurrentDomain;
-            currentDomain.UnhandledException += new UnhandledExceptionEventHandler(GlobalUnhandledExceptionHandler);
+            AppDomain.CurrentDomain.UnhandledException += new UnhandledExceptionEventHandler(GlobalUnhandledExceptionHandler);
 
             InitializeComponent();
             des_namespace.DesClass.initKeyInfo("CHANGEME", "CHANGEIV");//initilize fixed key
@@ -389,13 +388,11 @@ namespace UI
             bool bResult = SendCmdToSSOAgent(strCommand, out strRecv, out strErr);
             if (bResult)
             {
-                string strMsg = Properties.Resources.MSG_NOTIFY_LOAD_ELMS_SUCCESS;
-                MessageBox.Show(this, strMsg, this.Text, MessageBoxButtons.OK, MessageBoxIcon.Asterisk);
+                MessageBox.Show(this, Properties.Resources.MSG_NOTIFY_LOAD_ELMS_SUCCESS, this.Text, MessageBoxButtons.OK, MessageBoxIcon.Asterisk);
             }
             else
             {
-                string strMsg = Properties.Resources.MSG_NOTIFY_LOAD_ELMS_FAILED;
-                MessageBox.Show(this, strMsg, this.Text, MessageBoxButtons.OK, MessageBoxIcon.Stop);
+                MessageBox.Show(this, Properties.Resources.MSG_NOTIFY_LOAD_ELMS_FAILED, this.Text, MessageBoxButtons.OK, MessageBoxIcon.Stop);
                 Log.log("Failed to Notify SSO Agent to load EventLogMonitor settings. Detail:{0}", strErr);
             }
 
@@ -467,8 +464,7 @@ namespace UI
             //save to internal reference
             for (int i = 0; i < mgr.ADInfosCount; i++)
             {
-                ADInfo ad = mgr[i];
-                m_listViewAdinfos.Add(ad);
+                m_listViewAdinfos.Add(mgr[i]);
             }
         }
 

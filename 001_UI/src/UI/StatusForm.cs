@@ -616,8 +616,7 @@ namespace UI
             {               
                 for (int i = 0; i < m_pendingIPList.Count; i++)
                 {
-                    ListViewItem item = new ListViewItem(m_pendingIPList[i]);
-                    this.m_pendinglistView.Items.Add(item);
+                    this.m_pendinglistView.Items.Add(new ListViewItem(m_pendingIPList[i]));
                 }
             }
         }
