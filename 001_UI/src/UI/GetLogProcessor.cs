@@ -5,6 +5,7 @@ using System.Net.Sockets;
 using System.Text;
 using System.Threading;
 using System.Collections.Generic;
+using System.Linq;
 using System.Security.Cryptography;
 
 using Utils;
@@ -135,23 +136,6 @@ namespace UI
             return toReturn;
         }
 
-        private static Boolean isByteArrayEuqal(byte[] src, byte[] dst)
-        {
-            if (src.Length != dst.Length)
-                return false;
-
-            if (src == null || dst == null)
-                return false;
-
-            for (int i = 0; i < src.Length; i++)
-            {
-                if (src[i] != dst[i])
-                    return false;
-            }
-          
-            return true;
-        }
-
         //Return the target's response hash, or null if it could not be received.
         private static byte[] GetEncryptResponse(NetworkStream netstream, byte[] challenge, string strTargetIP)
         {
@@ -279,7 +263,7 @@ namespace UI
                 {
                 
                     byte[] calculatedLocalResponse = HashWithKeySHA1(challenge, Secret.hashKey);
-                    if (isByteArrayEuqal(targetResponse, calculatedLocalResponse))
+                    if (targetResponse.SequenceEqual(calculatedLocalResponse))
                     {
                         Log.log("The SSO Client {0} authentication is successful", m_targetIP);
                         bAuthenticated = true;

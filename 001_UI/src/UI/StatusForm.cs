@@ -184,11 +184,10 @@ namespace UI
                 // no refresh is queued.
                 if (this.IsHandleCreated)
                 {
-                    MyInvoke method = new MyInvoke(this.refreshConnection);                    
                     // BeginInvoke queues the refresh on the UI thread without blocking this
                     // worker. m_refreshTime is read again on each pass, so a new interval takes
                     // effect after the current sleep ends.
-                    this.BeginInvoke(method);
+                    this.BeginInvoke(new MethodInvoker(this.refreshConnection));
                     Thread.Sleep(m_refreshTime);                   
                 }
                 else
@@ -797,8 +796,6 @@ namespace UI
             }
             base.Dispose(disposing);
         }
-
-        public delegate void MyInvoke();
 
 
         private void StatusForm_Load(object sender, EventArgs e)
