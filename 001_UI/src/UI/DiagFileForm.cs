@@ -383,7 +383,7 @@ namespace UI
                 // processor.
                 foreach (KeyValuePair<string, int> elm in m_elmList)
                 {
-                    if (Utils.Utils.testTCPPortWithTimeout(elm.Key, 4135, 1000, out lastError, out lastMessage))   // OK
+                    if (Utils.Utils.testTCPPortWithTimeout(elm.Key, Utils.Constants.SSO_ELM_PORT, 1000, out lastError, out lastMessage))   // OK
                     {
                         elmAvailList.Add(elm.Key, elm.Value);
                     }
@@ -399,7 +399,7 @@ namespace UI
                 Dictionary<string, int> exmonAvailList = new Dictionary<string, int>();
                 foreach (KeyValuePair<string, int> exmon in m_exmonList)
                 {
-                    if (Utils.Utils.testTCPPortWithTimeout(exmon.Key, 4136, 1000, out lastError, out lastMessage))   // OK
+                    if (Utils.Utils.testTCPPortWithTimeout(exmon.Key, Utils.Constants.SSO_EXMON_PORT, 1000, out lastError, out lastMessage))   // OK
                     {
                         exmonAvailList.Add(exmon.Key, exmon.Value);
                     }
@@ -413,7 +413,7 @@ namespace UI
             {
                 // The flag is set only when the box is checked. Otherwise it keeps its value from
                 // an earlier click, and that value still drives UpdateSSOClientControls.
-                m_ssoclientAvail = Utils.Utils.testTCPPortWithTimeout(textBoxClientIP.Text, 4116, 1000, out lastError, out lastMessage);
+                m_ssoclientAvail = Utils.Utils.testTCPPortWithTimeout(textBoxClientIP.Text, Utils.Constants.SSO_CLIENT_PORT, 1000, out lastError, out lastMessage);
             }
             // Agent
             if (checkBoxAgent.Checked)
@@ -480,7 +480,7 @@ namespace UI
                     GetLogProcessor lp = new GetLogProcessor();
                     lp.Init(ComponentName.SSOClient.ToString(), this);
                     // The client is always asked with 0 hours; its spinner is never read.
-                    lp.GetLogFile(textBoxClientIP.Text, 4116, 0);
+                    lp.GetLogFile(textBoxClientIP.Text, Utils.Constants.SSO_CLIENT_PORT, 0);
                     m_glpList.Add(lp);
                 }
 
@@ -492,7 +492,7 @@ namespace UI
                     {
                         GetLogProcessor lp = new GetLogProcessor();
                         lp.Init(ComponentName.SSOELM.ToString(), this);
-                        lp.GetLogFile(elm.Key, 4135, lastHours);
+                        lp.GetLogFile(elm.Key, Utils.Constants.SSO_ELM_PORT, lastHours);
                         m_glpList.Add(lp);
                     }
                 }
@@ -504,7 +504,7 @@ namespace UI
                     {
                         GetLogProcessor lp = new GetLogProcessor();
                         lp.Init(ComponentName.SSOExMon.ToString(), this);
-                        lp.GetLogFile(exmon.Key, 4136, lastHours);
+                        lp.GetLogFile(exmon.Key, Utils.Constants.SSO_EXMON_PORT, lastHours);
                         m_glpList.Add(lp);
                     }
                 }

@@ -170,7 +170,7 @@ namespace UI
                 // find PATIENCE_NUM reading attempts
                 int SLEEP_TIME = 500;//milliseconds to suspend the current thread between attempts.
                 // Thirty-five seconds at 500 ms per poll gives 70 checks for incoming data.
-                int PATIENCE_NUM = 35 * 1000 / SLEEP_TIME; //try nTimes for suspend 35s.
+                int PATIENCE_NUM = Secret.READ_TIME_OUT_MILLI_SECONDS / SLEEP_TIME; //try nTimes for suspend 35s.
                 int i = 0;
                 bool bRecved = false;
                 Log.log("{0} Start to get authentication from '{1}' at {2}", "[Connection Process] ", strTargetIP, DateTime.Now.ToString());
