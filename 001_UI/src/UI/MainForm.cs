@@ -177,7 +177,7 @@ namespace UI
             if (DialogResult.OK == add.ShowDialog())
             {
                 refreshList();
-                saveDomainConfiguration();//changed
+                saveDomainConfiguration();
             }
         }
 
@@ -200,7 +200,7 @@ namespace UI
             if (DialogResult.Cancel != edit.ShowDialog())
             {
                 refreshList();
-                saveDomainConfiguration();//changed
+                saveDomainConfiguration();
             }
         }
 
@@ -231,7 +231,7 @@ namespace UI
                 }
             }
             m_ADInfoslistView.Items.Remove(m_ADInfoslistView.SelectedItems[0]);
-            saveDomainConfiguration();//changed
+            saveDomainConfiguration();
         }
 
         //edit in DoubleClick
@@ -293,7 +293,7 @@ namespace UI
             about.ShowDialog();
         }
 
-        private void saveDomainConfiguration()//changed
+        private void saveDomainConfiguration()
         {
             if (!WriteXml()) // save to AdInfos.xml
             {
