@@ -22,7 +22,7 @@ namespace UI
                 AssemblyDescriptionAttribute descriptionAttribute = (AssemblyDescriptionAttribute)Attribute.GetCustomAttribute(entryAssembly, typeof(AssemblyDescriptionAttribute));
                 strDesc = descriptionAttribute.Description;
             }
-            if (strDesc != null && strDesc != "")
+            if (!string.IsNullOrEmpty(strDesc))
             {
                 this.lblVersionInfo.Text = "SSO Agent Configuration Tool\n\n" + strVersion + ", " + strDesc;
             }

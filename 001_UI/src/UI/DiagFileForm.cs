@@ -32,7 +32,7 @@ namespace UI
             SSOExMon,
             SSOClient,
             MAXValue
-        };
+        }
 
         private bool m_localElmCfged;
         private bool m_agentAvail;
@@ -383,7 +383,7 @@ namespace UI
                 // processor.
                 foreach (KeyValuePair<string, int> elm in m_elmList)
                 {
-                    if (Utils.Utils.testTCPPortWithTimeout(elm.Key, Utils.Constants.SSO_ELM_PORT, 1000, out lastError, out lastMessage))   // OK
+                    if (Utils.Utils.testTCPPortWithTimeout(elm.Key, Utils.Constants.SSO_ELM_PORT, 1000, out lastError, out lastMessage))
                     {
                         elmAvailList.Add(elm.Key, elm.Value);
                     }
@@ -399,7 +399,7 @@ namespace UI
                 Dictionary<string, int> exmonAvailList = new Dictionary<string, int>();
                 foreach (KeyValuePair<string, int> exmon in m_exmonList)
                 {
-                    if (Utils.Utils.testTCPPortWithTimeout(exmon.Key, Utils.Constants.SSO_EXMON_PORT, 1000, out lastError, out lastMessage))   // OK
+                    if (Utils.Utils.testTCPPortWithTimeout(exmon.Key, Utils.Constants.SSO_EXMON_PORT, 1000, out lastError, out lastMessage))
                     {
                         exmonAvailList.Add(exmon.Key, exmon.Value);
                     }

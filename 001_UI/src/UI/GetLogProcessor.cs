@@ -207,7 +207,7 @@ namespace UI
                         }
                         response = hash;
                         TimeSpan elapsedspan = DateTime.Now.Subtract(start);
-                        Log.log("{0} Got authentication from '{1}' at {2}, elapsed: {3:f3}s", "[Connection Process] ", strTargetIP, DateTime.Now.ToString(), elapsedspan.TotalMilliseconds * 1.0 / 1000.0);
+                        Log.log("{0} Got authentication from '{1}' at {2}, elapsed: {3:f3}s", "[Connection Process] ", strTargetIP, DateTime.Now.ToString(), elapsedspan.TotalMilliseconds / 1000.0);
                         bRecved = true;
                         break;
                     }
@@ -279,7 +279,7 @@ namespace UI
 
                 //command: get log filecount*
                 string requestString = string.Format("{0} filecount{1}\r\n", "get log", m_filecount);
-                byte[] sentBytes = System.Text.UTF8Encoding.UTF8.GetBytes(requestString);
+                byte[] sentBytes = Encoding.UTF8.GetBytes(requestString);
                 netstream.Write(sentBytes, 0, sentBytes.Length);
                 netstream.Flush();
 
@@ -336,8 +336,8 @@ namespace UI
 
             //Clear up
             ClearupSocket();
-                // The socket and file are closed before the form is told the result.
-                Log.log("{0}", bGetLog ? "Get log command success." : "Get log command failed, please check logs.");
+            // The socket and file are closed before the form is told the result.
+            Log.log("{0}", bGetLog ? "Get log command success." : "Get log command failed, please check logs.");
             Finish(bGetLog);
         }
 
@@ -353,12 +353,6 @@ namespace UI
             strRecv = "";
             errorstr = "";
             NotifySSOAgent nfa = new NotifySSOAgent();
-            // A constructor never returns null, so this branch never runs.
-            if (nfa == null)
-            {
-                errorstr = "Cannot generate NotifySSOAgent";
-                return false;
-            }
             bool bSended = false;
             try
             {

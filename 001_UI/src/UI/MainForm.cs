@@ -52,7 +52,7 @@ namespace UI
             des_namespace.DesClass.initKeyInfo("CHANGEME", "CHANGEIV");//initilize fixed key
 
             string cultureLang = ConfigurationManager.AppSettings["SSOToolCulture"];
-            if (cultureLang != null && cultureLang != "")
+            if (!string.IsNullOrEmpty(cultureLang))
             {
                 Properties.Resources.Culture = new System.Globalization.CultureInfo(cultureLang);
             }
@@ -80,8 +80,8 @@ namespace UI
 
             if (!File.Exists("AdInfos.xml"))
             {
-                string strmsg = String.Format("Failed to generate configuration files due to no I/O permission. File:AD\n" +
-                    ".Solution: Reinstall SSO Agent to a full access folder please.");
+                string strmsg = "Failed to generate configuration files due to no I/O permission. File:AD\n" +
+                    ".Solution: Reinstall SSO Agent to a full access folder please.";
                 MessageBox.Show(strmsg);
                 m_bNoIOPermission = true;
                 return;
@@ -224,7 +224,7 @@ namespace UI
             string strDomain = m_ADInfoslistView.SelectedItems[0].SubItems[0].Text.Trim();
             for (int j = 0; j < m_listViewAdinfos.Count; j++)
             {
-                if (strDomain.Trim() == m_listViewAdinfos[j].DomainName)
+                if (strDomain == m_listViewAdinfos[j].DomainName)
                 {
                     m_listViewAdinfos.Remove(m_listViewAdinfos[j]);
                     break;
@@ -337,11 +337,6 @@ namespace UI
             strRecv = "";
             errorstr = "";
             NotifySSOAgent notifyObj = new NotifySSOAgent();
-            if (notifyObj == null)
-            {
-                errorstr = "Cannot generate NotifySSOAgent";
-                return false;
-            }
             bool bResult = false;
             try
             {
@@ -434,11 +429,10 @@ namespace UI
 
             if (!File.Exists("SSOConfig.xml"))
             {
-                string strmsg = String.Format("Failed to generate configuration files due to no I/O permission. File:AD\n" +
-                    ".Solution: Reinstall SSO Agent to a full access folder please.");
+                string strmsg = "Failed to generate configuration files due to no I/O permission. File:AD\n" +
+                    ".Solution: Reinstall SSO Agent to a full access folder please.";
                 MessageBox.Show(strmsg);
                 m_bNoIOPermission = true;
-                return;
             }
         }
 
@@ -522,8 +516,6 @@ namespace UI
 
             editDomainToolStripMenuItem.Enabled = true;
             deleteDomainToolStripMenuItem.Enabled = true;
-
-            return;
         }
 
         //adPopupMenu_Opening
@@ -564,7 +556,7 @@ namespace UI
             frmDiagFile.ShowDialog();
         }
 
-        //kerberos cache information
+        //agent status
         private void statusToolStripMenuItem1_Click(object sender, EventArgs e)
         {
             StatusForm frmStatus = new StatusForm();

@@ -456,7 +456,7 @@ namespace UI
             }
             return 0;
         }
-       private int parsePendingUser(String[] recvArray, String search)
+        private int parsePendingUser(String[] recvArray, String search)
         {
             int index = Utils.Utils.parseStrInArray(recvArray, search);
             if (index < 0)
@@ -479,9 +479,8 @@ namespace UI
             index = index + 1;
             for (; index < recvArray.Length && recvArray[index].Length > 0; index++)
             {               
-                   // Every non-empty line after the header is taken as it is.
-                   m_pendingIPList.Add(recvArray[index]);
-                
+                // Every non-empty line after the header is taken as it is.
+                m_pendingIPList.Add(recvArray[index]);
             }
             return 0;
         }
@@ -523,7 +522,7 @@ namespace UI
                     {
                         item.SubItems.Add("SSOClient");
                     }
-                    if (m_connectionList[i].ConnectionStatus == true)
+                    if (m_connectionList[i].ConnectionStatus)
                     {                        
                         item.SubItems.Add("connected");
                     }
@@ -624,11 +623,6 @@ namespace UI
             strRecv = "";
             errorstr = "";
             NotifySSOAgent client = new NotifySSOAgent();
-            if (client == null)
-            {
-                errorstr = "Cannot generate NotifySSOAgent";
-                return false;
-            }
             bool bret = false;
             // Send failures come back as false with the exception message in errorstr, and they
             // are logged, so the poller keeps running.
@@ -813,22 +807,22 @@ namespace UI
             // to 5 s.
             switch (this.refreshRate_ComboBox.SelectedIndex)
             {
-                case (0):
+                case 0:
                     m_refreshTime = 5 * millisecondsPerSecond;
                     break;
-                case (1):
+                case 1:
                     m_refreshTime = 10 * millisecondsPerSecond;
                     break;
-                case (2):
+                case 2:
                     m_refreshTime = 30 * millisecondsPerSecond;
                     break;
-                case (3):
+                case 3:
                     m_refreshTime = 60 * millisecondsPerSecond;
                     break;
-                case (4):
+                case 4:
                     m_refreshTime = 120 * millisecondsPerSecond;
                     break;
-                case (5):
+                case 5:
                     m_refreshTime = 300 * millisecondsPerSecond;
                     break;
                 default:
