@@ -40,17 +40,17 @@ namespace UI
             }
 
             // The new ID is one above the highest ID in the list, as ADInfoManager allots it.
-            int iNextID = 0;
+            int iMaxID = 0;
             foreach (ADInfo adInfo in MainForm.getMainForm().m_listViewAdinfos)
             {
-                if (iNextID < adInfo.ID)
+                if (iMaxID < adInfo.ID)
                 {
-                    iNextID = adInfo.ID;
+                    iMaxID = adInfo.ID;
                 }
             }
 
             ADInfo oADInfo = new ADInfo();
-            oADInfo.ID = iNextID + 1;
+            oADInfo.ID = iMaxID + 1;
             oADInfo.DomainName = txtDomainName.Text.Trim();
             oADInfo.NetbiosDomain = txtNetbiosDomain.Text.Trim();
             oADInfo.IP = txtIP.Text.Trim();

@@ -210,8 +210,8 @@ namespace UI
             // The first comma splits the user's RDN from the search base. For example,
             // "cn=ssouser,cn=users,dc=domain,dc=com" gives the RDN "cn=ssouser" and the search
             // base "cn=users,dc=domain,dc=com".
-            int indexDot = strSchDN.IndexOf(",");
-            if (-1 == indexDot)
+            int indexComma = strSchDN.IndexOf(",");
+            if (-1 == indexComma)
             {
                 MessageBox.Show(this, Properties.Resources.MSG_INVALID_SEARCHDN, Text, MessageBoxButtons.OK,
                                MessageBoxIcon.Error);
@@ -226,13 +226,13 @@ namespace UI
                 return false;
             }
 
-            string strDn = strSchDN.Substring(0, indexDot);
-            string[] arrUserName = strDn.Split('=');
-            string[] arrUser = strDn.Split(new char[] { '=' }, StringSplitOptions.RemoveEmptyEntries);
+            string strRdn = strSchDN.Substring(0, indexComma);
+            string[] arrRdnParts = strRdn.Split('=');
+            string[] arrRdnNonEmptyParts = strRdn.Split(new char[] { '=' }, StringSplitOptions.RemoveEmptyEntries);
             // This rejects "cn=a=b" (more than one '='), "cn=" or "=x" (one non-empty side), and
             // any first attribute other than CN, compared case-insensitively. The attribute is not
             // trimmed, so "cn =x" is rejected.
-            if (arrUserName.Length>2 || arrUser.Length !=2 || arrUser[0].ToUpper() !="CN")
+            if (arrRdnParts.Length>2 || arrRdnNonEmptyParts.Length !=2 || arrRdnNonEmptyParts[0].ToUpper() !="CN")
             {
                 MessageBox.Show(this, Properties.Resources.MSG_INVALID_SEARCHDN, Text, MessageBoxButtons.OK,
                                MessageBoxIcon.Error);
@@ -248,17 +248,17 @@ namespace UI
             // This cannot throw on format here: IsValidFields has already passed IsValidPort
             // before ValidateDnUpn runs.
             int port = Convert.ToInt32(txtPort.Text.Trim());
-            string userName = arrUser[1].Trim();
-            string searchBase = strSchDN.Substring(indexDot+1).Trim();
+            string userName = arrRdnNonEmptyParts[1].Trim();
+            string searchBase = strSchDN.Substring(indexComma+1).Trim();
             string searchPwd = txtSearchingPwd.Text.Trim();
 
             // This finds the first "DC" anywhere in the upper-cased DN, and the substring is taken
             // from the original text at that point. For example,
             // "cn=ssouser,cn=users,dc=domain,dc=com" gives "dc=domain,dc=com", which becomes the
             // part after '@' in fullUser.
-            int index = strSchDN.ToUpper().IndexOf("DC");
+            int indexDc = strSchDN.ToUpper().IndexOf("DC");
 
-            if (-1 == index)
+            if (-1 == indexDc)
             {
                 MessageBox.Show(this, Properties.Resources.MSG_INVALID_SEARCHDN, Text, MessageBoxButtons.OK,
                                MessageBoxIcon.Error);
@@ -273,17 +273,17 @@ namespace UI
                 return false;
             }
 
-            string fullUser = userName + "@" + Utils.Utils.convertDomainFormatFromDCToAD(strSchDN.Substring(index));
+            string fullUser = userName + "@" + Utils.Utils.convertDomainFormatFromDCToAD(strSchDN.Substring(indexDc));
             string userUPN = "";
             try
             {
                 // Every controller address must accept the bind and find the user. The first one
                 // that fails stops the loop, and an exception from any address is reported by the
                 // catch below.
-                string[] iAddrs = txtIP.Text.Trim().Split(';');
-                foreach (string iAddr in iAddrs)
+                string[] ipAddrs = txtIP.Text.Trim().Split(';');
+                foreach (string ipAddr in ipAddrs)
                 {
-                    if (false == Utils.Utils.getUserUPNWithLdapCredentials(iAddr, port, fullUser, searchPwd, searchBase,
+                    if (false == Utils.Utils.getUserUPNWithLdapCredentials(ipAddr, port, fullUser, searchPwd, searchBase,
                         userName, out userUPN))
                     {
                         MessageBox.Show(this, Properties.Resources.MSG_INVALID_USER_DN, Text, MessageBoxButtons.OK,
@@ -612,18 +612,15 @@ namespace UI
             }
 
 
-            // This holds the port number parsed from txtPort, not a time. It goes to
-            // testTCPPortWithTimeout alongside each address, and the inline note gives 500 as the
-            // TCP timeout.
-            int timeOut = Convert.ToInt32(this.txtPort.Text.Trim());
+            int port = Convert.ToInt32(this.txtPort.Text.Trim());
             foreach (string ipAddr in ipAddrs)
             {
-                int iSubCode = 0;
-                string subCodeDescription = "";
+                int elapsedMs = 0;
+                string errorMsg = "";
                 // All controllers must be reachable on the port before any credential check, so an
                 // unreachable server fails here instead of inside the LDAP bind.
-                bool bRet = Utils.Utils.testTCPPortWithTimeout(ipAddr, timeOut, 500, //TCP timeout = 500
-                                                              out iSubCode, out subCodeDescription);
+                bool bRet = Utils.Utils.testTCPPortWithTimeout(ipAddr, port, 500, //TCP timeout = 500
+                                                              out elapsedMs, out errorMsg);
                 if (!bRet)
                 {
                     MessageBox.Show(this, Properties.Resources.MSG_INVALID_SERVER_PORT, Text, MessageBoxButtons.OK,
