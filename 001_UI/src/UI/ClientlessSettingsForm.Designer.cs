@@ -66,7 +66,7 @@ namespace UI
             this.listViewELM.TabIndex = 0;
             this.listViewELM.UseCompatibleStateImageBehavior = false;
             this.listViewELM.View = System.Windows.Forms.View.Details;
-            this.listViewELM.DoubleClick += new System.EventHandler(this.OnDbcClick);
+            this.listViewELM.DoubleClick += new System.EventHandler(this.OnELMDoubleClick);
             this.listViewELM.ItemSelectionChanged += new System.Windows.Forms.ListViewItemSelectionChangedEventHandler(this.OnItemSelectChanged);
             // 
             // columnHeaderDomainName

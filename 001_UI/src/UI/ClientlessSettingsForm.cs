@@ -61,16 +61,16 @@ namespace UI
             chkbxEnableAD.Checked = adModeValue;
 
             //Add the contacts at the beginning
-            ListViewPriorityItemTag tag = new ListViewPriorityItemTag();
-            tag.contact = types_namespace.SSOAgentContacts.SSOCLIENT;
-            tag.priority = types_namespace.SSOAgentContactsPriority.SSOCLIENT;
+            ListViewPriorityItemTag clientTag = new ListViewPriorityItemTag();
+            clientTag.contact = types_namespace.SSOAgentContacts.SSOCLIENT;
+            clientTag.priority = types_namespace.SSOAgentContactsPriority.SSOCLIENT;
             ListViewItem client = new ListViewItem();
 
             // Each row's own text is empty, so the check box column shows no label. SubItems[1]
             // holds the priority number and SubItems[2] holds the name.
             client.SubItems.Add("");
             client.SubItems.Add("SSO Client");
-            client.Tag = tag;
+            client.Tag = clientTag;
 
             //We want to display the checkbox for the SSOCLIENT contact
             if ((contactsValue & (int)types_namespace.SSOAgentContacts.SSOCLIENT) == (int)types_namespace.SSOAgentContacts.SSOCLIENT)
@@ -143,7 +143,7 @@ namespace UI
 
 
 
-            ReArrangeItmePriority();
+            ReArrangeItemPriority();
 
             // With read-only rights, OK and Add are disabled, so the dialog can only be closed
             // through Cancel and nothing is saved.
@@ -159,7 +159,7 @@ namespace UI
         /// Handles the 'double-click' on item in the ELM list.
         /// It opens an "edit window".
         /// </summary>
-        private void OnDbcClick(object sender, EventArgs e)
+        private void OnELMDoubleClick(object sender, EventArgs e)
         {
             // The edit handler reads SelectedIndices[0] and edits one item, so double-click acts
             // only on a single selection.
@@ -701,7 +701,7 @@ namespace UI
         /// </summary>
         private void OnPriorityItemChecked(object sender, ItemCheckedEventArgs e)
         {
-            ReArrangeItmePriority();
+            ReArrangeItemPriority();
         }
 
 
@@ -736,7 +736,7 @@ namespace UI
         /// Checked rows are numbered from 1 in list order, and unchecked rows get a blank priority.
         /// Example: checked, unchecked, checked gives "1", "", "2".
         /// </summary>
-        private void ReArrangeItmePriority()
+        private void ReArrangeItemPriority()
         {
             int priority = 1;
             int listViewItemNb = listViewPriority.Items.Count;
@@ -773,7 +773,7 @@ namespace UI
             // 1 is never negative.
             listViewPriority.Items.RemoveAt(index);
             listViewPriority.Items.Insert(index - 1, item);
-            ReArrangeItmePriority();
+            ReArrangeItemPriority();
         }
 
         private void buttonDown_Click(object sender, EventArgs e)
@@ -789,7 +789,7 @@ namespace UI
             // This relies on Down being disabled for the last two rows, so the item never moves
             // past Exchange Monitor.
             listViewPriority.Items.Insert(index + 1, item);
-            ReArrangeItmePriority();
+            ReArrangeItemPriority();
         }
 
         private void buttonPort_Click(object sender, EventArgs e)

@@ -252,11 +252,11 @@ namespace UI
         bool IsValidCacheTime(string szCacheTime)
         {
             bool fResult = true;
-            int tempValue = -1;
+            int cacheTime = -1;
             try
             {
-                tempValue = System.Convert.ToInt32(szCacheTime);
-                if (tempValue < 60 || tempValue > int.MaxValue)
+                cacheTime = System.Convert.ToInt32(szCacheTime);
+                if (cacheTime < 60 || cacheTime > int.MaxValue)
                 {
                     fResult = false;
                 }
@@ -324,7 +324,7 @@ namespace UI
             //notify SSOAgent to load the cache information.
             if (saveAgentConfiguration())
             {
-                SendLoadAgentInfoCmdToSSOConfig();
+                SendLoadAgentInfoCmdToSSOAgent();
             }
             else
             {
@@ -337,7 +337,7 @@ namespace UI
         }
 
 
-        private bool SendLoadAgentInfoCmdToSSOConfig()
+        private bool SendLoadAgentInfoCmdToSSOAgent()
         {
             bool fResult = false;
             MainForm mainForm = MainForm.getMainForm();
