@@ -180,8 +180,7 @@ namespace UI
                 // Only UserNotFound gets a localized message. Every other BllException type shows
                 // generic text. In every failure path the dialog stays open and DialogResult is
                 // left unchanged.
-                BLL.ExceptionType extype = bllException.exceptionType;
-                switch (extype)
+                switch (bllException.exceptionType)
                 {
                     case BLL.ExceptionType.UserNotFound:
                         {

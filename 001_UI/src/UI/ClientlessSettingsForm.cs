@@ -163,8 +163,7 @@ namespace UI
         {
             // The edit handler reads SelectedIndices[0] and edits one item, so double-click acts
             // only on a single selection.
-            int nbSelected = listViewELM.SelectedIndices.Count;
-            if (nbSelected == 1)
+            if (listViewELM.SelectedIndices.Count == 1)
             {
                 buttonEdit_Click(sender, e);
             }
@@ -178,11 +177,9 @@ namespace UI
         private void OnItemSelectChanged(object sender, ListViewItemSelectionChangedEventArgs e)
         {
             int nbSelected = listViewELM.SelectedItems.Count;
-            bool selectedOne = (nbSelected == 1);
             // Delete handles any number of selected rows, while Edit needs exactly one.
-            bool selectedMore = (nbSelected > 0);
-            buttonEdit.Enabled = selectedOne;
-            buttonDelete.Enabled = selectedMore;
+            buttonEdit.Enabled = (nbSelected == 1);
+            buttonDelete.Enabled = (nbSelected > 0);
         }
 
 
@@ -403,7 +400,6 @@ namespace UI
                     // monitors in the v2 layout.
                     if (versionNb >= 2)
                     {
-                        ListViewPriorityItemTag tag = new ListViewPriorityItemTag();
                         XmlNode priorityNode = root.SelectSingleNode("Priority");
                         string priorityString = priorityNode.InnerText;
                         PrioritySettings prioritySettings = new PrioritySettings();
@@ -688,8 +684,7 @@ namespace UI
         {
             if (e.NewValue == CheckState.Unchecked)
             {
-                int checkedItemNumber = this.listViewPriority.CheckedIndices.Count;
-                if (checkedItemNumber==1)
+                if (this.listViewPriority.CheckedIndices.Count == 1)
                 {
                     e.NewValue = e.CurrentValue;
 

@@ -58,8 +58,7 @@ namespace UI
             // Exception from BLL
             catch (BLL.BllException ex)
             {
-                BLL.ExceptionType eType = ex.exceptionType;
-                if (eType == BLL.ExceptionType.UserNotFound)
+                if (ex.exceptionType == BLL.ExceptionType.UserNotFound)
                 {
                     MessageBox.Show(this, Properties.Resources.MSG_USER_NOT_FOUND, Text, MessageBoxButtons.OK, MessageBoxIcon.Error);
                     Utils.Log.log("UI Exception: Delete User Failed. Reason: The specified user can not found in DB.");

@@ -104,8 +104,7 @@ namespace UI
                 m_oUser.ADRight = oldRight;
                 // BllException is caught ahead of the general catch so its type can choose the
                 // message.
-                BLL.ExceptionType eType = bllError.exceptionType;
-                if (BLL.ExceptionType.UserNotFound == eType)
+                if (BLL.ExceptionType.UserNotFound == bllError.exceptionType)
                 {
                     MessageBox.Show(this, Properties.Resources.MSG_USER_NOT_FOUND, this.Text,
                         MessageBoxButtons.OK, MessageBoxIcon.Error);

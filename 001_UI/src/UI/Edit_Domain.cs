@@ -440,8 +440,7 @@ namespace UI
             }
 
             //valid the user ssouser is exist
-            string searchBase = string.Empty;
-            searchBase = Utils.Utils.convertDomainFormatFromADToDC(this.txtDomainName.Text.Trim());
+            string searchBase = Utils.Utils.convertDomainFormatFromADToDC(this.txtDomainName.Text.Trim());
             string userName = upn.Substring(indexBack + 1);
             if (!ValidUserUPN(userName, upn, searchBase))
             {
