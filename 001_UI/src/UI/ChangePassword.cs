@@ -16,7 +16,7 @@ namespace UI
             InitializeComponent();
             // -1 means no user was chosen. SetSelectUserId must be called before the form is
             // shown, because ChangePassword_Load reads this value.
-            m_iSelectID = -1;
+            m_iSelectID = Utils.Constants.INVALID_SELECTED_ID;
 
             // A missing or empty setting keeps the current UI culture. Resources.Culture is
             // static, so setting it changes lookups for every form that uses these resources.
@@ -113,7 +113,7 @@ namespace UI
         private void ChangePassword_Load(object sender, EventArgs e)
         {
 
-            if (-1 == m_iSelectID)
+            if (Utils.Constants.INVALID_SELECTED_ID == m_iSelectID)
             {
                 MessageBox.Show(this,
                                 UI.Properties.Resources.MSG_INVALID_SEL_ID,
@@ -149,10 +149,10 @@ namespace UI
             // characters, so a short password shows 10 asterisks, not one per character. For
             // example, "abc" is shown as "abc" plus 7 spaces. The Trim calls in IsValidFields and
             // btnOK_Click strip this padding again.
-            if (m_oUser.Password.Length < 10)
+            if (m_oUser.Password.Length < Utils.Constants.DISPLAY_PASSWORD_COUNT)
             {
-                txtPwd.Text = m_oUser.Password.PadRight(10, ' ');
-                txtCfmPwd.Text = m_oUser.Password.PadRight(10, ' ');
+                txtPwd.Text = m_oUser.Password.PadRight(Utils.Constants.DISPLAY_PASSWORD_COUNT, ' ');
+                txtCfmPwd.Text = m_oUser.Password.PadRight(Utils.Constants.DISPLAY_PASSWORD_COUNT, ' ');
             }
             else
             {

@@ -193,10 +193,10 @@ namespace UI
 
             form.formParam = new EventLogMonitorForm.FormParam();
             form.formParam.formMode = EventLogMonitorForm.FormMode.ADD_MODE;
-            form.formParam.selectedItemIndex = -1; //no item to edit
+            form.formParam.selectedItemIndex = Utils.Constants.INVALID_SELECTED_ID; //no item to edit
             form.formParam.parentListView = listViewELM;
             // New entries start with a check interval of 40.
-            form.formParam.updatingIntervals = 40;
+            form.formParam.updatingIntervals = Utils.Constants.DEFAULT_UPDATING_INTERVALS;
 
             if (form.ShowDialog() == DialogResult.OK)
             {
@@ -398,7 +398,7 @@ namespace UI
                     int versionNb = Convert.ToInt32(version.InnerText);
                     // A Version below 2 keeps the default priority order but still reads the
                     // monitors in the v2 layout.
-                    if (versionNb >= 2)
+                    if (versionNb >= Utils.Constants.ELM_SETTINGS_VERSION_NUM)
                     {
                         XmlNode priorityNode = root.SelectSingleNode("Priority");
                         string priorityString = priorityNode.InnerText;
@@ -555,7 +555,7 @@ namespace UI
                 XmlNode version = xmlDoc.CreateElement("Version");
                 // Writing version 2 makes the next load take the v2 branch and read Priority as a
                 // '>' string.
-                version.InnerText = 2.ToString();
+                version.InnerText = Utils.Constants.ELM_SETTINGS_VERSION_NUM.ToString();
                 root.AppendChild(version);
 
                 //Set Priority string in configuration

@@ -11,7 +11,7 @@ namespace UI
         public DeleteUser()
         {
             InitializeComponent();
-            m_iSelectID = -1;
+            m_iSelectID = Utils.Constants.INVALID_SELECTED_ID;
             string szCulture = ConfigurationManager.AppSettings["SSOToolCulture"];
             if (szCulture != null && szCulture != "")
             {
@@ -26,7 +26,7 @@ namespace UI
 
         private void DeleteUser_Load(object sender, EventArgs e)
         {
-            if (-1 == m_iSelectID)
+            if (Utils.Constants.INVALID_SELECTED_ID == m_iSelectID)
             {
                 MessageBox.Show(this, Properties.Resources.MSG_INVALID_SEL_ID, Text, MessageBoxButtons.OK, MessageBoxIcon.Error);
                 Utils.Log.log("UI Error: Load delete user dialog failed. Reason: The selected id is invalid.");

@@ -14,7 +14,7 @@ namespace UI
         public EditUser()
         {
             InitializeComponent();
-            m_iSelectID = -1;
+            m_iSelectID = Utils.Constants.INVALID_SELECTED_ID;
             // A missing or empty SSOToolCulture keeps the default culture for resource messages.
             String szCulture = System.Configuration.ConfigurationManager.AppSettings["SSOToolCulture"];
             if (null != szCulture && "" != szCulture)
@@ -29,7 +29,7 @@ namespace UI
 
         private void EditUser_Load(object sender, EventArgs e)
         {
-            if (-1 == m_iSelectID)
+            if (Utils.Constants.INVALID_SELECTED_ID == m_iSelectID)
             {
                 MessageBox.Show(this, Properties.Resources.MSG_INVALID_SEL_ID, this.Text,
                         MessageBoxButtons.OK, MessageBoxIcon.Error);

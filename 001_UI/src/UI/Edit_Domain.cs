@@ -15,7 +15,7 @@ namespace UI
         public Edit_Domain()
         {
             InitializeComponent();
-            m_iSelectID = -1;
+            m_iSelectID = Constants.INVALID_SELECTED_ID;
 
             //initialize the resource language
             string strCulture = ConfigurationManager.AppSettings["SSOToolCulture"];
@@ -70,7 +70,7 @@ namespace UI
         {
             // -1 is the constructor's "no selection" value. SetSelectAdInfoId must be called
             // before the dialog is shown.
-            if (-1 == m_iSelectID)
+            if (Constants.INVALID_SELECTED_ID == m_iSelectID)
             {
                 MessageBox.Show(this, Properties.Resources.MSG_INVALID_SEL_ID, Text, MessageBoxButtons.OK,
                                 MessageBoxIcon.Error);
@@ -123,10 +123,10 @@ namespace UI
             // text, so the match check passes, and the Trim on save and in the no-change
             // comparison gives back the stored value. For example, "abc" shows as "abc" plus seven
             // spaces and is saved as "abc".
-            if (m_oADInfo.SearchingPwd.Length < 10)
+            if (m_oADInfo.SearchingPwd.Length < Constants.DISPLAY_PASSWORD_COUNT)
             {
-                this.txtSearchingPwd.Text = m_oADInfo.SearchingPwd.PadRight(10, ' ');
-                this.txtCfmPwd.Text = m_oADInfo.SearchingPwd.PadRight(10, ' ');
+                this.txtSearchingPwd.Text = m_oADInfo.SearchingPwd.PadRight(Constants.DISPLAY_PASSWORD_COUNT, ' ');
+                this.txtCfmPwd.Text = m_oADInfo.SearchingPwd.PadRight(Constants.DISPLAY_PASSWORD_COUNT, ' ');
             }
             else
             {

@@ -22,7 +22,7 @@ namespace UI
             /// <summary>
             /// The row being edited, -1 when adding.
             /// </summary>
-            public int selectedItemIndex = -1;
+            public int selectedItemIndex = Utils.Constants.INVALID_SELECTED_ID;
             public ListView parentListView;
             public int updatingIntervals = Utils.Constants.DEFAULT_UPDATING_INTERVALS;
             public string domainName = "";
