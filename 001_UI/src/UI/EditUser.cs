@@ -68,7 +68,7 @@ namespace UI
             // as unchanged only when neither button is checked.
             if ((Model.Right.ReadWrite == m_oUser.ADRight && this.rBtnRW.Checked)
                 || (Model.Right.ReadOnly == m_oUser.ADRight && this.rBtnROnly.Checked)
-                || (Model.Right.None == m_oUser.ADRight && false == this.rBtnRW.Checked && false == this.rBtnROnly.Checked))
+                || (Model.Right.None == m_oUser.ADRight && !this.rBtnRW.Checked && !this.rBtnROnly.Checked))
             {
                 MessageBox.Show(this, Properties.Resources.MSG_NO_MODIFICATION, "Notice", MessageBoxButtons.OK,
                                         MessageBoxIcon.Information);

@@ -283,7 +283,7 @@ namespace UI
                 string[] ipAddrs = txtIP.Text.Trim().Split(';');
                 foreach (string ipAddr in ipAddrs)
                 {
-                    if (false == Utils.Utils.getUserUPNWithLdapCredentials(ipAddr, port, fullUser, searchPwd, searchBase,
+                    if (!Utils.Utils.getUserUPNWithLdapCredentials(ipAddr, port, fullUser, searchPwd, searchBase,
                         userName, out userUPN))
                     {
                         MessageBox.Show(this, Properties.Resources.MSG_INVALID_USER_DN, Text, MessageBoxButtons.OK,

@@ -256,7 +256,7 @@ namespace UI
             try
             {
                 cacheTime = System.Convert.ToInt32(szCacheTime);
-                if (cacheTime < 60 || cacheTime > int.MaxValue)
+                if (cacheTime < 60)
                 {
                     fResult = false;
                 }
