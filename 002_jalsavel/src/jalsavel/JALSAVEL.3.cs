@@ -111,26 +111,26 @@ namespace jalsavel
                 {
                     UserCredsList.Clear();
 
-                    XmlNode childNodes = oDoc.SelectSingleNode("Users");
-                    if (childNodes == null)
+                    XmlNode usersNode = oDoc.SelectSingleNode("Users");
+                    if (usersNode == null)
                     {
                         log("{0}No {1} node in configuration file", "[SSOAgent Initialize Or Uninitialize] ", "Users");
                         return false;
                     }
 
-                    foreach (XmlNode childNode in childNodes.ChildNodes)
+                    foreach (XmlNode userNode in usersNode.ChildNodes)
                     {
                         UserCredsInfo uci = new UserCredsInfo();
-                        foreach (XmlNode grandChildNode in childNode.ChildNodes)
+                        foreach (XmlNode fieldNode in userNode.ChildNodes)
                         {
-                            switch (grandChildNode.Name)
+                            switch (fieldNode.Name)
                             {
-                                case "uid": uci.uid = Int32.Parse(grandChildNode.InnerText); break;
-                                case "name": uci.username = grandChildNode.InnerText; break;
-                                case "password": uci.password = grandChildNode.InnerText; break;
-                                case "type": uci.type = Int32.Parse(grandChildNode.InnerText); break;
-                                case "ADRight": uci.ad_right = Int32.Parse(grandChildNode.InnerText); break;
-                                case "UserRight": uci.user_right = Int32.Parse(grandChildNode.InnerText); break;
+                                case "uid": uci.uid = Int32.Parse(fieldNode.InnerText); break;
+                                case "name": uci.username = fieldNode.InnerText; break;
+                                case "password": uci.password = fieldNode.InnerText; break;
+                                case "type": uci.type = Int32.Parse(fieldNode.InnerText); break;
+                                case "ADRight": uci.ad_right = Int32.Parse(fieldNode.InnerText); break;
+                                case "UserRight": uci.user_right = Int32.Parse(fieldNode.InnerText); break;
                             }
                         }
 
@@ -290,8 +290,8 @@ namespace jalsavel
                     XmlNodeList eventLogMonitorList = eventLogMonitorsNode.ChildNodes;
                     foreach (XmlNode eventLogMonitorNode in eventLogMonitorList)
                     {
-                        XmlElement attribute = (XmlElement)eventLogMonitorNode; // this eventLogMonitorNode has attribute
-                        XmlNodeList childNodeList = attribute.ChildNodes;
+                        XmlElement monitorElement = (XmlElement)eventLogMonitorNode;
+                        XmlNodeList childNodeList = monitorElement.ChildNodes;
 
                         // check type is exchange or not
                         bool bIsExchangeMonitor = false;
@@ -563,20 +563,20 @@ namespace jalsavel
                             int firstNoMatchUserIndex = 0;
                             int firstMatchUserIndex = 0;
                             List<UserInfo> newUserList = new List<UserInfo>();
-                            foreach (UserInfo aui in si.users)
+                            foreach (UserInfo respUser in si.users)
                             {
                                 // We check whether this user in this response is one of new logon user
-                                int index = lastSI.users.FindIndex(aui.findMatch);
+                                int index = lastSI.users.FindIndex(respUser.findMatch);
                                 if (index == -1)
                                 {
                                     // This user in this new response is one of new logon user
-                                    newUserList.Insert(firstNoMatchUserIndex, aui);
+                                    newUserList.Insert(firstNoMatchUserIndex, respUser);
                                     firstNoMatchUserIndex++;
                                 }
                                 else
                                 {
                                     // This user in this new response is not one of new logon user
-                                    newUserList.Add(aui);
+                                    newUserList.Add(respUser);
                                     firstMatchUserIndex++;
                                 }
                             }
@@ -724,29 +724,29 @@ namespace jalsavel
         internal string[] formatUsersAndGroups(ServerInfo si)
         {
             int count = si.users.Count;
-            string[] arr = new string[count];
+            string[] lines = new string[count];
 
             int i = 0;                       
-            System.Text.StringBuilder tmp = new System.Text.StringBuilder();
+            System.Text.StringBuilder line = new System.Text.StringBuilder();
             foreach (UserInfo ui in si.users)
             {                        
-                tmp.Remove(0, tmp.Length);
-                tmp.AppendFormat("N={0} IP={1} user=\"{2}\" domain={3} server={4}", i + 1, si.IP, ui.username, getADDomainFromNetbiosDomain(ui.logon_domain), ui.logon_server);
+                line.Remove(0, line.Length);
+                line.AppendFormat("N={0} IP={1} user=\"{2}\" domain={3} server={4}", i + 1, si.IP, ui.username, getADDomainFromNetbiosDomain(ui.logon_domain), ui.logon_server);
                 
                 if (ui.device != null && !string.IsNullOrEmpty(ui.device))
-                    tmp.AppendFormat(" device=\"{0}\"", ui.device);
+                    line.AppendFormat(" device=\"{0}\"", ui.device);
 
                 if (ui.groups != null && ui.groups.Count > 0)
                 {
                     foreach (String g in ui.groups)
-                        tmp.AppendFormat(" group=\"{0}\"", g);
+                        line.AppendFormat(" group=\"{0}\"", g);
                 }
 
-                arr[i] = tmp.ToString();			
+                lines[i] = line.ToString();			
 
                 i++;
             }
-            return arr;
+            return lines;
         }
 
         internal string parseSetUserCommand(MyCommand cmd)
@@ -762,21 +762,21 @@ namespace jalsavel
             string device = null;
             List<String> groups = new List<String>();
 
-            for (int i3 = FIELD_ET_START; i3 < cmd.cmdArray.Length; i3++)
+            for (int i = FIELD_ET_START; i < cmd.cmdArray.Length; i++)
             {
-                string element = cmd.cmdArray[i3];
-                log("[set user] Found token {0}={1}", i3, element);
+                string element = cmd.cmdArray[i];
+                log("[set user] Found token {0}={1}", i, element);
                 int index = element.IndexOf('=');
                 if (index > 0 && index < element.Length - 1)
                 {
-                    string[] tmp = { element.Substring(0, index), element.Substring(index + 1) };
-                    tmp[1] = tmp[1].Replace("\"", "");
-                    if (tmp[0].Equals("IP")) IP = tmp[1];
-                    if (tmp[0].Equals("user")) user = tmp[1];
-                    if (tmp[0].Equals("domain")) domain = tmp[1];
-                    if (tmp[0].Equals("server")) server = tmp[1];
-                    if (tmp[0].Equals("device")) device = tmp[1];
-                    if (tmp[0].Equals("group")) groups.Add(tmp[1]);
+                    string[] pair = { element.Substring(0, index), element.Substring(index + 1) };
+                    pair[1] = pair[1].Replace("\"", "");
+                    if (pair[0].Equals("IP")) IP = pair[1];
+                    if (pair[0].Equals("user")) user = pair[1];
+                    if (pair[0].Equals("domain")) domain = pair[1];
+                    if (pair[0].Equals("server")) server = pair[1];
+                    if (pair[0].Equals("device")) device = pair[1];
+                    if (pair[0].Equals("group")) groups.Add(pair[1]);
                 }
             }
 
@@ -873,13 +873,13 @@ namespace jalsavel
                 log("Exception occurred in setting Firebox TCP KeepAlive exp={0}",ex.Message);
             }
 
-            Thread fbstr = new Thread(new ThreadStart(connThread.WorkerThread));
-            connThread.thread = fbstr;
+            Thread workerThread = new Thread(new ThreadStart(connThread.WorkerThread));
+            connThread.thread = workerThread;
 
             lock (mctsList)
                 mctsList.Add(connThread);
 
-            fbstr.Start();
+            workerThread.Start();
         
         }
 
