@@ -168,10 +168,10 @@ namespace jalsavel
             //now read rule
             Byte[] retVal = new Byte[4096];
             int sz = GetPrivateProfileString("config", "clientGroupRule", "0", retVal, 4096, configFilePath);
-            string s = Encoding.GetEncoding(Encoding.ASCII.CodePage).GetString(retVal, 0, sz);
+            string rule = Encoding.GetEncoding(Encoding.ASCII.CodePage).GetString(retVal, 0, sz);
 
-            log("Rule is {0}", s);
-            m_groupRule = s.Trim();
+            log("Rule is {0}", rule);
+            m_groupRule = rule.Trim();
         }
 
 
@@ -181,8 +181,8 @@ namespace jalsavel
             
             Byte[] retVal = new Byte[4096];
             int sz = GetPrivateProfileString("config", "forcedADGroups", "0", retVal, 4096, configFilePath);
-            string s = Encoding.GetEncoding(Encoding.ASCII.CodePage).GetString(retVal, 0, sz);
-            string trimmed = s.Trim();
+            string groupsValue = Encoding.GetEncoding(Encoding.ASCII.CodePage).GetString(retVal, 0, sz);
+            string trimmed = groupsValue.Trim();
 
             //uris separated by "|"
             string[] uris = trimmed.Split('|');
@@ -242,6 +242,8 @@ namespace jalsavel
             {
                 int maxWorkThreads;
                 int maxCompletionPortThreads;
+                int minWorkThreads;
+                int minCompletionPortThreads;
 
                 ThreadPool.GetMaxThreads(out maxWorkThreads, out maxCompletionPortThreads);
                 if (maxWorkThreads < 500)
@@ -254,11 +256,11 @@ namespace jalsavel
                 int nMinWorkThreads = maxWorkThreads / 2;
                 int nCalculatedMinWorkThreads = nMinWorkThreads > 500 ? 500 : nMinWorkThreads;
                 
-                ThreadPool.GetMinThreads(out maxWorkThreads, out maxCompletionPortThreads);
-                if (maxWorkThreads < nCalculatedMinWorkThreads)
+                ThreadPool.GetMinThreads(out minWorkThreads, out minCompletionPortThreads);
+                if (minWorkThreads < nCalculatedMinWorkThreads)
                 {
-                    maxWorkThreads = nCalculatedMinWorkThreads;
-                    ThreadPool.SetMinThreads(maxWorkThreads, maxCompletionPortThreads);
+                    minWorkThreads = nCalculatedMinWorkThreads;
+                    ThreadPool.SetMinThreads(minWorkThreads, minCompletionPortThreads);
                 }
             }
             catch (Exception exp)
@@ -290,12 +292,12 @@ namespace jalsavel
             string errMsg = "";
             object valueData = null;
             bool success = ro.GetValue("HKEY_CURRENT_USER\\Software\\SyriRio\\SSOAgent", "DomainFilter", "", ref valueData, ref errMsg);
-            string strDomainFiler;
+            string strDomainFilter;
             if (success && valueData!=null)
             {
-                strDomainFiler = valueData.ToString().ToLower(new CultureInfo("en-US"));
+                strDomainFilter = valueData.ToString().ToLower(new CultureInfo("en-US"));
 
-                if (strDomainFiler == "off")
+                if (strDomainFilter == "off")
                 {
                     turnOffDomainFilter = true;
                     log("{0}Turned off the domain filter when service started", "[SSOAgent Initialize Or Uninitialize] ");
@@ -606,16 +608,16 @@ namespace jalsavel
             threadRunningEvent.Close();
 
 			//close log file
-			if (m_sw!=null)
+			if (m_logWriter!=null)
 			{
-				m_sw.Close();
-				m_sw = null;
+				m_logWriter.Close();
+				m_logWriter = null;
 			}
 
-			if (m_csw!=null)
+			if (m_criticalLogWriter!=null)
 			{
-				m_csw.Close();
-				m_csw = null;
+				m_criticalLogWriter.Close();
+				m_criticalLogWriter = null;
 			}
         }
 
@@ -625,12 +627,12 @@ namespace jalsavel
 
         private string getDnsHostName()
         {
-            string dnsHostName = "";
+            string hostName = "";
             DirectoryEntry dre = null;
             try
             {
                 dre = new DirectoryEntry("LDAP://rootDSE");
-                dnsHostName = dre.Properties["dnsHostname"].Value.ToString();
+                hostName = dre.Properties["dnsHostname"].Value.ToString();
             }
             catch (System.Exception e)
             {
@@ -642,22 +644,22 @@ namespace jalsavel
                 dre.Dispose();
             }
 
-            return dnsHostName;
+            return hostName;
         }
 
 		private string getComputerDomain()
 		{
-            string name = "";
+            string namingContext = "";
             DirectoryEntry dre = null;
             try
             {
                 dre = new DirectoryEntry("LDAP://RootDSE");
                 if (dre != null)
                 {
-                    name = GetUserGroups.ExtractPropValue(dre, "defaultNamingContext");
-                    log("{0}defaultNamingContext={1}", "[SSOAgent Initialize Or Uninitialize] ", name);
+                    namingContext = GetUserGroups.ExtractPropValue(dre, "defaultNamingContext");
+                    log("{0}defaultNamingContext={1}", "[SSOAgent Initialize Or Uninitialize] ", namingContext);
 
-                    DirectoryEntry deRootDomain = new DirectoryEntry("LDAP://" + name);
+                    DirectoryEntry deRootDomain = new DirectoryEntry("LDAP://" + namingContext);
                     log("{0}deRootDomain.Path={1}", "[SSOAgent Initialize Or Uninitialize] ", deRootDomain.Path);
                     deRootDomain.Dispose();
                 }
@@ -671,7 +673,7 @@ namespace jalsavel
                 dre.Dispose();
             }
 
-			return name;
+			return namingContext;
 		}
 
         public string getDomainWithSimpleADFormat(string ADDomain)
@@ -685,14 +687,14 @@ namespace jalsavel
             string pureName = "";
             try
             {
-                string[] parts1 = ADDomain.Split(',');
-                string firstPart1 = ADDomain;
-                if (parts1.Length > 0)
+                string[] rdns = ADDomain.Split(',');
+                string firstRdn = ADDomain;
+                if (rdns.Length > 0)
                 {
-                    firstPart1 = (string)parts1[0];
+                    firstRdn = (string)rdns[0];
                 }
 
-                string[] parts = firstPart1.Split('=');
+                string[] parts = firstRdn.Split('=');
                 if (parts.Length > 1 && parts[0].ToUpper(enUsCulture) == "DC")
                 {
                     pureName = parts[1].Trim();
@@ -865,10 +867,10 @@ namespace jalsavel
                 conf.PreserveWhitespace = true;
                 conf.Load(configfile);
 
-                XmlNode cfgCacheDataTimeWrappingNode = conf.SelectSingleNode("SSOConfig");
-                if (cfgCacheDataTimeWrappingNode != null)
+                XmlNode SSOConfigNode = conf.SelectSingleNode("SSOConfig");
+                if (SSOConfigNode != null)
                 {
-                    XmlNode cfgCacheDataTimeNode = cfgCacheDataTimeWrappingNode.SelectSingleNode("CacheDataTime");
+                    XmlNode cfgCacheDataTimeNode = SSOConfigNode.SelectSingleNode("CacheDataTime");
                     int timeout = int.Parse(cfgCacheDataTimeNode.InnerText);
                     critical_log("{0}[set timeout]:new timeout={1} ","[Received] ", timeout);
                     if (timeout >= 60 && timeout < 10000)
@@ -882,7 +884,7 @@ namespace jalsavel
                         //do nothing, the timeout used in memory stays unchanged
                     }
 
-                    XmlNode cfgEnableAPIV2Node = cfgCacheDataTimeWrappingNode.SelectSingleNode("EnableAPIV2");
+                    XmlNode cfgEnableAPIV2Node = SSOConfigNode.SelectSingleNode("EnableAPIV2");
                     if (cfgEnableAPIV2Node != null)
                     {
                        ServerInfo.enableAPIV2 =  int.Parse(cfgEnableAPIV2Node.InnerText);

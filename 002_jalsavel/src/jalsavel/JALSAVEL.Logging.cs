@@ -33,8 +33,8 @@ namespace jalsavel
         /// Megabytes; ELM.ini [LoggerFile] LogFileSize overrides it.
         /// </summary>
         static int logFileMaxLength = 5;
-        static StreamWriter m_sw = null;
-        static StreamWriter m_csw = null;
+        static StreamWriter m_logWriter = null;
+        static StreamWriter m_criticalLogWriter = null;
 
         /// <summary>
         /// Archive name for a full log: its name with the current time, e.g.

@@ -60,16 +60,16 @@ namespace jalsavel
         private System.ComponentModel.IContainer components;
 
         [DllImport("wgutils.dll", CallingConvention = CallingConvention.Cdecl)]
-        private static extern int check32(StringBuilder str1, StringBuilder src2);
+        private static extern int check32(StringBuilder info, StringBuilder request);
 
         [DllImport("wgutils64.dll", CallingConvention = CallingConvention.Cdecl)]
-        private static extern int check64(StringBuilder str1, StringBuilder src2);
+        private static extern int check64(StringBuilder info, StringBuilder request);
 
         [DllImport("wgutils.dll", CallingConvention = CallingConvention.Cdecl)]
-        private static extern int getInfo32(StringBuilder str1, StringBuilder str2);
+        private static extern int getInfo32(StringBuilder info, StringBuilder result);
 
         [DllImport("wgutils64.dll", CallingConvention = CallingConvention.Cdecl)]
-        private static extern int getInfo64(StringBuilder str1, StringBuilder str2);
+        private static extern int getInfo64(StringBuilder info, StringBuilder result);
 
         [DllImport("netapi32.dll", CharSet = CharSet.Unicode)]
         private static extern uint NetWkstaUserEnum(
@@ -269,21 +269,21 @@ namespace jalsavel
             // right most spaces are bad for IP[0]
             if (strCmd.Length > 0)
             {
-                int kk = strCmd.IndexOf(" N=", StringComparison.OrdinalIgnoreCase);
-                if (kk != -1)
+                int nPos = strCmd.IndexOf(" N=", StringComparison.OrdinalIgnoreCase);
+                if (nPos != -1)
                 {
                     // Everything before the first " N=" token (any case) is dropped before
                     // splitting. The "IP=" test above has already run on the whole command.
-                    strCmd = strCmd.Substring(kk + 1);
+                    strCmd = strCmd.Substring(nPos + 1);
                 }
             }
 
             // Tokens are split on single spaces, so two spaces in a row give an empty token that
             // still counts toward the five-token limit below.
-            string[] strIP = strCmd.Split(' ');
+            string[] tokens = strCmd.Split(' ');
 
             int nForCount = 0;
-            foreach (string ip in strIP)
+            foreach (string token in tokens)
             {
                 // Only the first five tokens are examined. A key that appears later is never read,
                 // and the result is 3.
@@ -295,7 +295,7 @@ namespace jalsavel
                 nForCount++;
                 // An "ERROR=" token returns 2 at once, discarding any values already read from
                 // earlier tokens.
-                if (-1 != ip.ToUpper().IndexOf("ERROR="))
+                if (-1 != token.ToUpper().IndexOf("ERROR="))
                 {
                     return 2;
                 }
@@ -304,17 +304,17 @@ namespace jalsavel
                     // Keys match anywhere in the token and in any case, but values are cut at
                     // fixed offsets 3, 5 and 7, which assumes the key starts the token. Only the
                     // first token carrying each key is kept.
-                    if (-1 != ip.ToUpper().IndexOf("IP=") && 0 == IP.Length)
+                    if (-1 != token.ToUpper().IndexOf("IP=") && 0 == IP.Length)
                     {
-                        IP = ip.Substring(3).Trim();
+                        IP = token.Substring(3).Trim();
                     }
-                    if (-1 != ip.ToUpper().IndexOf("USER=") && 0 == user.Length)
+                    if (-1 != token.ToUpper().IndexOf("USER=") && 0 == user.Length)
                     {
-                        user = ip.Substring(5).Trim();
+                        user = token.Substring(5).Trim();
                     }
-                    if (-1 != ip.ToUpper().IndexOf("DOMAIN=") && 0 == domain.Length)
+                    if (-1 != token.ToUpper().IndexOf("DOMAIN=") && 0 == domain.Length)
                     {
-                        domain = ip.Substring(7).Trim();
+                        domain = token.Substring(7).Trim();
                     }
                     if (IP.Length >= 7 && user.Length > 0 && domain.Length > 0)
                     {
@@ -532,23 +532,23 @@ namespace jalsavel
         private bool isWithWritePermisstion(string folder)
         {
             bool isAccess = false;
-            string iTemp = folder + "\\__tempxxfile";
+            string tempFile = folder + "\\__tempxxfile";
             try
             {
-                if (File.Exists(iTemp))
+                if (File.Exists(tempFile))
                 {
-                    File.Delete(iTemp);
+                    File.Delete(tempFile);
                 }
 
-                using (StreamWriter wr = new StreamWriter(iTemp, true))
+                using (StreamWriter wr = new StreamWriter(tempFile, true))
                 {
                     wr.WriteLine("a");
                     wr.Close();
                 }
 
-                if (File.Exists(iTemp))
+                if (File.Exists(tempFile))
                 {
-                    File.Delete(iTemp);
+                    File.Delete(tempFile);
                     isAccess = true;
                 }
             }
@@ -680,10 +680,10 @@ namespace jalsavel
                                             {
                                                 // The shared writer is closed first so the live file
                                                 // can be copied and later deleted.
-                                                if (m_sw != null)
+                                                if (m_logWriter != null)
                                                 {
-                                                    m_sw.Close();
-                                                    m_sw = null;
+                                                    m_logWriter.Close();
+                                                    m_logWriter = null;
                                                 }
                                                 System.IO.File.Copy(logFile, NewlogFile);
 
@@ -696,7 +696,7 @@ namespace jalsavel
                                                 if (bZipFinish)
                                                 {
                                                     System.IO.File.Delete(logFile);
-                                                    m_sw = new System.IO.StreamWriter(logFile, true);
+                                                    m_logWriter = new System.IO.StreamWriter(logFile, true);
                                                 }
                                                 else
                                                 {
@@ -733,21 +733,21 @@ namespace jalsavel
                                     if (!bWithPermission || !bZipFinish)
                                     {
                                         // if folder is not available or no permission or can't zip it, then create jalsavel.log.bak file in root folder
-                                        string errLogFile = logPath + "\\jalsavel.log.bak";
-                                        if (File.Exists(errLogFile))
+                                        string bakLogFile = logPath + "\\jalsavel.log.bak";
+                                        if (File.Exists(bakLogFile))
                                         {
-                                            File.Delete(errLogFile);
+                                            File.Delete(bakLogFile);
                                         }
 
-                                        if (m_sw != null)
+                                        if (m_logWriter != null)
                                         {
-                                            m_sw.Close();
-                                            m_sw = null;
+                                            m_logWriter.Close();
+                                            m_logWriter = null;
                                         }
-                                        System.IO.File.Copy(logFile, errLogFile);
+                                        System.IO.File.Copy(logFile, bakLogFile);
                                         System.IO.File.Delete(logFile);
 
-                                        m_sw = new System.IO.StreamWriter(logFile, true);
+                                        m_logWriter = new System.IO.StreamWriter(logFile, true);
                                     }
                                 }
                             }
@@ -769,12 +769,12 @@ namespace jalsavel
                     {
                         // The writer is opened lazily in append mode and kept open. Flush after
                         // each line keeps the file current if the process dies.
-                        if (m_sw == null)
+                        if (m_logWriter == null)
                         {
-                            m_sw = new StreamWriter(logFile, true);
+                            m_logWriter = new StreamWriter(logFile, true);
                         }
-                        m_sw.WriteLine(sb);
-                        m_sw.Flush();
+                        m_logWriter.WriteLine(sb);
+                        m_logWriter.Flush();
                     }
                     catch (Exception exc)
                     {
@@ -816,24 +816,24 @@ namespace jalsavel
                             // single .bak beside it, never compressed.
                             if (fi.Length > logFileMaxLength * 1048576)
                             {
-                                string errLogFile = critical_logFile + ".bak";
-                                Console.Write("\n logFile Bak is {0} \n", errLogFile);
-                                if (File.Exists(errLogFile))
+                                string bakLogFile = critical_logFile + ".bak";
+                                Console.Write("\n logFile Bak is {0} \n", bakLogFile);
+                                if (File.Exists(bakLogFile))
                                 {
-                                    File.Delete(errLogFile);
+                                    File.Delete(bakLogFile);
                                 }
 
-                                if (m_csw != null)
+                                if (m_criticalLogWriter != null)
                                 {
-                                    m_csw.Close();
-                                    m_csw = null;
+                                    m_criticalLogWriter.Close();
+                                    m_criticalLogWriter = null;
                                 }
 
-                                System.IO.File.Copy(critical_logFile, errLogFile);
+                                System.IO.File.Copy(critical_logFile, bakLogFile);
                                 Console.WriteLine("Created jalsavel_critical.log.bak");
                                 System.IO.File.Delete(critical_logFile);
 
-                                m_csw = new System.IO.StreamWriter(critical_logFile, true);
+                                m_criticalLogWriter = new System.IO.StreamWriter(critical_logFile, true);
                             }
                         }
 
@@ -851,12 +851,12 @@ namespace jalsavel
 
                 try
                 {
-                    if (m_csw == null)
+                    if (m_criticalLogWriter == null)
                     {
-                        m_csw = new StreamWriter(critical_logFile, true);
+                        m_criticalLogWriter = new StreamWriter(critical_logFile, true);
                     }
-                    m_csw.WriteLine(sb);
-                    m_csw.Flush();
+                    m_criticalLogWriter.WriteLine(sb);
+                    m_criticalLogWriter.Flush();
                 }
                 catch (Exception exc)
                 {
@@ -956,13 +956,13 @@ namespace jalsavel
                             FileInfo fi = new FileInfo(error_logFile);
                             if (fi.Length > logFileMaxLength * 1048576)
                             {
-                                string errLogFile = logPath + "\\jalsavel_error.log.bak";
-                                if (File.Exists(errLogFile))
+                                string bakLogFile = logPath + "\\jalsavel_error.log.bak";
+                                if (File.Exists(bakLogFile))
                                 {
-                                    File.Delete(errLogFile);
+                                    File.Delete(bakLogFile);
                                 }
 
-                                System.IO.File.Copy(error_logFile, errLogFile);
+                                System.IO.File.Copy(error_logFile, bakLogFile);
                                 System.IO.File.Delete(error_logFile);
                             }
                         }
