@@ -32,11 +32,10 @@ namespace jalsavel
             {
                 string status = "";
                 System.Net.IPAddress ip;
-                TcpClient tcpClient = null;
                 int connectWaitMilliseconds = milliseconds <= 0 ? 500 : milliseconds;
                 DateTime startTime = DateTime.Now;
 
-                tcpClient = new TcpClient(getAddressFamily(server, out ip));
+                TcpClient tcpClient = new TcpClient(getAddressFamily(server, out ip));
                 tcpClient.NoDelay = true;
                 tcpClient.SendTimeout = connectWaitMilliseconds - 10;
                 tcpClient.ReceiveTimeout = connectWaitMilliseconds - 10;
@@ -76,8 +75,7 @@ namespace jalsavel
                     {
                         DateTime endTime = DateTime.Now;
                         TimeSpan ts = endTime - startTime;
-                        string s = string.Format("{0}TCP connect test {1}:{2}: {3} {4}. Elapsed: {5:f3}s of {6:f3}s", "[Connection Process] ", server, port, ret, status, ts.TotalMilliseconds / 1000d, milliseconds / 1000d);
-                        log(s);
+                        log(string.Format("{0}TCP connect test {1}:{2}: {3} {4}. Elapsed: {5:f3}s of {6:f3}s", "[Connection Process] ", server, port, ret, status, ts.TotalMilliseconds / 1000d, milliseconds / 1000d));
                         try
                         {
                             if (ret && tcpClient.Connected)
@@ -157,11 +155,8 @@ namespace jalsavel
 
         public void getClientGroupNest()
         {
-            int nest = 0;
             string configFilePath = getExePath() + @"\jalsavel.ini";
-            nest = GetPrivateProfileInt("config", "clientGroupNest", 0, configFilePath);
-
-            m_groupNest = nest;
+            m_groupNest = GetPrivateProfileInt("config", "clientGroupNest", 0, configFilePath);
 
             log("Nest is {0}", m_groupNest);
 
@@ -320,9 +315,7 @@ namespace jalsavel
                 domainFilterBackup = "";
             }
 
-            bool ok = loadConfig("AdInfos.xml");
-
-            if (ok)
+            if (loadConfig("AdInfos.xml"))
             {
 
                 log("{0}Load configuration success", "[SSOAgent Initialize Or Uninitialize] ");
@@ -337,9 +330,7 @@ namespace jalsavel
             loadLocalDomainSettings();
             
 
-            bool ok3 = loadUserCreds("Users.xml");
-
-            if (ok3)
+            if (loadUserCreds("Users.xml"))
             {
                 log("{0}Load user credentials success", "[SSOAgent Initialize Or Uninitialize] ");
             }
@@ -351,9 +342,7 @@ namespace jalsavel
 
             SSOAgentContactsPriority[] oldPriorityArray = priorityArray;
             
-            bool ok4 = loadEventLogMonitors("EventLogMonitors.xml");
-
-            if (ok4)
+            if (loadEventLogMonitors("EventLogMonitors.xml"))
             {
                 log("{0}Load Event Log Monitor configuration success", "[SSOAgent Initialize Or Uninitialize] ");
             }
@@ -377,9 +366,7 @@ namespace jalsavel
 
             buildELMAnd__EM_Dicts(); //must be after loadEventLogMonitors
 
-            bool ok2 = loadAgentInfo("SSOConfig.xml");
-
-            if (ok2)
+            if (loadAgentInfo("SSOConfig.xml"))
             {
                 log("{0}Load Agent Info configuration success", "[SSOAgent Initialize Or Uninitialize] ");
             }
@@ -691,7 +678,7 @@ namespace jalsavel
                 string firstRdn = ADDomain;
                 if (rdns.Length > 0)
                 {
-                    firstRdn = (string)rdns[0];
+                    firstRdn = rdns[0];
                 }
 
                 string[] parts = firstRdn.Split('=');
@@ -831,9 +818,8 @@ namespace jalsavel
 
         public string getExePath()
         {
-            string path = Path.GetDirectoryName(
+            return Path.GetDirectoryName(
                 Assembly.GetEntryAssembly().Location);
-            return path;
         }
         /*
           *<?xml version="1.0" encoding="utf-8" ?> 

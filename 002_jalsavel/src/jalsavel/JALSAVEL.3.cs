@@ -134,10 +134,8 @@ namespace jalsavel
                             }
                         }
 
-                        bool status = FindUserInCredentials(uci.username);
-                        if (status == true)
+                        if (FindUserInCredentials(uci.username))
                         {
-                            status = true;
                             log("{0}Discard the overlapped user {1}", "[SSOAgent Initialize Or Uninitialize] ", uci.username);
                         }
                         else
@@ -187,8 +185,7 @@ namespace jalsavel
                 case 0:
                     priorityArray[index++] = SSOAgentContactsPriority.SSOCLIENT;
 
-                    int ELMEnabled = contactsValue & 1;
-                    if (ELMEnabled == 1)
+                    if ((contactsValue & 1) == 1)
                     {
                         priorityArray[index++] = SSOAgentContactsPriority.EVENT_LOG_MONITOR;
                     }
@@ -208,8 +205,7 @@ namespace jalsavel
         public bool loadEventLogMonitors(string xmlConfig)
         {
             PrioritySettings ps = new PrioritySettings();
-            string defaultPriority = ps.DEFAULT_PRIORITY;
-            ps.setPriorityArrayFromPriorityString(defaultPriority, ref priorityArray);
+            ps.setPriorityArrayFromPriorityString(ps.DEFAULT_PRIORITY, ref priorityArray);
              
             try
             {
@@ -417,16 +413,14 @@ namespace jalsavel
                         log("{0}Found local Event Log Monitor was registered. Detailed:{1}", "[SSOAgent Initialize Or Uninitialize] ", i_elm.ToString());
                         if (index != 0)
                         {
-                            EventLogMonitor new_elm = new EventLogMonitor();
-                            new_elm = i_elm;
                             ELMList.RemoveAt(index);
                             if (ELMList[0].isLocal == false)
                             {
-                                ELMList.Insert(0, new_elm);
+                                ELMList.Insert(0, i_elm);
                             }
                             else
                             {
-                                ELMList.Insert(1, new_elm);
+                                ELMList.Insert(1, i_elm);
                             }
                         }
 
@@ -460,16 +454,14 @@ namespace jalsavel
                         log("{0}Found local Exchange Monitor was registered. Detailed:{1}", "[SSOAgent Initialize Or Uninitialize] ", i_em.ToString());
                         if (index != 0)
                         {
-                            ExchangeMonitor new_em = new ExchangeMonitor();
-                            new_em = i_em;
                             __EMList.RemoveAt(index);
                             if (__EMList[0].isLocal == false)
                             {
-                                __EMList.Insert(0, new_em);
+                                __EMList.Insert(0, i_em);
                             }
                             else
                             {
-                                __EMList.Insert(1, new_em);
+                                __EMList.Insert(1, i_em);
                             }
                         }
 

@@ -594,8 +594,7 @@ namespace jalsavel
         {
             // Directory of the executing assembly's first module, not the process's current
             // directory.
-            string path = System.IO.Path.GetDirectoryName(System.Reflection.Assembly.GetExecutingAssembly().GetModules()[0].FullyQualifiedName);
-            return path;
+            return System.IO.Path.GetDirectoryName(System.Reflection.Assembly.GetExecutingAssembly().GetModules()[0].FullyQualifiedName);
         }
 
         /// <summary>
@@ -632,8 +631,7 @@ namespace jalsavel
                                 {
                                     bool bZipFinish = false, bWithPermission = false;
                                     string ziplogPath = logPath + "\\" + m_ziplogFolder;
-                                    bool bzipLogdirExist = Directory.Exists(ziplogPath);
-                                    if (!bzipLogdirExist)
+                                    if (!Directory.Exists(ziplogPath))
                                     {
                                         Directory.CreateDirectory(ziplogPath);
                                     }
@@ -652,8 +650,7 @@ namespace jalsavel
                                             bWithPermission = LogFiles.filesRotation();
                                             if (!bWithPermission)
                                             {
-                                                string chkresult = string.Format("Failed on files rotation, details: {0}", LogFiles.getLastError());
-                                                log_error(chkresult);
+                                                log_error(string.Format("Failed on files rotation, details: {0}", LogFiles.getLastError()));
 
                                             }
                                             //Cleanup unzipped log files
@@ -664,8 +661,7 @@ namespace jalsavel
                                     }
                                     else
                                     {
-                                        string diagnostic = string.Format("Failed to get directory list, details: {0}", LogFiles.getLastError());
-                                        log_error(diagnostic);
+                                        log_error(string.Format("Failed to get directory list, details: {0}", LogFiles.getLastError()));
                                     }
 
                                     bZipFinish = false;
@@ -700,16 +696,13 @@ namespace jalsavel
                                                 }
                                                 else
                                                 {
-                                                    string compressErrmsg = string.Format("Failed to compress, details: {0}", LogFiles.getLastError());
-                                                    log_error(compressErrmsg);
+                                                    log_error(string.Format("Failed to compress, details: {0}", LogFiles.getLastError()));
                                                 }
 
                                             }
                                             catch (Exception exc)
                                             {
-                                                string exceptionmsg = string.Format("Exception occurred in log file operation. Details:{0}",
-                                                exc.getDetailedStackTrace());
-                                                log_error(exceptionmsg);
+                                                log_error(string.Format("Exception occurred in log file operation. Details:{0}", exc.getDetailedStackTrace()));
                                             }
                                             finally
                                             {
@@ -722,8 +715,7 @@ namespace jalsavel
                                         }
                                         else
                                         {
-                                            string errormsg = string.Format("Failed to generate zip file name");
-                                            log_error(errormsg);
+                                            log_error("Failed to generate zip file name");
                                         }
                                     }
 
@@ -760,9 +752,7 @@ namespace jalsavel
                     {
                         // Failures go to the error log, not to log(), so a broken log file cannot
                         // recurse into itself.
-                        string errormsg = string.Format("Exception occurred in log. Details:{0}",
-                            exc.getDetailedStackTrace());
-                        log_error(errormsg);
+                        log_error(string.Format("Exception occurred in log. Details:{0}", exc.getDetailedStackTrace()));
                     }
 
                     try
@@ -778,9 +768,7 @@ namespace jalsavel
                     }
                     catch (Exception exc)
                     {
-                        string errormsg = string.Format("Exception occurred in log. Details:{0}",
-                            exc.getDetailedStackTrace());
-                        log_error(errormsg);
+                        log_error(string.Format("Exception occurred in log. Details:{0}", exc.getDetailedStackTrace()));
                     }
 
                 }

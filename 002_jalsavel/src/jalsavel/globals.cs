@@ -36,8 +36,7 @@ namespace jalsavel
 				Ips.Clear();
 				foreach (IPAddress ipa in ipe.AddressList)
 				{
-					string ipstr = ipa.ToString();
-					Ips.Add(ipstr);
+					Ips.Add(ipa.ToString());
 				}
 			}
 			catch (System.Exception ex)
@@ -134,9 +133,7 @@ namespace jalsavel
 			else
 			{
 				TimeSpan diff = expires - DateTime.Now;
-				double seconds = diff.TotalSeconds;
-				int iSeconds = (int)seconds;
-				nReturn = iSeconds;
+				nReturn = (int)diff.TotalSeconds;
 			}
 			return nReturn;
 		}
