@@ -378,7 +378,7 @@ namespace jalsavel
                     domainFilter = "";  //adding multiple domains, no filter
                 }
 
-                tcpServer = new TcpServer(4114);
+                tcpServer = new TcpServer(Utils.Constants.SSO_AGENT_SERVER_PORT);
                 tcpServer.Connected += new TcpServer.TcpServerEventDlgt(OnConnected);
                 tcpServer.StartListening();
             
@@ -829,7 +829,7 @@ namespace jalsavel
          */
         public void checkTimeout()
         {
-            int minimum = 60;
+            int minimum = ServerInfo.EXPIRATION_MINIMUM_SECONDS;
             if (ServerInfo.cacheTimeout < minimum)	//at least one minute
             {
                 log("Increasing minimum timeout from {0} to {1}", ServerInfo.cacheTimeout, minimum);
@@ -859,7 +859,7 @@ namespace jalsavel
                     XmlNode cfgCacheDataTimeNode = SSOConfigNode.SelectSingleNode("CacheDataTime");
                     int timeout = int.Parse(cfgCacheDataTimeNode.InnerText);
                     critical_log("{0}[set timeout]:new timeout={1} ","[Received] ", timeout);
-                    if (timeout >= 60 && timeout < 10000)
+                    if (timeout >= ServerInfo.EXPIRATION_MINIMUM_SECONDS && timeout < 10000)
                     {
                         ServerInfo.cacheTimeout = timeout;
                         checkTimeout();

@@ -30,7 +30,7 @@ namespace jalsavel
             adinfo.NetbiosDomain = thisComputersNetBIOSDomain;
             adinfo.IP = "localhost";
             adinfo.port = 389;
-            adinfo.s_dn_type = 0;
+            adinfo.s_dn_type = (int)Constant.DN_TYPE.DN;
             adinfo.s_dn_string = "CN=locallogon,CN=Users," + thisComputersDomain;
             adinfo.s_dn = new ADInfo.SearchDN(adinfo);
 

@@ -297,7 +297,7 @@ namespace jalsavel
                 // earlier tokens.
                 if (-1 != token.ToUpper().IndexOf("ERROR="))
                 {
-                    return 2;
+                    return (int)structs_namespace.UserIdentType.eUseridentTypeErrorRead;
                 }
                 else
                 {
@@ -318,13 +318,13 @@ namespace jalsavel
                     }
                     if (IP.Length >= 7 && user.Length > 0 && domain.Length > 0)
                     {
-                        return 1;
+                        return (int)structs_namespace.UserIdentType.eUseridentTypeValid;
                     }
                 }
             }
             // Reached when the tokens ran out, or five were read, without a complete IP, user and
             // domain.
-            return 3;
+            return (int)structs_namespace.UserIdentType.eUseridentTypeErrorIP;
         }
         public void StatusCollect(int port, string IP, bool bAD, string strCmd)
         {
