@@ -23,7 +23,7 @@ namespace jalsavel
 {
 	public partial class JALSAVEL : ServiceBase
 	{
-		#region Logging Functions
+		#region Logging, port test and jalsavel.ini settings
         private bool testTCPPortWithTimeout(string server, int port, int milliseconds)
         {
             bool ret = false;
@@ -188,7 +188,7 @@ namespace jalsavel
             }
         }
 
-		#endregion //Logging Functions
+		#endregion //Logging, port test and jalsavel.ini settings
 		
 
 		#region Service Functions
@@ -290,7 +290,7 @@ namespace jalsavel
             string strDomainFilter;
             if (success && valueData!=null)
             {
-                strDomainFilter = valueData.ToString().ToLower(new CultureInfo("en-US"));
+                strDomainFilter = valueData.ToString().ToLower(enUsCulture);
 
                 if (strDomainFilter == "off")
                 {
@@ -468,7 +468,7 @@ namespace jalsavel
 			if (tcpServer!=null)
 				tcpServer.StopListening();			
 
-            threadRunningEvent.Set();   //  in case the thread processing is waiting NameValuePairDecodeThread.threadRunningEvent
+            threadRunningEvent.Set();   // in case SSOClientsListenThread is waiting on threadRunningEvent
            
             if (scpct != null && scpct.isRunning)
             {
@@ -1016,7 +1016,7 @@ namespace jalsavel
             }
             return true;
         }
-		#endregion  // utilitiy functions
+		#endregion  // utility functions
 
 	}
 }

@@ -44,11 +44,11 @@ namespace jalsavel
                     isMatch = true;
                     log("{0}Found user registered local domain info on SSO GUI Tool from checking NetBIOS domain name", "[SSOAgent Initialize Or Uninitialize] ");
                     ADInfo ad = ADList[index];
-                    if (ad.isLocalDomain == false)
+                    if (!ad.isLocalDomain)
                     {
                         ad.isLocalDomain = true;
                         ad.isUserConfiguredForLocalDomain = true;
-                        if (ad.DomainName.Equals(adinfo.DomainName, StringComparison.OrdinalIgnoreCase) == false)
+                        if (!ad.DomainName.Equals(adinfo.DomainName, StringComparison.OrdinalIgnoreCase))
                         {
                             log("{0}We trust SSO Agent itself acquired domain info. Update user registered domain: From {1} to {2}", "[SSOAgent Initialize Or Uninitialize] ", ad.DomainName, adinfo.DomainName);
                             ad.DomainName = adinfo.DomainName;
@@ -63,11 +63,11 @@ namespace jalsavel
                         isMatchByADDomain = true;
                         log("{0}Found user registered local domain info on SSO GUI Tool from checking domain name", "[SSOAgent Initialize Or Uninitialize] ");
                         ADInfo ad = ADList[index];
-                        if (ad.isLocalDomain == false)
+                        if (!ad.isLocalDomain)
                         {
                             ad.isLocalDomain = true;
                             ad.isUserConfiguredForLocalDomain = true;
-                            if (ad.NetbiosDomain.Equals(adinfo.NetbiosDomain, StringComparison.OrdinalIgnoreCase) == false)
+                            if (!ad.NetbiosDomain.Equals(adinfo.NetbiosDomain, StringComparison.OrdinalIgnoreCase))
                             {
                                 log("{0}We trust SSO Agent itself acquired domain info. Update user registered NetBIOS domain: From {1} to {2}", "[SSOAgent Initialize Or Uninitialize] ", ad.NetbiosDomain, adinfo.NetbiosDomain);
                                 ad.NetbiosDomain = adinfo.NetbiosDomain;
@@ -76,7 +76,7 @@ namespace jalsavel
                     }
                 }
 
-                if (isMatch == false && isMatchByADDomain == false)
+                if (!isMatch && !isMatchByADDomain)
                 {
                     ADList.Add(adinfo);
                 }
@@ -89,7 +89,7 @@ namespace jalsavel
             {
                 String exePath = getExePath();
                 String fileName = exePath + "\\" + xmlConfig;
-                if (File.Exists(fileName) == false)
+                if (!File.Exists(fileName))
                 {
                     lock (UserCredsList)
                         UserCredsList.Clear();
@@ -211,7 +211,7 @@ namespace jalsavel
             {
                 String exePath = getExePath();
                 String fileName = exePath + "\\" + xmlConfig;
-                if (File.Exists(fileName) == false)
+                if (!File.Exists(fileName))
                 {
                     lock (ELMList)
                     {
@@ -249,7 +249,7 @@ namespace jalsavel
                     XmlNode adModeNode = oRootNode.SelectSingleNode("ADMode");
                     if (adModeNode != null)
                     {
-                        enableAD = ((adModeNode.InnerText.Equals("1")) ? true : false);
+                        enableAD = adModeNode.InnerText.Equals("1");
                         log("{0}: AD Mode is {1} in ELM configuration", "[SSOAgent Initialize Or Uninitialize] ", adModeNode.InnerText);
                     }
                     else
@@ -386,8 +386,7 @@ namespace jalsavel
 
         private bool loadLocalEventLogMonitor()
         {
-            bool bRet
-                = false;
+            bool bRet = false;
 
             try
             {
@@ -414,7 +413,7 @@ namespace jalsavel
                         if (index != 0)
                         {
                             ELMList.RemoveAt(index);
-                            if (ELMList[0].isLocal == false)
+                            if (!ELMList[0].isLocal)
                             {
                                 ELMList.Insert(0, i_elm);
                             }
@@ -428,7 +427,7 @@ namespace jalsavel
                         index = ELMList.FindIndex(index, elm.findMatchByDomainName);
                     }
 
-                    if (bFound == false)
+                    if (!bFound)
                     {
                         ELMList.Insert(0, elm);
                         log("{0}Registered local Event Log Monitor. Detailed:{1}", "[SSOAgent Initialize Or Uninitialize] ", elm.ToString());
@@ -455,7 +454,7 @@ namespace jalsavel
                         if (index != 0)
                         {
                             __EMList.RemoveAt(index);
-                            if (__EMList[0].isLocal == false)
+                            if (!__EMList[0].isLocal)
                             {
                                 __EMList.Insert(0, i_em);
                             }
@@ -469,7 +468,7 @@ namespace jalsavel
                         index = __EMList.FindIndex(index, em.findMatchByDomainName);
                     }
 
-                    if (bFound == false)
+                    if (!bFound)
                     {
                         if (testTCPPortWithTimeout(em.IP, em.port, 1000))
                         {
@@ -546,7 +545,7 @@ namespace jalsavel
 
                         si.SetSameExpires(lastSI);
 
-                        if (si.Error == null && lastSI.isSSOClientAvailable == false)  // AD Refresh
+                        if (si.Error == null && !lastSI.isSSOClientAvailable)  // AD Refresh
                         {
                             bool bOnlyPartialMatchAtHeader = false;
                             bool bLastLogonUserStillFound = false;
@@ -585,7 +584,7 @@ namespace jalsavel
                                 bOnlyPartialMatchAtHeader = true;
                             }
 
-                            if (bOnlyPartialMatchAtHeader == false)
+                            if (!bOnlyPartialMatchAtHeader)
                             {
                                 // We could skip the following first-user matching check
                                 if (lastSI.users.Count > 0)
@@ -614,7 +613,7 @@ namespace jalsavel
                                 }
                             }
 
-                            if (bLastLogonUserStillFound == false)
+                            if (!bLastLogonUserStillFound)
                             {
                                 // Check whether a user logon or logoff
                                 // Normal logon or Normal logoff
@@ -641,7 +640,7 @@ namespace jalsavel
                                             generateEventMessage(si);
                                         }
                                     }
-                                    else if (lastLogonUser != null && lastLogonUser.findMatch(currLogonUser) == false)
+                                    else if (!lastLogonUser.findMatch(currLogonUser))
                                     {
                                         log("[AD] LOGOFF! Send logoff event first. AD detected logon user changed {0}->{1}, IP {2}", lastLogonUser.username, currLogonUser.username, si.IP);
                                         ServerInfo offsi = new ServerInfo(si.IP, si.myCommand);
@@ -725,7 +724,7 @@ namespace jalsavel
                 line.Remove(0, line.Length);
                 line.AppendFormat("N={0} IP={1} user=\"{2}\" domain={3} server={4}", i + 1, si.IP, ui.username, getADDomainFromNetbiosDomain(ui.logon_domain), ui.logon_server);
                 
-                if (ui.device != null && !string.IsNullOrEmpty(ui.device))
+                if (!string.IsNullOrEmpty(ui.device))
                     line.AppendFormat(" device=\"{0}\"", ui.device);
 
                 if (ui.groups != null && ui.groups.Count > 0)

@@ -226,7 +226,7 @@ namespace jalsavel
         {
             bool loggingState = logToFile;
 
-            // Logging must be temporarily enabled so that showAllWorkerThreadStates() takes effect
+            // Logging is forced on for the exception message below
             if (!logToFile)
             {
                 logToFile = true;
@@ -360,15 +360,15 @@ namespace jalsavel
             {
                 authstatus.strFrom = "AD";
             }
-            else if (true == scctDict.ContainsKey(IP) && port == SSO_CLIENT_PORT)
+            else if (scctDict.ContainsKey(IP) && port == SSO_CLIENT_PORT)
             {
                 authstatus.strFrom = "SSOClient";
             }
-            else if (true == ELMDict.ContainsKey(IP) && port == ELM_CLIENT_PORT)
+            else if (ELMDict.ContainsKey(IP) && port == ELM_CLIENT_PORT)
             {
                 authstatus.strFrom = "ELM";
             }
-            else if (true == __EMDict.ContainsKey(IP) && port == EM_CLIENT_PORT)
+            else if (__EMDict.ContainsKey(IP) && port == EM_CLIENT_PORT)
             {
                 authstatus.strFrom = "EM";
             }
@@ -570,7 +570,7 @@ namespace jalsavel
             {
                 DateTime currentTime = DateTime.Now;
                 DateTime startTime = new DateTime(1970, 1, 1);
-                TimeSpan ts = new TimeSpan(currentTime.Ticks - startTime.Ticks);
+                TimeSpan ts = currentTime - startTime;
                 seconds = (ulong)ts.TotalSeconds;
             }
             catch (Exception e)

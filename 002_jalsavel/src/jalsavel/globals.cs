@@ -73,7 +73,7 @@ namespace jalsavel
 			return retval;
 		}
 
-	};
+	}
 
 	public class ServerInfo
 	{
@@ -168,5 +168,5 @@ namespace jalsavel
 
 		public static int cacheTimeout = EXPIRATION_IN_SECONDS;
 		public static int enableAPIV2 = 0;
-	};
+	}
 }
