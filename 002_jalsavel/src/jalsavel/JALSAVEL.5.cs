@@ -295,9 +295,9 @@ namespace jalsavel
                     JALSAVEL.log("{0} Dispatch command '{1}' to {2}: {3}", class_info_.class_name, cmd.originalCommand, class_info_.type.ToString(), IP);
                 }
                 string strRealCommand = cmd.originalCommand;
-                MyCommand cmdObj1 = new MyCommand(strRealCommand);
-                int flag = 0;
-                SSOClientResponse sm = new SSOClientResponse(cmdObj1.originalCommand);
+                MyCommand outCmd = new MyCommand(strRealCommand);
+                int result = 0;
+                SSOClientResponse sm = new SSOClientResponse(outCmd.originalCommand);
                 SSOClientResponse.COMMAND_TYPE cmdType = sm.getCommandType();
 
                 try
@@ -336,67 +336,67 @@ namespace jalsavel
                         cmdType == SSOClientResponse.COMMAND_TYPE.CMD_SET_INTERVAL
                         )
                     {
-                        int rawCmdLen = cmdObj1.originalCommand.Length;
+                        int rawCmdLen = outCmd.originalCommand.Length;
 
                         // The newline is added before any mark is prefixed, so the written line is
                         // always terminated.
-                        if (rawCmdLen > 0 && cmdObj1.originalCommand[rawCmdLen - 1] != '\n')
+                        if (rawCmdLen > 0 && outCmd.originalCommand[rawCmdLen - 1] != '\n')
                         {
-                            cmdObj1.originalCommand = cmdObj1.originalCommand + "\n";
+                            outCmd.originalCommand = outCmd.originalCommand + "\n";
                         }
                         string commandMark = getCommandMarkFromType(cmdType);
-                        if (cmdObj1.asyncPrefix == null)
+                        if (outCmd.asyncPrefix == null)
                         {
                             // Builds a six-field mark ahead of the command. For example, mark
                             // "000G", seq "xx", settings "30" and connection 5 give
                             // "async-0000-000G-xx-30-5 <command>".
-                            cmdObj1.originalCommand = string.Format("{0}-{1}-{2}-{3}-{4}-{5} {6}",
+                            outCmd.originalCommand = string.Format("{0}-{1}-{2}-{3}-{4}-{5} {6}",
                             "async",
                             "0000",
                             commandMark,
                             sequence_no,
                             cmd.CommandSettings,
                             connection_no,
-                            cmdObj1.originalCommand);
+                            outCmd.originalCommand);
                         }
                         else
                         {
                             char[] tempchar = { '-' };
-                            string[] cmdComponenets = cmdObj1.asyncPrefix.Split(tempchar);
+                            string[] prefixParts = outCmd.asyncPrefix.Split(tempchar);
                             // A two-field prefix such as "async-0001" is kept as the first token,
                             // and the remaining four fields are appended after it, giving six
                             // fields again.
-                            if (cmdComponenets.Length == 2)
+                            if (prefixParts.Length == 2)
                             {
-                                int firtSpaceIndex = cmdObj1.originalCommand.IndexOf(' ');
-                                int cmdlen = cmdObj1.originalCommand.Length;
-                                if (firtSpaceIndex == -1 || cmdlen == 0)
+                                int firstSpaceIndex = outCmd.originalCommand.IndexOf(' ');
+                                int cmdlen = outCmd.originalCommand.Length;
+                                if (firstSpaceIndex == -1 || cmdlen == 0)
                                 {
-                                    JALSAVEL.log("{0}Invalid command '{1}'", "[All CMDs Agent Received] ", cmdObj1.originalCommand);
+                                    JALSAVEL.log("{0}Invalid command '{1}'", "[All CMDs Agent Received] ", outCmd.originalCommand);
                                     return 0;
                                 }
-                                string asyncID = cmdObj1.originalCommand.Substring(0, firtSpaceIndex);
-                                string actualStr = cmdObj1.originalCommand.Substring(firtSpaceIndex + 1);
-                                cmdObj1.originalCommand = string.Format("{0}-{1}-{2}-{3}-{4} {5}", asyncID, commandMark, sequence_no, cmd.CommandSettings, connection_no, actualStr);
+                                string asyncID = outCmd.originalCommand.Substring(0, firstSpaceIndex);
+                                string actualStr = outCmd.originalCommand.Substring(firstSpaceIndex + 1);
+                                outCmd.originalCommand = string.Format("{0}-{1}-{2}-{3}-{4} {5}", asyncID, commandMark, sequence_no, cmd.CommandSettings, connection_no, actualStr);
                             }
-                            else if (cmdComponenets.Length == 6)
+                            else if (prefixParts.Length == 6)
                             {
                                 //do nothing;
                             }
                             else
                             {
-                                JALSAVEL.log("{0}Discarded the unknown command '{1}'", "[All CMDs Agent Received] ", cmdObj1.originalCommand);
+                                JALSAVEL.log("{0}Discarded the unknown command '{1}'", "[All CMDs Agent Received] ", outCmd.originalCommand);
                             }
                         }
-                        SSOClientNsWriteLine(cmdObj1.originalCommand);
-                        // flag becomes 1 only after the write. An exception in the write leaves 0.
-                        flag = 1;
+                        SSOClientNsWriteLine(outCmd.originalCommand);
+                        // result is set only after the write. An exception in the write leaves 0.
+                        result = (int)MyCommandResponse.MyCommandOk;
                     }
                     else
                     {
                         JALSAVEL.log(string.Format("{0}Unknown command '{1}' to {2} {3}",
                             "[All CMDs Agent Received] ",
-                            cmdObj1.originalCommand,
+                            outCmd.originalCommand,
                             class_info_.class_name,
                             IP));
                     }
@@ -406,7 +406,7 @@ namespace jalsavel
                     JALSAVEL.log("{0}Exception occurred in runCommand, exp={1}", "[All CMDs Agent Received] ", e.Message);
                 }
 
-                return flag;
+                return result;
             }
             public void processReceivedResponse(Commands Command)
             {
@@ -422,50 +422,50 @@ namespace jalsavel
                     }
                     try
                     {
-                        Byte[] Query = System.Text.Encoding.UTF8.GetBytes(cmd);
-                        int nLoop = 0;
-                        int nSize = Query.Length;
-                        while (nLoop < nSize)
+                        Byte[] bytes = System.Text.Encoding.UTF8.GetBytes(cmd);
+                        int i = 0;
+                        int count = bytes.Length;
+                        while (i < count)
                         {
-                            int nQuery = Query[nLoop++];
+                            int b = bytes[i++];
 
-                            if (nQuery == -1)
+                            if (b == -1)
                             {
                                 continue;
                             }
 
-                            if (nQuery == 10 || nQuery == 13)
+                            if (b == 10 || b == 13)
                             {
-                                // Bytes collect in bArray across calls, so a line split over two
+                                // Bytes collect in lineBuffer across calls, so a line split over two
                                 // calls is joined here. CR and LF both end a line, and a CRLF pair
-                                // yields one response because the second terminator finds bIndex
+                                // yields one response because the second terminator finds lineIndex
                                 // at 0. Empty lines are never parsed.
-                                if (bIndex > 0)
+                                if (lineIndex > 0)
                                 {
-                                    string sendmsg = System.Text.Encoding.UTF8.GetString(bArray, 0, bIndex);
-                                    bIndex = 0;
-                                    SSOClientResponse sm = new SSOClientResponse(sendmsg);
-                                    sm.providerIP = Command.strIP;
-                                    sm.providerPort = Command.port;
-                                    parseResponse(sm);
+                                    string line = System.Text.Encoding.UTF8.GetString(lineBuffer, 0, lineIndex);
+                                    lineIndex = 0;
+                                    SSOClientResponse response = new SSOClientResponse(line);
+                                    response.providerIP = Command.strIP;
+                                    response.providerPort = Command.port;
+                                    parseResponse(response);
                                 }
                             }
-                            else if (nQuery == 8) // Ascii value for 'backspace'.
+                            else if (b == 8) // Ascii value for 'backspace'.
                             {
                                 // Backspace removes the last buffered byte. At the start of a line
                                 // it does nothing.
-                                if (bIndex > 0)
-                                    --bIndex;
+                                if (lineIndex > 0)
+                                    --lineIndex;
                             }
                             else
                             {
-                                if (bIndex < bArray.Length)
-                                    bArray[bIndex++] = (Byte)nQuery;
+                                if (lineIndex < lineBuffer.Length)
+                                    lineBuffer[lineIndex++] = (Byte)b;
                                 else
                                 {
                                     // On overflow the partial line is dropped, and the bytes after
                                     // it in this call start a new line.
-                                    bIndex = 0;
+                                    lineIndex = 0;
                                     JALSAVEL.log("{0}ERROR:Ignoring data - buffer overflow", "[All CMDs Agent Received] ");
                                 }
                             }

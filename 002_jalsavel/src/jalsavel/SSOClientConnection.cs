@@ -37,8 +37,8 @@ namespace jalsavel
             public string clientVersion = "";
             public ClassInfo class_info_;
             public bool isLocalDomainMember;
-            public byte[] bArray = new byte[8192];
-            public int bIndex = 0;
+            public byte[] lineBuffer = new byte[8192];
+            public int lineIndex = 0;
             private object writeLock = new object();
 
             public SSOClientConnection(JALSAVEL parent, string IP, int port)
@@ -186,25 +186,25 @@ namespace jalsavel
             /// One reply line of the contact: the mark tells the command and the connection that
             /// asked; the answer goes to that connection.
             /// </summary>
-            private void parseResponse(SSOClientResponse sm)
+            private void parseResponse(SSOClientResponse response)
             {
-                if (!sm.originalCommand.Contains("keep alive"))
+                if (!response.originalCommand.Contains("keep alive"))
                 {
-                    JALSAVEL.log("{0}{1} response from {2}: '{3}'", "[All CMDs Agent Received] ", class_info_.class_name, sm.providerIP, sm.originalCommand);
+                    JALSAVEL.log("{0}{1} response from {2}: '{3}'", "[All CMDs Agent Received] ", class_info_.class_name, response.providerIP, response.originalCommand);
                 }
                 SSOClientResponse.COMMAND_TYPE cmdType;
                 string markIP;
                 string prioritySettings;
                 uint connection_no;
-                if (sm.asyncPrefix == null || !getCommandParamsFromMark(sm.asyncPrefix, out cmdType, out markIP, out prioritySettings, out connection_no))
+                if (response.asyncPrefix == null || !getCommandParamsFromMark(response.asyncPrefix, out cmdType, out markIP, out prioritySettings, out connection_no))
                 {
-                    JALSAVEL.log("{0}Discarded the unmarked response '{1}'", "[All CMDs Agent Received] ", sm.originalCommand);
+                    JALSAVEL.log("{0}Discarded the unmarked response '{1}'", "[All CMDs Agent Received] ", response.originalCommand);
                     return;
                 }
                 MyCommand askerCmd;
-                MyConnectionThread asker = findAsker(connection_no, sm.asyncPrefix, out askerCmd);
-                string line = sm.originalCommand.Trim();
-                string text = line.IndexOf(' ') < 0 ? "" : line.Substring(line.IndexOf(' ') + 1);
+                MyConnectionThread asker = findAsker(connection_no, response.asyncPrefix, out askerCmd);
+                string line = response.originalCommand.Trim();
+                string replyText = line.IndexOf(' ') < 0 ? "" : line.Substring(line.IndexOf(' ') + 1);
 
                 switch (cmdType)
                 {
@@ -218,8 +218,8 @@ namespace jalsavel
                             {
                                 gucp = parent.processingList.Find(delegate (GetUserCommandParams p) { return p.server == markIP && p.query_priority == query_priority && (p.conThread == null ? 0u : p.conThread.connection_no) == connection_no; });
                             }
-                            parent.StatusCollect(port, IP, false, sm.originalCommand);
-                            ServerInfo si = sm.getServerInfo();
+                            parent.StatusCollect(port, IP, false, response.originalCommand);
+                            ServerInfo si = response.getServerInfo();
                             if (si != null && si.users.Count > 0)
                             {
                                 queryLDAPGroups(si);
@@ -249,7 +249,7 @@ namespace jalsavel
                         break;
                     case SSOClientResponse.COMMAND_TYPE.CMD_GET_VERSION:
                         {
-                            GetVersionResponse gvr = sm.getVersionResponse();
+                            GetVersionResponse gvr = response.getVersionResponse();
                             if (gvr != null && !gvr.isResponseError)
                             {
                                 // "<version> (build <build>)": the tool's Status window reads both from it
@@ -265,11 +265,11 @@ namespace jalsavel
                     case SSOClientResponse.COMMAND_TYPE.CMD_GET_ELM_DEBUG_STATUS:
                         if (asker != null)
                         {
-                            asker.NsWriteLine(askerCmd, text);
+                            asker.NsWriteLine(askerCmd, replyText);
                         }
                         break;
                     case SSOClientResponse.COMMAND_TYPE.CMD_EVENT:
-                        parent.takeLogEvent(sm, this);
+                        parent.takeLogEvent(response, this);
                         break;
                     default:
                         break;
