@@ -133,11 +133,7 @@ namespace jalsavel
                 // The cast value followed by "0" gives two characters only while the priority is 0
                 // to 9. For example, 3 gives "30", while 10 gives "100", which
                 // parseOutQueryPriorityFromPrioritySettings rejects.
-                string PrioritySettings = ((int)param.query_priority).ToString();
-
-                PrioritySettings += "0";
-
-                return PrioritySettings;
+                return ((int)param.query_priority).ToString() + "0";
             }
 
             public static bool parseOutQueryPriorityFromPrioritySettings(string prioritySettings, out SSOAgentContactsPriority query_priority, out string reserved)
@@ -151,13 +147,10 @@ namespace jalsavel
                 {
                     return false;
                 }
-                string a = prioritySettings.Substring(0, 1);
-                string b = prioritySettings.Substring(1, 1);
 
                 // Convert.ToInt32 throws on a non-digit. The cast does not check that the number
                 // is a defined SSOAgentContactsPriority.
-                int query_priority_int = Convert.ToInt32(a);
-                query_priority = (SSOAgentContactsPriority)(query_priority_int);
+                query_priority = (SSOAgentContactsPriority)Convert.ToInt32(prioritySettings.Substring(0, 1));
 
                 return true;
             }
@@ -190,9 +183,7 @@ namespace jalsavel
                         {
                             ADInfo c = new ADInfo();
                             c.NetbiosDomain = NetbiosDomain;
-                            int n = parent.ADList.FindIndex(c.findMatchByNetbiosDomain);
-
-                            if (n >= 0)
+                            if (parent.ADList.FindIndex(c.findMatchByNetbiosDomain) >= 0)
                             {
                                 foundMatch = true;
                             }
@@ -266,12 +257,10 @@ namespace jalsavel
 
                             // A user whose groups match none of the configured ones does not end
                             // the search. The next user may still match.
-                            if (!foundGroupInsideEvent)
+                            if (foundGroupInsideEvent)
                             {
-                                continue;
+                                break;
                             }
-
-                            break;
                         }
                         else
                         {
@@ -294,11 +283,9 @@ namespace jalsavel
                 {
                     JALSAVEL.log("{0} Dispatch command '{1}' to {2}: {3}", class_info_.class_name, cmd.originalCommand, class_info_.type.ToString(), IP);
                 }
-                string strRealCommand = cmd.originalCommand;
-                MyCommand outCmd = new MyCommand(strRealCommand);
+                MyCommand outCmd = new MyCommand(cmd.originalCommand);
                 int result = 0;
-                SSOClientResponse sm = new SSOClientResponse(outCmd.originalCommand);
-                SSOClientResponse.COMMAND_TYPE cmdType = sm.getCommandType();
+                SSOClientResponse.COMMAND_TYPE cmdType = new SSOClientResponse(outCmd.originalCommand).getCommandType();
 
                 try
                 {
@@ -350,9 +337,7 @@ namespace jalsavel
                             // Builds a six-field mark ahead of the command. For example, mark
                             // "000G", seq "xx", settings "30" and connection 5 give
                             // "async-0000-000G-xx-30-5 <command>".
-                            outCmd.originalCommand = string.Format("{0}-{1}-{2}-{3}-{4}-{5} {6}",
-                            "async",
-                            "0000",
+                            outCmd.originalCommand = string.Format("async-0000-{0}-{1}-{2}-{3} {4}",
                             commandMark,
                             sequence_no,
                             cmd.CommandSettings,
@@ -361,8 +346,7 @@ namespace jalsavel
                         }
                         else
                         {
-                            char[] tempchar = { '-' };
-                            string[] prefixParts = outCmd.asyncPrefix.Split(tempchar);
+                            string[] prefixParts = outCmd.asyncPrefix.Split('-');
                             // A two-field prefix such as "async-0001" is kept as the first token,
                             // and the remaining four fields are appended after it, giving six
                             // fields again.
@@ -394,11 +378,11 @@ namespace jalsavel
                     }
                     else
                     {
-                        JALSAVEL.log(string.Format("{0}Unknown command '{1}' to {2} {3}",
+                        JALSAVEL.log("{0}Unknown command '{1}' to {2} {3}",
                             "[All CMDs Agent Received] ",
                             outCmd.originalCommand,
                             class_info_.class_name,
-                            IP));
+                            IP);
                     }
                 }
                 catch (Exception e)
@@ -428,11 +412,6 @@ namespace jalsavel
                         while (i < count)
                         {
                             int b = bytes[i++];
-
-                            if (b == -1)
-                            {
-                                continue;
-                            }
 
                             if (b == 10 || b == 13)
                             {
