@@ -27,8 +27,8 @@ namespace jalsavel
             private bool runCommand(MyCommand cmd)
             {
 
-                bool returnValue = true;
-                string retVal = "Invalid command";
+                bool keepConnection = true;
+                string reply = "Invalid command";
                 if (cmd.cmdArray[0].Equals("help") || cmd.cmdArray[0].Equals("?"))
                 {
                     // write to console or file
@@ -107,7 +107,7 @@ namespace jalsavel
                                     NsWriteLine(cmd, "OK");
                                     return true;
                                 }
-                                NsWriteLine(cmd, retVal);
+                                NsWriteLine(cmd, reply);
                                 return true;
                             }
                         }
@@ -127,17 +127,17 @@ namespace jalsavel
                             } else if (cmd.cmdArray.Length != 3) {
                                 NsWriteLine(cmd, "ERROR. Please see login command format");
                             } else {
-                                string u = cmd.cmdArray[1];
-                                string p = cmd.cmdArray[2];
-                                bool foundUser = parent.FindUserInCredentials(u);
+                                string givenUser = cmd.cmdArray[1];
+                                string givenPassword = cmd.cmdArray[2];
+                                bool foundUser = parent.FindUserInCredentials(givenUser);
                                 if (!foundUser) {
                                     NsWriteLine(cmd, "ERROR. No thus user");
                                 } else {
-                                    bool passed = parent.CheckUserCredentials(u, p);
+                                    bool passed = parent.CheckUserCredentials(givenUser, givenPassword);
                                     if (passed) {
                                         isLoggedIn = true;
-                                        user = u;
-                                        password = p;
+                                        user = givenUser;
+                                        password = givenPassword;
                                         s = String.Format("User {0} logged in", user);
                                         NsWriteLine(cmd, s);
                                     } else {
@@ -200,11 +200,11 @@ namespace jalsavel
                                     }
                                 } else {
                                     // command not recognized
-                                    NsWriteLine(cmd, retVal);
+                                    NsWriteLine(cmd, reply);
                                 }
                             }else {
                                 // command not recognized
-                                NsWriteLine(cmd, retVal);
+                                NsWriteLine(cmd, reply);
                             }
                         } else if (cmd.cmdArray[0].Equals("quit")) { // quit
                             if (isLoggedIn) {
@@ -212,15 +212,15 @@ namespace jalsavel
                                 NsWriteLine(cmd, s);
                             }
                             logout();
-                            returnValue = false;
+                            keepConnection = false;
                         } else if (cmd.cmdArray[0].Equals("flush")) { // flush
-                            retVal = "ERROR";
+                            reply = "ERROR";
                             if (cmd.cmdArray.Length > 1 && cmd.cmdArray[1].Equals("all") == false) {
                                 if (parent.FlushServer(cmd.cmdArray[1])) {
-                                    retVal = "OK";
+                                    reply = "OK";
                                 }
                             } else if (cmd.cmdArray.Length == 1 || cmd.cmdArray[1].Equals("all")) {
-                                retVal = "OK";
+                                reply = "OK";
                                 parent.FlushServers();
                                 lock (parent.cmdAuthSuccessDict) {
                                     parent.cmdAuthSuccessDict.Clear();
@@ -233,13 +233,13 @@ namespace jalsavel
                                 }
                             }
                             
-                            NsWriteLine(cmd, retVal);
+                            NsWriteLine(cmd, reply);
 
                         } else if (cmd.cmdArray[0].Equals("add") && cmd.cmdArray.Length > 1) { // add
-                            retVal = "ERROR";
+                            reply = "ERROR";
                             if (cmd.cmdArray[1].Equals("users") && cmd.cmdArray.Length == 3) {
-                                retVal = "OK";
-                                NsWriteLine(cmd, retVal);
+                                reply = "OK";
+                                NsWriteLine(cmd, reply);
 
                                 string[] ipArray = cmd.cmdArray[2].Split(',');
                                 int i = 0;
@@ -256,20 +256,20 @@ namespace jalsavel
                                         gucp.parent = this.parent;
                                         gucp.conThread = this;
                                         gucp.cmd = new MyCommand("async-u" + i + " get user " + ip + "\n");
-                                        int iExistd = -1;
+                                        int pendingIndex = -1;
                                         try
                                         {
                                             lock (parent.pendingList)
                                             {
-                                                iExistd = parent.pendingList.FindIndex(gucp.findMatchWithIP);
+                                                pendingIndex = parent.pendingList.FindIndex(gucp.findMatchWithIP);
                                             }
                                         }
                                         catch (Exception)
                                         {
-                                            iExistd = 0;
+                                            pendingIndex = 0;
                                         }
 
-                                        if (iExistd == -1)
+                                        if (pendingIndex == -1)
                                         {
                                             lock (parent.pendingList) {
                                                 parent.pendingList.Add(gucp);
@@ -287,7 +287,7 @@ namespace jalsavel
                                     log("The estimated adding users time is {0} seconds", parent.addUsersTime / CHECK_LOGFILE_SIZE_INTERVAL_SECONDS);
                                 }                                
                             } else {
-                                NsWriteLine(cmd, retVal);
+                                NsWriteLine(cmd, reply);
                             }
                         } else if (cmd.cmdArray[0].Equals("set") && cmd.cmdArray.Length > 1) { // set
                             if (cmd.cmdArray[1].Equals("user")) {
@@ -296,19 +296,19 @@ namespace jalsavel
                                 NsWriteLine(cmd, setUserRetVal);
 
                             } else if (cmd.cmdArray[1].Equals("keep-alive")) {
-                                retVal = "ERROR";
+                                reply = "ERROR";
                                 if (cmd.cmdArray.Length == 4) {
                                     try {
                                         parent.keepAliveInterval = Int32.Parse(cmd.cmdArray[2]);
                                         parent.keepAliveTimeout = Int32.Parse(cmd.cmdArray[3]);
                                         log("[{0}]:[{1}]:Set keep alive {2} {3}", connection_no, remoteHost, cmd.cmdArray[2], cmd.cmdArray[3]);
-                                        retVal = "OK";
+                                        reply = "OK";
                                     }
                                     catch (Exception e) {
                                         log("{0}[set keep alive] failed with {1}", "[Received] ", getExceptionMessage(e));
                                     }
                                 }
-                                NsWriteLine(cmd, retVal);
+                                NsWriteLine(cmd, reply);
                                 // send set keep-alive to all the event log monitor connections
                                 lock (parent.ELMDict)
                                 {
@@ -326,22 +326,22 @@ namespace jalsavel
                                     }
                                 }
                             } else if (cmd.cmdArray.Length > 3 && cmd.cmdArray[1].Equals("clear") && cmd.cmdArray[2].Equals("cache")) {
-                                retVal = "ERROR";
+                                reply = "ERROR";
                                 if (cmd.cmdArray[3].Equals("on")) {
                                     parent.clearCache = (int)ClearCache.On;
                                     log("[{0}]:[{1}]:Set clear cache on", connection_no, remoteHost);
                                     critical_log("[{0}]:[{1}]:Set clear cache on", connection_no, remoteHost);
-                                    retVal = "OK";
+                                    reply = "OK";
                                 } else if (cmd.cmdArray[3].Equals("off")) {
                                     parent.clearCache = (int)ClearCache.Off;
                                     log("[{0}]:[{1}]:Set clear cache off", connection_no, remoteHost);
                                     critical_log("[{0}]:[{1}]:Set clear cache off", connection_no, remoteHost);
-                                    retVal = "OK";
+                                    reply = "OK";
                                 } else {
                                     log("[{0}]:[{1}]:Set clear cache command failed", connection_no, remoteHost);
                                     critical_log("[{0}]:[{1}]:Set clear cache command failed", connection_no, remoteHost);
                                 }
-                                NsWriteLine(cmd, retVal);
+                                NsWriteLine(cmd, reply);
                                 // send set clear cache on/off to all the event log monitor connections
                                 lock (parent.ELMDict)
                                 {
@@ -368,7 +368,7 @@ namespace jalsavel
                                 }
                             } else if (cmd.cmdArray[1].Equals("timeout")) {
                                 log("trying to set timeout");
-                                retVal = "ERROR";
+                                reply = "ERROR";
                                 try {
                                     if (isADMDConnection_ && parent.clearCache == (int)ClearCache.Unset) {
                                         parent.clearCache = (int)ClearCache.Off;
@@ -376,13 +376,13 @@ namespace jalsavel
                                         critical_log("[{0}]:[{1}]:ADMD is old version before 12.2", connection_no, remoteHost);
                                     }
                                     if (cmd.cmdArray.Length == 2) {
-                                        retVal = "OK";
+                                        reply = "OK";
                                         ServerInfo.cacheTimeout = 600;
                                         parent.saveAgentConfiguration("SSOConfig.xml");
                                     } else {
                                         Int32 newTimeout = Int32.Parse(cmd.cmdArray[2]);
                                         if (newTimeout >= 60 && newTimeout < 10000) {
-                                            retVal = "OK";
+                                            reply = "OK";
                                             ServerInfo.cacheTimeout = newTimeout;
                                             parent.checkTimeout(); // check for any expired servers after new timeout is applied
                                             parent.saveAgentConfiguration("SSOConfig.xml");
@@ -395,7 +395,7 @@ namespace jalsavel
                                     log("{0}[set timeout] failed with {1}", "[Received] ", getExceptionMessage(e));
                                 }
 
-                                NsWriteLine(cmd, retVal);
+                                NsWriteLine(cmd, reply);
                             } else if (cmd.cmdArray[1].Equals("debug")) { // set debug
 
                                 StringBuilder sbuffOut = new StringBuilder("OK - ");
@@ -717,16 +717,16 @@ namespace jalsavel
                                         log("{0}[set domainfilter] Registry writing exception occurred, exp={1}", "[Received] ", exceptionString);
                                     }
 
-                                    string commandDoaminFilter = "";
+                                    string setDomainCommand;
                                     if (parent.turnOffDomainFilter) {
-                                        commandDoaminFilter = string.Format("set domain {0}", parent.domainFilter);
+                                        setDomainCommand = string.Format("set domain {0}", parent.domainFilter);
                                     }
                                     else {
-                                        commandDoaminFilter = string.Format("set domain {0}", parent.domainFilterBackup);
+                                        setDomainCommand = string.Format("set domain {0}", parent.domainFilterBackup);
                                     }
 
                                     // send set domain to all the ssoclient/event log monitor connections
-                                    runCommand(new MyCommand(commandDoaminFilter));
+                                    runCommand(new MyCommand(setDomainCommand));
                                 }
 
                             } else if (cmd.cmdArray[1].Equals("error") && cmd.cmdArray.Length > 2 && cmd.cmdArray[2].Equals("long")) {
@@ -764,7 +764,7 @@ namespace jalsavel
                         } // get status
                         else if (cmd.cmdArray[0].Equals("get") && cmd.cmdArray.Length > 1 && cmd.cmdArray[1].Equals("status"))
                         {                            
-                            int nWorkThreads = 0;
+                            int nMaxWorkThreads = 0;
                             int nMaxIOThreads = 0;
                             int nMinWorkThreads = 0;
                             int nMinIOThreads = 0;
@@ -773,7 +773,7 @@ namespace jalsavel
 
                             try
                             {
-                                ThreadPool.GetMaxThreads(out nWorkThreads, out nMaxIOThreads);
+                                ThreadPool.GetMaxThreads(out nMaxWorkThreads, out nMaxIOThreads);
                                 ThreadPool.GetMinThreads(out nMinWorkThreads, out nMinIOThreads);
                                 ThreadPool.GetAvailableThreads(out nFreeWorkThreads, out nFreeIOThreads);
                             }
@@ -785,7 +785,7 @@ namespace jalsavel
                             string curLogStatus = string.Format("Log enabled: {0}", logToFile ? "Yes" : "No");
                             string curAPIStatus = string.Format("Event Log Monitor API: {0}", ServerInfo.enableAPIV2 == 1 ? 2 : 1);
                             string curThreadPoolInfo = string.Format("Thread Pool threads: Available/Max/Min worker:{0}/{1}/{2}, Available/Max/Min I/O:{3}/{4}/{5}",
-                                                                    nFreeWorkThreads, nWorkThreads, nMinWorkThreads, 
+                                                                    nFreeWorkThreads, nMaxWorkThreads, nMinWorkThreads, 
                                                                     nFreeIOThreads, nMaxIOThreads, nMinIOThreads);
                             string curKeepAliveInfo = string.Format("Keep-alive interval:{0}, Keep-alive timeout:{1}", parent.keepAliveInterval, parent.keepAliveTimeout);
                             if (cmd.cmdArray.Length == 2)
@@ -1079,20 +1079,20 @@ namespace jalsavel
                             gucp.parent = this.parent;
                             gucp.conThread = this;
                             gucp.cmd = cmd;
-                            int iExistd = -1;
+                            int pendingIndex = -1;
                             try
                             {
                                 lock (parent.pendingList)
                                 {
-                                    iExistd = parent.pendingList.FindIndex(gucp.findMatchWithIP);
+                                    pendingIndex = parent.pendingList.FindIndex(gucp.findMatchWithIP);
                                 }
                             }
                             catch (Exception)
                             {
-                                iExistd = 0;
+                                pendingIndex = 0;
                             }
 
-                            if (iExistd == -1)
+                            if (pendingIndex == -1)
                             {
                                 lock (parent.pendingList)
                                 {
@@ -1169,7 +1169,7 @@ namespace jalsavel
                                     log("EM: Exception occurred in get version all command. Details:{0}", e.Message);
                                 }
 
-                                return returnValue;
+                                return keepConnection;
                             }
    
                             string curIP = cmd.cmdArray[2];                            
@@ -1311,13 +1311,13 @@ namespace jalsavel
 
                                 if (parent.ADList.Count > 1) {
                                     log("{0}[load config] Client solution: Reset empty domain filter to all the connected clients for multi domains", "[Received] ");
-                                    bool bLoginFlag = this.isLoggedIn;
+                                    bool wasLoggedIn = this.isLoggedIn;
                                     this.isLoggedIn = true;
                                     runCommand(new MyCommand("set domain"));
-                                    this.isLoggedIn = bLoginFlag;
+                                    this.isLoggedIn = wasLoggedIn;
                                 }
 
-                                returnValue = false;
+                                keepConnection = false;
                             } else if (cmd.cmdArray.Length == 2 && cmd.cmdArray[1].Equals("user")) { // load user
                                 NsWriteLine(cmd, "OK");
                                 log("{0}[load user] Received load user request", "[Received] ");
@@ -1327,14 +1327,14 @@ namespace jalsavel
                                 } else {
                                     log("{0}[load user] Failed to load user credentials", "[Received] ");
                                 }
-                                returnValue = false;
+                                keepConnection = false;
                             } else if (cmd.cmdArray.Length == 2 && cmd.cmdArray[1].Equals("agentinfo")) { // load agentinfo
                                 NsWriteLine(cmd, "OK");
                                 critical_log("{0}[load agentinfo] Received load agentinfo request", "[Received] ");
                                 log("{0}[load agentinfo] Received load agentinfo request", "[Received] ");
                                 parent.loadAgentInfo("SSOConfig.xml");
 
-                                returnValue = false;
+                                keepConnection = false;
 
                                 try {
                                     foreach (KeyValuePair<string, EventLogMonitorConnection> pair in parent.ELMDict) {
@@ -1352,8 +1352,8 @@ namespace jalsavel
                                 NsWriteLine(cmd, "OK");
                                 log("{0}[load eventlogmonitors] Received load Event Log Monitors request", "[Received] ");
 
-                                SSOAgentContactsPriority[] priorityArraryBak = new SSOAgentContactsPriority[4];
-                                parent.priorityArray.CopyTo(priorityArraryBak, 0);
+                                SSOAgentContactsPriority[] oldPriorityArray = new SSOAgentContactsPriority[4];
+                                parent.priorityArray.CopyTo(oldPriorityArray, 0);
                                 bool loadStatus = parent.loadEventLogMonitors("EventLogMonitors.xml");
                                 if (loadStatus) {
                                     log("{0}[load eventlogmonitors] Load configuration success", "[Received] ");
@@ -1371,70 +1371,70 @@ namespace jalsavel
                                 if (parent.ELMList.Count > 2)
                                 {
                                     log("{0}[load eventlogmonitors] Clientless solution: Reset empty domain filter to all the connected clients for multi domains", "[Received] ");
-                                    bool bLoginFlag = this.isLoggedIn;
+                                    bool wasLoggedIn = this.isLoggedIn;
                                     this.isLoggedIn = true;
                                     runCommand(new MyCommand("set domain"));
-                                    this.isLoggedIn = bLoginFlag;
+                                    this.isLoggedIn = wasLoggedIn;
                                 }
 
                                 // check if we need to send 'set keepalive' command to client solutions
                                 NotifySSOEMIntervalChange();
 
-                                returnValue = false;                                                              
+                                keepConnection = false;                                                              
                                 
                                 SSOAgentContactsPriority[] priorityArrayNew = parent.priorityArray;
-                                bool bELM1 = false;
-                                bool bUser1 = false;
-                                bool bEM1 = false;
+                                bool hadELM = false;
+                                bool hadSSOClient = false;
+                                bool hadEM = false;
 
-                                bool bELM2 = false;
-                                bool bUser2 = false;
-                                bool bEM2 = false;
-                                string s1 = null;
-                                string s2 = null;
+                                bool hasELM = false;
+                                bool hasSSOClient = false;
+                                bool hasEM = false;
+                                string oldOrder = null;
+                                string newOrder = null;
                                 
-                                foreach (types_namespace.SSOAgentContactsPriority p in priorityArraryBak) {
-                                    s1 += p;
-                                    s1 += " ";
+                                foreach (types_namespace.SSOAgentContactsPriority p in oldPriorityArray) {
+                                    oldOrder += p;
+                                    oldOrder += " ";
                                     if (p == SSOAgentContactsPriority.EVENT_LOG_MONITOR) {
-                                        bELM1 = true;
+                                        hadELM = true;
                                     }
                                     if (p == SSOAgentContactsPriority.SSOCLIENT) {
-                                        bUser1 = true;
+                                        hadSSOClient = true;
                                     }
                                     if (p == SSOAgentContactsPriority.EXCHANGE_MONITOR) {
-                                        bEM1 = true;
+                                        hadEM = true;
                                     }
                                 }
 
                                 foreach (types_namespace.SSOAgentContactsPriority p in priorityArrayNew) {
-                                    s2 += p;
-                                    s2 += " ";
+                                    newOrder += p;
+                                    newOrder += " ";
                                     if (p == SSOAgentContactsPriority.EVENT_LOG_MONITOR) {
-                                        bELM2 = true;
+                                        hasELM = true;
                                     }
                                     if (p == SSOAgentContactsPriority.SSOCLIENT) {
-                                        bUser2 = true;
+                                        hasSSOClient = true;
                                     }
                                     if (p == SSOAgentContactsPriority.EXCHANGE_MONITOR) {
-                                        bEM2 = true;
+                                        hasEM = true;
                                     }
                                 }
 
                                 log("{0}[load eventlogmonitors] Switch from '{1}' to '{2}' via GUI.",
-                                            "[Received] ", s1, s2);
+                                            "[Received] ", oldOrder, newOrder);
 
-                                if (bELM1 && !bELM2) {
+                                if (hadELM && !hasELM) {
                                     log("{0}[load eventlogmonitors] Reset all ELM connection due to GUI setting change.", "[Received] ");
                                     parent.CloseAllELMConnections();                                    
                                 }
 
-                                if (bUser1 && !bUser2)
+                                if (hadSSOClient && !hasSSOClient)
                                 {
                                     log("{0}[load eventlogmonitors] Close all ssoclient connection due to GUI setting change.", "[Received] ");
                                     parent.CloseAllSSOClientConnections();
                                 }
-                                if (bEM1 && !bEM2)
+                                if (hadEM && !hasEM)
                                 {
                                     log("Close all exchange monitor connection.");
                                     parent.CloseAllExchMonConnections();
@@ -1512,7 +1512,7 @@ namespace jalsavel
                             ServerInfo si = new ServerInfo(cmd.cmdArray[2], cmdTmp);
                             this.parent.generateEventMessage(si);
 
-                            bool bSended = false;
+                            bool sent = false;
                             foreach (KeyValuePair<string, ExchangeMonitorConnection> pair in parent.__EMDict)
                             {
                                 ExchangeMonitorConnection emconn = pair.Value;
@@ -1523,7 +1523,7 @@ namespace jalsavel
                                     Socket s = tcpClient.Client;
                                     if (s.Connected)
                                     {
-                                        bSended = true;
+                                        sent = true;
                                         string command = "log off ";
                                         command += (cmd.cmdArray[2]);
                                         MyCommand cmdTmp2 = new MyCommand(command);
@@ -1531,7 +1531,7 @@ namespace jalsavel
                                     }
                                 }
                             }
-                            if (false == bSended)
+                            if (false == sent)
                             {
                                 NsWriteLine(cmd, "currently cannot find any SSO EM to respond the command.");
                             }
@@ -1540,7 +1540,7 @@ namespace jalsavel
                         }
                     } // end if !isLogged...
                 }
-                return returnValue;
+                return keepConnection;
             }
         }
         
