@@ -120,26 +120,21 @@ namespace jalsavel
                         NsWriteLine(cmd, "Please login first.");
                     } else {
                         if (cmd.cmdArray[0].Equals("login")) {
-                            string s = "";
                             if (isLoggedIn){
-                                s = String.Format("User logged in already");
-                                NsWriteLine(cmd, s);
+                                NsWriteLine(cmd, "User logged in already");
                             } else if (cmd.cmdArray.Length != 3) {
                                 NsWriteLine(cmd, "ERROR. Please see login command format");
                             } else {
                                 string givenUser = cmd.cmdArray[1];
                                 string givenPassword = cmd.cmdArray[2];
-                                bool foundUser = parent.FindUserInCredentials(givenUser);
-                                if (!foundUser) {
+                                if (!parent.FindUserInCredentials(givenUser)) {
                                     NsWriteLine(cmd, "ERROR. No thus user");
                                 } else {
-                                    bool passed = parent.CheckUserCredentials(givenUser, givenPassword);
-                                    if (passed) {
+                                    if (parent.CheckUserCredentials(givenUser, givenPassword)) {
                                         isLoggedIn = true;
                                         user = givenUser;
                                         password = givenPassword;
-                                        s = String.Format("User {0} logged in", user);
-                                        NsWriteLine(cmd, s);
+                                        NsWriteLine(cmd, String.Format("User {0} logged in", user));
                                     } else {
                                         NsWriteLine(cmd, "ERROR. Password incorrect");
                                     }
@@ -148,8 +143,7 @@ namespace jalsavel
                         } else if (cmd.cmdArray[0].Equals("logout")) {
                             if (isLoggedIn)
                             {
-                                string s = String.Format("User {0} logged out", user);
-                                NsWriteLine(cmd, s);
+                                NsWriteLine(cmd, String.Format("User {0} logged out", user));
                             }
                             logout();
                         } else if (cmd.cmdArray[0].Equals("list")) { //list
@@ -170,8 +164,7 @@ namespace jalsavel
                                     }
                                 } else if (cmd.cmdArray[1].Equals("eventlogmonitors")) {
                                     string elmStr = "Priority:\r\n\t";
-                                    types_namespace.SSOAgentContactsPriority[] priorityArray = parent.priorityArray;
-                                    foreach (SSOAgentContactsPriority p in priorityArray) {
+                                    foreach (SSOAgentContactsPriority p in parent.priorityArray) {
                                         elmStr += p.ToString() + "\r\n\t";
                                     }
                                     NsWriteLine(cmd, elmStr);
@@ -185,8 +178,7 @@ namespace jalsavel
                                     }
                                 } else if (cmd.cmdArray[1].Equals("exchangemonitors")) {
                                     string emStr = "Priority:\r\n\t";
-                                    SSOAgentContactsPriority[] priorityArray = parent.priorityArray;
-                                    foreach (SSOAgentContactsPriority p in priorityArray) {
+                                    foreach (SSOAgentContactsPriority p in parent.priorityArray) {
                                         emStr += p.ToString() + "\r\n\t";
                                     }
                                     NsWriteLine(cmd, emStr);
@@ -208,8 +200,7 @@ namespace jalsavel
                             }
                         } else if (cmd.cmdArray[0].Equals("quit")) { // quit
                             if (isLoggedIn) {
-                                string s = String.Format("{0} logged out", user);
-                                NsWriteLine(cmd, s);
+                                NsWriteLine(cmd, String.Format("{0} logged out", user));
                             }
                             logout();
                             keepConnection = false;
@@ -247,8 +238,7 @@ namespace jalsavel
                                     if(isValidIPstring(ip))
                                     {
                                         i++;
-                                        Guid g = Guid.NewGuid();
-                                        GetUserCommandParams gucp = new GetUserCommandParams(g.ToString());
+                                        GetUserCommandParams gucp = new GetUserCommandParams(Guid.NewGuid().ToString());
                                         gucp.server = ip;
                                         gucp.port = SSO_CLIENT_PORT;
                                         gucp.dest_server = gucp.server;
@@ -434,8 +424,7 @@ namespace jalsavel
                                 }
                                 else
                                 {
-                                    string sSuccMsg = string.Format("Log enabled {0} settings are persisted even if the service is restarted", logToFile);
-                                    NsWriteLine(cmd, sSuccMsg);
+                                    NsWriteLine(cmd, string.Format("Log enabled {0} settings are persisted even if the service is restarted", logToFile));
                                 }
 
                                 // send set debug on/off to all the ssoclient/event log monitor connections
@@ -463,8 +452,7 @@ namespace jalsavel
                                         }
                                         foreach (string s in closeIpList)
                                         {
-                                            SSOClientConnection sscc_ = parent.scctDict[s];
-                                            sscc_.CloseConnection();
+                                            parent.scctDict[s].CloseConnection();
                                             parent.scctDict.Remove(s);
                                         }
                                     }
@@ -487,8 +475,7 @@ namespace jalsavel
                                         }
                                         foreach (string s in closeIpList)
                                         {
-                                            EventLogMonitorConnection ssoclientcon_ = parent.ELMDict[s];
-                                            ssoclientcon_.CloseConnection();
+                                            parent.ELMDict[s].CloseConnection();
                                             parent.ELMDict.Remove(s);
                                         }
                                     }
@@ -511,8 +498,7 @@ namespace jalsavel
                                         }
                                         foreach (string s in closeIpList)
                                         {
-                                            ExchangeMonitorConnection ssoclientcon_ = parent.__EMDict[s];
-                                            ssoclientcon_.CloseConnection();
+                                            parent.__EMDict[s].CloseConnection();
                                             parent.__EMDict.Remove(s);
                                         }
                                     }
@@ -605,8 +591,7 @@ namespace jalsavel
                                             }
                                             foreach (string s in closeIpList)
                                             {
-                                                SSOClientConnection sscc_ = parent.scctDict[s];
-                                                sscc_.CloseConnection();
+                                                parent.scctDict[s].CloseConnection();
                                                 parent.scctDict.Remove(s);
                                             }
                                         }
@@ -632,8 +617,7 @@ namespace jalsavel
                                             }
                                             foreach (string s in closeIpList)
                                             {
-                                                EventLogMonitorConnection ssoclientcon_ = parent.ELMDict[s];
-                                                ssoclientcon_.CloseConnection();
+                                                parent.ELMDict[s].CloseConnection();
                                                 parent.ELMDict.Remove(s);
                                             }
                                         }
@@ -660,8 +644,7 @@ namespace jalsavel
                                             }
                                             foreach (string s in closeIpList)
                                             {
-                                                ExchangeMonitorConnection ssoclientcon_ = parent.__EMDict[s];
-                                                ssoclientcon_.CloseConnection();
+                                                parent.__EMDict[s].CloseConnection();
                                                 parent.__EMDict.Remove(s);
                                             }
                                         }
@@ -744,7 +727,7 @@ namespace jalsavel
                             NsWriteLine(cmd, "Timeout=" + ServerInfo.cacheTimeout);
                             log("{0}[get timeout] ='{1}'", "[Received] ", ServerInfo.cacheTimeout);
                         } else if (cmd.cmdArray[0].Equals("get") && cmd.cmdArray.Length > 1 && cmd.cmdArray[1].Equals("domain")) { // get domain
-                            string retString = "ERROR";
+                            string retString;
                             if (parent.turnOffDomainFilter) {
                                 retString = string.Format("domainFilter={0}, status=turned OFF", parent.domainFilterBackup);
                                 NsWriteLine(cmd, retString);
@@ -874,9 +857,8 @@ namespace jalsavel
                                             foreach (KeyValuePair<string, List<EventLogMonitor>> pair in parent.DomainELMs_Dict)
                                             {
                                                 string strLog = string.Format("{0}: ", pair.Key);
-                                                List<EventLogMonitor> tmpList = pair.Value;
                                                 string strIPs = "";
-                                                foreach (EventLogMonitor elmTmp in tmpList)
+                                                foreach (EventLogMonitor elmTmp in pair.Value)
                                                 {
                                                     if (strIPs.Length > 0)
                                                     {
@@ -908,9 +890,8 @@ namespace jalsavel
                                             foreach (KeyValuePair<string, List<ExchangeMonitor>> pair in parent.Domain__EMs_Dict)
                                             {
                                                 string strLog = string.Format("{0}: ", pair.Key);
-                                                List<ExchangeMonitor> tmpList = pair.Value;
                                                 string strIPs = "";
-                                                foreach (ExchangeMonitor emTmp in tmpList)
+                                                foreach (ExchangeMonitor emTmp in pair.Value)
                                                 {
                                                     if (strIPs.Length > 0)
                                                     {
@@ -939,8 +920,7 @@ namespace jalsavel
                                         NsWriteLine(cmd, strTmp);
                                         for (int i = 0; i < parent.pendingList.Count; i++)
                                         {
-                                            GetUserCommandParams gucp = parent.pendingList[i];
-                                            NsWriteLine(cmd, gucp.server);
+                                            NsWriteLine(cmd, parent.pendingList[i].server);
                                         }
 
                                         NsWriteLine(cmd, "");
@@ -948,8 +928,7 @@ namespace jalsavel
                                         NsWriteLine(cmd, strTmp);
                                         for (int i = 0; i < parent.processingList.Count; i++)
                                         {
-                                            GetUserCommandParams gucp = parent.processingList[i];
-                                            NsWriteLine(cmd, gucp.getProcessingInfo());
+                                            NsWriteLine(cmd, parent.processingList[i].getProcessingInfo());
                                         }
 
                                         int adAuthCount = 0;
@@ -1063,15 +1042,12 @@ namespace jalsavel
                             if (isTelnetConnection && 
                                 !isValidIPstring(serverIP) )
                             {
-                                string strTmp = string.Format("Invalid IP Address in command: '{0}'", cmd.originalCommand);
-                                NsWriteLine(cmd, strTmp);
+                                NsWriteLine(cmd, string.Format("Invalid IP Address in command: '{0}'", cmd.originalCommand));
 
                                 return true;
                             }
 
-                            Guid g = Guid.NewGuid();
-
-                            GetUserCommandParams gucp = new GetUserCommandParams(g.ToString());
+                            GetUserCommandParams gucp = new GetUserCommandParams(Guid.NewGuid().ToString());
                             gucp.server = serverIP;
                             gucp.port = SSO_CLIENT_PORT;
                             gucp.dest_server = gucp.server;
@@ -1118,8 +1094,7 @@ namespace jalsavel
                                             SSOClientConnection sscc = pair.Value;
                                             if (sscc.tcpSSOClient.Connected)
                                             {
-                                                string strTmp2 = string.Format("get version {0}", sscc.IP);
-                                                sscc.runCommand(new MyCommand(strTmp2), connection_no);
+                                                sscc.runCommand(new MyCommand(string.Format("get version {0}", sscc.IP)), connection_no);
                                             }
                                         }
                                     }
@@ -1138,8 +1113,7 @@ namespace jalsavel
                                             EventLogMonitorConnection elm = pair.Value;
                                             if (elm.tcpSSOClient.Connected)
                                             {
-                                                string strTmp2 = string.Format("get version {0}", elm.IP);
-                                                elm.runCommand(new MyCommand(strTmp2), connection_no);
+                                                elm.runCommand(new MyCommand(string.Format("get version {0}", elm.IP)), connection_no);
                                             }
                                         }
                                     }
@@ -1158,8 +1132,7 @@ namespace jalsavel
                                             ExchangeMonitorConnection em = pair.Value;
                                             if (em.tcpSSOClient.Connected)
                                             {
-                                                string strTmp2 = string.Format("get version {0}", em.IP);
-                                                em.runCommand(new MyCommand(strTmp2), connection_no);
+                                                em.runCommand(new MyCommand(string.Format("get version {0}", em.IP)), connection_no);
                                             }
                                         }
                                     }
@@ -1172,15 +1145,14 @@ namespace jalsavel
                                 return keepConnection;
                             }
    
-                            string curIP = cmd.cmdArray[2];                            
                             try
                             {
-                                bool sscFound = parent.scctDict.ContainsKey(curIP);
+                                bool sscFound = parent.scctDict.ContainsKey(serverIP);
                                 if (sscFound)
                                 {
                                     lock (parent.scctDict)
                                     {
-                                        SSOClientConnection sscc = parent.scctDict[curIP];
+                                        SSOClientConnection sscc = parent.scctDict[serverIP];
                                         if (sscc.tcpSSOClient.Connected)
                                         {
                                             int ret = sscc.runCommand(cmd, connection_no);
@@ -1196,12 +1168,12 @@ namespace jalsavel
                                 }
 
 
-                                bool elmFound = parent.ELMDict.ContainsKey(curIP);
+                                bool elmFound = parent.ELMDict.ContainsKey(serverIP);
                                 if (elmFound)
                                 {
                                     lock (parent.ELMDict)
                                     {
-                                        EventLogMonitorConnection elmConnection = parent.ELMDict[curIP];
+                                        EventLogMonitorConnection elmConnection = parent.ELMDict[serverIP];
                                         if (elmConnection.tcpSSOClient.Connected)
                                         {
                                             int ret = elmConnection.runCommand(cmd, connection_no);
@@ -1216,12 +1188,12 @@ namespace jalsavel
                                     }
                                 }
 
-                                bool emFound = parent.__EMDict.ContainsKey(curIP);
+                                bool emFound = parent.__EMDict.ContainsKey(serverIP);
                                 if (emFound)
                                 {
                                     lock (parent.__EMDict)
                                     {
-                                        ExchangeMonitorConnection emConnection = parent.__EMDict[curIP];
+                                        ExchangeMonitorConnection emConnection = parent.__EMDict[serverIP];
                                         if (emConnection.tcpSSOClient.Connected)
                                         {
                                             int ret = emConnection.runCommand(cmd, connection_no);
@@ -1239,8 +1211,7 @@ namespace jalsavel
                                 
                                 if (false == sscFound && false == elmFound && false == emFound)
                                 {
-                                    string strTmp = string.Format("No connected client:{0}. Ignore get version <IP> command", curIP);
-                                    NsWriteLine(cmd, strTmp);
+                                    NsWriteLine(cmd, string.Format("No connected client:{0}. Ignore get version <IP> command", serverIP));
                                 }
                             }
                             catch (Exception e) {
@@ -1250,8 +1221,7 @@ namespace jalsavel
                         else if (cmd.cmdArray[0].Equals("get") && cmd.cmdArray.Length > 3 && cmd.cmdArray[1].Equals("clear") && cmd.cmdArray[2].Equals("cache") && cmd.cmdArray[3].Equals("status"))
                         {
                             try {
-                                string str1 = string.Format("SSO agent: ADMD_connected={0}, clear_cache={1}", parent.admdConnectionStatus, parent.clearCache);
-                                NsWriteLine(cmd, str1);
+                                NsWriteLine(cmd, string.Format("SSO agent: ADMD_connected={0}, clear_cache={1}", parent.admdConnectionStatus, parent.clearCache));
                                 foreach (KeyValuePair<string, EventLogMonitorConnection> pair in parent.ELMDict) {
                                     EventLogMonitorConnection elm = pair.Value;
                                     if (elm.tcpSSOClient.Connected)
@@ -1268,8 +1238,7 @@ namespace jalsavel
                         {
                             try
                             {
-                                string str1 = string.Format("agent log path is: {0}", logPath);
-                                NsWriteLine(cmd, str1);
+                                NsWriteLine(cmd, string.Format("agent log path is: {0}", logPath));
                                 NsWriteLine(cmd, "5  OK");                                
                             }
                             catch (Exception e)
@@ -1300,8 +1269,7 @@ namespace jalsavel
                             if (cmd.cmdArray.Length == 2 && cmd.cmdArray[1].Equals("config")) {
                                 NsWriteLine(cmd, "OK");
                                 log("{0}[load config] Received load config request", "[Received] ");
-                                bool loadStatus = parent.loadConfig("AdInfos.xml");
-                                if (loadStatus) {
+                                if (parent.loadConfig("AdInfos.xml")) {
                                     log("{0}[load config] Load configuration success", "[Received] ");
                                 } else {
                                     log("{0}[load config] Failed to load configuration", "[Received] ");
@@ -1321,8 +1289,7 @@ namespace jalsavel
                             } else if (cmd.cmdArray.Length == 2 && cmd.cmdArray[1].Equals("user")) { // load user
                                 NsWriteLine(cmd, "OK");
                                 log("{0}[load user] Received load user request", "[Received] ");
-                                bool loadStatus = parent.loadUserCreds("Users.xml");
-                                if (loadStatus) {
+                                if (parent.loadUserCreds("Users.xml")) {
                                     log("{0}[load user] credentials success", "[Received] ");
                                 } else {
                                     log("{0}[load user] Failed to load user credentials", "[Received] ");
@@ -1354,8 +1321,7 @@ namespace jalsavel
 
                                 SSOAgentContactsPriority[] oldPriorityArray = new SSOAgentContactsPriority[4];
                                 parent.priorityArray.CopyTo(oldPriorityArray, 0);
-                                bool loadStatus = parent.loadEventLogMonitors("EventLogMonitors.xml");
-                                if (loadStatus) {
+                                if (parent.loadEventLogMonitors("EventLogMonitors.xml")) {
                                     log("{0}[load eventlogmonitors] Load configuration success", "[Received] ");
                                 } else {
                                     log("{0}[load eventlogmonitors] Failed to load configuration", "[Received] ");
@@ -1470,8 +1436,7 @@ namespace jalsavel
                                 }
                                 foreach (string s in closeIpList)
                                 {
-                                    EventLogMonitorConnection ssoclientcon_ = parent.ELMDict[s];
-                                    ssoclientcon_.CloseConnection();
+                                    parent.ELMDict[s].CloseConnection();
                                     parent.ELMDict.Remove(s);
                                 }
                             }
@@ -1500,16 +1465,14 @@ namespace jalsavel
                                 }
                                 foreach (string s in closeIpList)
                                 {
-                                    ExchangeMonitorConnection ssoclientcon_ = parent.__EMDict[s];
-                                    ssoclientcon_.CloseConnection();
+                                    parent.__EMDict[s].CloseConnection();
                                     parent.__EMDict.Remove(s);
                                 }
                             }
                         } //log off
                         else if (cmd.cmdArray.Length == 3 && cmd.cmdArray[0].Equals("log") && cmd.cmdArray[1].Equals("off"))
                         {
-                            MyCommand cmdTmp = new MyCommand("get user " + cmd.cmdArray[2]);
-                            ServerInfo si = new ServerInfo(cmd.cmdArray[2], cmdTmp);
+                            ServerInfo si = new ServerInfo(cmd.cmdArray[2], new MyCommand("get user " + cmd.cmdArray[2]));
                             this.parent.generateEventMessage(si);
 
                             bool sent = false;
@@ -1519,15 +1482,10 @@ namespace jalsavel
 
                                 if (null != emconn)
                                 {
-                                    TcpClient tcpClient = emconn.tcpSSOClient;
-                                    Socket s = tcpClient.Client;
-                                    if (s.Connected)
+                                    if (emconn.tcpSSOClient.Client.Connected)
                                     {
                                         sent = true;
-                                        string command = "log off ";
-                                        command += (cmd.cmdArray[2]);
-                                        MyCommand cmdTmp2 = new MyCommand(command);
-                                        emconn.runCommand(cmdTmp2, connection_no);
+                                        emconn.runCommand(new MyCommand("log off " + cmd.cmdArray[2]), connection_no);
                                     }
                                 }
                             }
