@@ -31,7 +31,6 @@ namespace jalsavel
                 string reply = "Invalid command";
                 if (cmd.cmdArray[0].Equals("help") || cmd.cmdArray[0].Equals("?"))
                 {
-                    // write to console or file
                     NsWriteLine(cmd, "?                        Show help");
                     NsWriteLine(cmd, "help                     Show help");
                     NsWriteLine(cmd, "login <user> <password>  Log in user. Use quotes if there are spaces in the credentials.");
@@ -77,14 +76,7 @@ namespace jalsavel
                             {
                                 foreach (JALSAVEL.MyConnectionThread mcts in parent.mctsList)
                                 {
-                                    if (mcts == this)
-                                    {
-                                        mcts.isADMDConnection_ = true;
-                                    }
-                                    else
-                                    {
-                                        mcts.isADMDConnection_ = false;
-                                    }
+                                    mcts.isADMDConnection_ = mcts == this;
                                 }
                             }
                             parent.admdConnectionStatus = (int)AdmdConnectionStatus.Connected;
@@ -206,7 +198,7 @@ namespace jalsavel
                             keepConnection = false;
                         } else if (cmd.cmdArray[0].Equals("flush")) { // flush
                             reply = "ERROR";
-                            if (cmd.cmdArray.Length > 1 && cmd.cmdArray[1].Equals("all") == false) {
+                            if (cmd.cmdArray.Length > 1 && !cmd.cmdArray[1].Equals("all")) {
                                 if (parent.FlushServer(cmd.cmdArray[1])) {
                                     reply = "OK";
                                 }
@@ -302,7 +294,7 @@ namespace jalsavel
                                 // send set keep-alive to all the event log monitor connections
                                 lock (parent.ELMDict)
                                 {
-                                    string keepAliveCommand = string.Format("{0} {1} {2} {3}\n", "set", "keep-alive", parent.keepAliveInterval, parent.keepAliveTimeout);
+                                    string keepAliveCommand = string.Format("set keep-alive {0} {1}\n", parent.keepAliveInterval, parent.keepAliveTimeout);
                                     foreach (KeyValuePair<string, EventLogMonitorConnection> pair in parent.ELMDict)
                                     {
                                         if (pair.Value.tcpSSOClient.Connected)
@@ -338,11 +330,11 @@ namespace jalsavel
                                     string command;
                                     if (parent.clearCache == (int)ClearCache.On)
                                     {
-                                        command = string.Format("{0} {1} {2} {3}\n", "set", "clear", "cache", "on");
+                                        command = "set clear cache on\n";
                                     }
                                     else
                                     {
-                                        command = string.Format("{0} {1} {2} {3}\n", "set", "clear", "cache", "off");
+                                        command = "set clear cache off\n";
                                     }
                                     foreach (KeyValuePair<string, EventLogMonitorConnection> pair in parent.ELMDict)
                                     {
@@ -367,11 +359,11 @@ namespace jalsavel
                                     }
                                     if (cmd.cmdArray.Length == 2) {
                                         reply = "OK";
-                                        ServerInfo.cacheTimeout = 600;
+                                        ServerInfo.cacheTimeout = ServerInfo.EXPIRATION_IN_SECONDS;
                                         parent.saveAgentConfiguration("SSOConfig.xml");
                                     } else {
                                         Int32 newTimeout = Int32.Parse(cmd.cmdArray[2]);
-                                        if (newTimeout >= 60 && newTimeout < 10000) {
+                                        if (newTimeout >= ServerInfo.EXPIRATION_MINIMUM_SECONDS && newTimeout < 10000) {
                                             reply = "OK";
                                             ServerInfo.cacheTimeout = newTimeout;
                                             parent.checkTimeout(); // check for any expired servers after new timeout is applied
@@ -416,7 +408,7 @@ namespace jalsavel
                                                         RegistryValueKind.DWord,
                                                         ref errMsg);
 
-                                if (regRet == false)
+                                if (!regRet)
                                 {
                                    string failedMsg = string.Format("Failed to save log enabled option to registry, error={0}", errMsg);
                                    NsWriteLine(cmd, failedMsg);
@@ -1209,7 +1201,7 @@ namespace jalsavel
                                     }
                                 }                                
                                 
-                                if (false == sscFound && false == elmFound && false == emFound)
+                                if (!sscFound && !elmFound && !emFound)
                                 {
                                     NsWriteLine(cmd, string.Format("No connected client:{0}. Ignore get version <IP> command", serverIP));
                                 }
@@ -1226,7 +1218,7 @@ namespace jalsavel
                                     EventLogMonitorConnection elm = pair.Value;
                                     if (elm.tcpSSOClient.Connected)
                                     {
-                                        string str2 = string.Format("{0} {1} {2} {3} {4}\n", "get", "clear", "cache", "status", elm.IP);
+                                        string str2 = string.Format("get clear cache status {0}\n", elm.IP);
                                         elm.runCommand(new MyCommand(str2), connection_no);
                                     }
                                 }
@@ -1255,7 +1247,7 @@ namespace jalsavel
                                     EventLogMonitorConnection elm = pair.Value;
                                     if (elm.tcpSSOClient.Connected)
                                     {
-                                        string str2 = string.Format("{0} {1} {2} {3} {4}\n", "get", "elm", "debug", "status", elm.IP);
+                                        string str2 = string.Format("get elm debug status {0}\n", elm.IP);
                                         elm.runCommand(new MyCommand(str2), connection_no);
                                     }
                                 }
@@ -1307,7 +1299,7 @@ namespace jalsavel
                                     foreach (KeyValuePair<string, EventLogMonitorConnection> pair in parent.ELMDict) {
                                         EventLogMonitorConnection elm = pair.Value;
                                         if (elm.tcpSSOClient.Connected) {
-                                            string str2 = string.Format("{0} {1} {2}\n", "set", "API_version2", ServerInfo.enableAPIV2);
+                                            string str2 = string.Format("set API_version2 {0}\n", ServerInfo.enableAPIV2);
                                             elm.runCommand(new MyCommand(str2), connection_no);
                                         }
 
@@ -1489,7 +1481,7 @@ namespace jalsavel
                                     }
                                 }
                             }
-                            if (false == sent)
+                            if (!sent)
                             {
                                 NsWriteLine(cmd, "currently cannot find any SSO EM to respond the command.");
                             }
