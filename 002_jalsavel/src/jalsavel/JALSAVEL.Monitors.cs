@@ -146,15 +146,15 @@ namespace jalsavel
         /// A logon or logoff event a monitor pushed: a logon puts the user first into the cache of
         /// its IP, a logoff takes the user out; the firewall's connections get the event.
         /// </summary>
-        internal void takeLogEvent(SSOClientResponse sm, SSOClientConnection conn)
+        internal void takeLogEvent(SSOClientResponse response, SSOClientConnection conn)
         {
-            SSOClientResponse.LOG_EVENT_INFO info = sm.getLogEventInfo();
+            SSOClientResponse.LOG_EVENT_INFO info = response.getLogEventInfo();
             if (info == null)
             {
-                log("{0}Event not understood from {1}: '{2}'", "[Event] ", conn.IP, sm.originalCommand);
+                log("{0}Event not understood from {1}: '{2}'", "[Event] ", conn.IP, response.originalCommand);
                 return;
             }
-            log("{0}{1} {2}: {3}", "[Event] ", conn.class_info_.class_name, conn.IP, info.ToString());
+            log("{0}{1} {2}: {3}", "[Event] ", conn.class_info_.class_name, conn.IP, info);
 
             ServerInfo last = FindServer(new ServerInfo(info.IP, null));
             ServerInfo si = new ServerInfo(info.IP, new MyCommand("get user " + info.IP));

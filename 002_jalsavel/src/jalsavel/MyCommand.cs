@@ -47,14 +47,14 @@ namespace jalsavel
         /// </summary>
         private int countQuotes(string str)
         {
-            int i = 0;
+            int count = 0;
             int iChar = 0;
             while((iChar <str.Length)&&(-1<(iChar = str.IndexOf("\"",iChar))))
             { 
-                i++;
+                count++;
                 iChar++;
             }
-            return(i);
+            return(count);
         }
 
         /// <summary>
@@ -147,10 +147,10 @@ namespace jalsavel
         /// asyncPrefix becomes "EVENT" for every value. A value outside the enum leaves eventType
         /// as it was.
         /// </summary>
-        public void setEventType(EventTypes EventType)
+        public void setEventType(EventTypes type)
         {
             asyncPrefix = "EVENT";
-            switch(EventType)
+            switch(type)
             {
                 case EventTypes.eUser:
                     eventType = "user";

@@ -183,7 +183,6 @@ namespace jalsavel
 								info.logon_domain = domain;
 								info.logon_server = String.IsNullOrEmpty(servername) ? IP : servername;
 								info.oth_domains = "";
-								info.servername = servername;
 								info.username = username;
 								info.groups = groups;
 								info.servername = IP;
@@ -201,10 +200,7 @@ namespace jalsavel
 									retval.users_noGroup.Add(info);
 								}
 
-								if (retval.IP != IP)
-								{
-									retval.IP = IP;
-								}
+								retval.IP = IP;
 							}
 						}
 
@@ -287,7 +283,6 @@ namespace jalsavel
 				}
 
 				string[] resp = responseArray[0];
-				List<string> groupAry = new List<string>();
 
 				for (i = 1; i < resp.Length; i++)
 				{
@@ -339,7 +334,7 @@ namespace jalsavel
 
 		public LOG_EVENT_INFO getLogEventInfo()
 		{
-			LOG_EVENT_INFO loginfo = new LOG_EVENT_INFO();;
+			LOG_EVENT_INFO loginfo = new LOG_EVENT_INFO();
 			try
 			{
 				string IP = "";
@@ -403,9 +398,8 @@ namespace jalsavel
 					loginfo.eventType = type;
 				}
 			}
-			catch (Exception ex)
+			catch (Exception)
 			{
-				ex.ToString();
 				loginfo = null;
 			}
 			return loginfo;
@@ -521,9 +515,8 @@ namespace jalsavel
 					retval = COMMAND_TYPE.CMD_LOG_OFF;
 				}
 			}
-			catch (Exception ex)
+			catch (Exception)
 			{
-				ex.ToString();
 			}
 			return retval;
 		}
