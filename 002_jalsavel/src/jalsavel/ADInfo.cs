@@ -56,22 +56,20 @@ namespace jalsavel
                             if(index_first_comma > -1)
                             {
                                 userDN = dn_string.Substring(0, index_first_comma);
-                                userDN.Trim();
 
                                 searchBase = dn_string.Substring(index_first_comma+1);
-                                searchBase.Trim();                         
                             }
                             
-                            string[] sa = userDN.Split(new char[]{','});
-                            foreach(string item in sa)
+                            string[] rdns = userDN.Split(new char[]{','});
+                            foreach(string item in rdns)
                             {
                                 string[] pair = item.Split(new char[]{'='});
 
                                 // A fixed culture keeps upper-casing the same under any system
                                 // locale. A CN whose value is "Users" is skipped and not taken as
                                 // the user name.
-                                CultureInfo oldCI = new CultureInfo("en-US"); 
-                                if(pair.Length > 1 && pair[0].Trim().ToUpper(oldCI) == "CN" && pair[1].Trim().ToUpper(oldCI) != "USERS")
+                                CultureInfo enUsCulture = new CultureInfo("en-US"); 
+                                if(pair.Length > 1 && pair[0].Trim().ToUpper(enUsCulture) == "CN" && pair[1].Trim().ToUpper(enUsCulture) != "USERS")
                                 {
                                     user = pair[1].Trim();                                // "joe.smith"
                                     user_fullname = user + "@" + JALSAVEL.convertDomainFormatFromDCToAD(searchBase);        // "joe.smith@example.com"

@@ -202,9 +202,9 @@ namespace jalsavel
                 List<ADInfo> domainADs;
                 lock (parent.ADList)
                 {
-                    ADInfo c = new ADInfo();
-                    c.NetbiosDomain = ui.logon_domain;
-                    domainADs = parent.ADList.FindAll(c.findMatchByNetbiosDomain);
+                    ADInfo key = new ADInfo();
+                    key.NetbiosDomain = ui.logon_domain;
+                    domainADs = parent.ADList.FindAll(key.findMatchByNetbiosDomain);
                 }
                 if (domainADs.Count == 0)
                 {

@@ -55,10 +55,8 @@ namespace jalsavel
             m_IsWith__EM = false;
             m_IsWithActiveDirectory = false;
 
-            foreach(types_namespace.SSOAgentContactsPriority dummyPriority in priorityArray)
+            foreach(types_namespace.SSOAgentContactsPriority priority in priorityArray)
             {
-                types_namespace.SSOAgentContactsPriority priority = dummyPriority;
-
                 switch (priority)
                 {
                     case types_namespace.SSOAgentContactsPriority.SSOCLIENT: 

@@ -18,7 +18,7 @@ namespace priority_settings_namespace
 				priorityArray[i] = SSOAgentContactsPriority.UNSET_PRIORITY;
 			}
 
-			ListViewPriorityItemTag listViewTagGenerator = new ListViewPriorityItemTag();
+			ListViewPriorityItemTag priorityItemTag = new ListViewPriorityItemTag();
 
 			string[] tags = priority.Split(new char[]{'>'});
 			int nExistedTags = 0;
@@ -27,9 +27,9 @@ namespace priority_settings_namespace
 					continue;
 				}
 
-				listViewTagGenerator.parsePriorityString(tag);
+				priorityItemTag.parsePriorityString(tag);
 
-				priorityArray[nExistedTags++] = listViewTagGenerator.priority;
+				priorityArray[nExistedTags++] = priorityItemTag.priority;
 			}
 
 
@@ -45,7 +45,7 @@ namespace priority_settings_namespace
 				return retval;
 			}
 
-			ListViewPriorityItemTag listViewTagGenerator = new ListViewPriorityItemTag();
+			ListViewPriorityItemTag priorityItemTag = new ListViewPriorityItemTag();
 
 			string[] tags = priority.Split(new char[] { '>' });
 			foreach (string tag in tags)
@@ -55,9 +55,9 @@ namespace priority_settings_namespace
 					continue;
 				}
 
-				listViewTagGenerator.parsePriorityString(tag);
+				priorityItemTag.parsePriorityString(tag);
 
-				retval |= listViewTagGenerator.priorityToContact();
+				retval |= priorityItemTag.priorityToContact();
 			}
 
 			return retval;
