@@ -17,7 +17,7 @@ namespace jalsavel
         /// </summary>
         public EventLogMonitor()
         {
-            this.port = 4135;
+            this.port = JALSAVEL.ELM_CLIENT_PORT;
         }
 
 
@@ -52,7 +52,7 @@ namespace jalsavel
         /// </summary>
         public string IPInfoString()
         {
-            if(isLocal == true)
+            if(isLocal)
                 return string.Format("IP={0}(Local)", IP);
             else
                 return string.Format("IP={0}", IP);

@@ -13,7 +13,7 @@ namespace jalsavel
 
         public ExchangeMonitor()
         {
-            this.port = 4136;
+            this.port = JALSAVEL.EM_CLIENT_PORT;
         }
 
         public override string ToString()

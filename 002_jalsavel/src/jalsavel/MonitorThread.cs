@@ -48,8 +48,7 @@ namespace jalsavel
                         Thread.Sleep(100);
                         continue;
                     }
-                    GetUserCommandParams param = gucp;
-                    Thread t = new Thread(delegate () { processRequest(param); });
+                    Thread t = new Thread(delegate () { processRequest(gucp); });
                     t.IsBackground = true;
                     t.Start();
                 }
