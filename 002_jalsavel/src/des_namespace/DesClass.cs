@@ -21,10 +21,8 @@ namespace des_namespace
 
 		public static void initKeyInfo(string key, string iv)
 		{
-			string lkey = key;
-			string liv = iv;
-			bytekey = Encoding.ASCII.GetBytes(lkey);
-			byteiv = Encoding.ASCII.GetBytes(liv);
+			bytekey = Encoding.ASCII.GetBytes(key);
+			byteiv = Encoding.ASCII.GetBytes(iv);
 		}
 
 		public static DesClass DesClassObj;
@@ -45,36 +43,36 @@ namespace des_namespace
 
 		public DESCryptoServiceProvider CreateEncryptDESCryptoServiceProvider()
 		{
-			DESCryptoServiceProvider localcrypt = new DESCryptoServiceProvider();
+			DESCryptoServiceProvider cryptoProvider = new DESCryptoServiceProvider();
 			try
 			{
-				localcrypt.Key = bytekey;
-				localcrypt.IV = byteiv;
+				cryptoProvider.Key = bytekey;
+				cryptoProvider.IV = byteiv;
 			}
 			catch (Exception)
 			{
 				throw;
 			}
 
-			return localcrypt;
+			return cryptoProvider;
 		}
 
 		public DESCryptoServiceProvider CreateDecryptDESCryptoServiceProvider()
 		{
-			DESCryptoServiceProvider localcrypt = new DESCryptoServiceProvider();
+			DESCryptoServiceProvider cryptoProvider = new DESCryptoServiceProvider();
 			try
 			{
-				localcrypt.Key = bytekey;
-				localcrypt.IV = byteiv;
+				cryptoProvider.Key = bytekey;
+				cryptoProvider.IV = byteiv;
 			}
 			catch (Exception)
 			{
 				throw;
 			}
-			return localcrypt;
+			return cryptoProvider;
 		}
 
-		#region Encryption related (New)
+		#region Encryption related
 		public void Encrypt(System.Xml.XmlDocument Doc, string ElementToEncrypt, string EncryptionElementID, System.Security.Cryptography.DES Alg, string KeyName)
 		{
 			// Check the arguments.  
@@ -123,15 +121,7 @@ namespace des_namespace
 				/////////////////////////////////////////////////
 				System.Security.Cryptography.Xml.EncryptedData edElement = new System.Security.Cryptography.Xml.EncryptedData();
 				edElement.Type = System.Security.Cryptography.Xml.EncryptedXml.XmlEncElementUrl;
-				string encryptionMethod = null;
-				if (Alg != null)
-				{
-					encryptionMethod = System.Security.Cryptography.Xml.EncryptedXml.XmlEncDESUrl;
-				}
-				else
-				{
-					throw new System.Security.Cryptography.CryptographicException("The specified algorithm is not supported for XML Encryption.");
-				}
+				string encryptionMethod = System.Security.Cryptography.Xml.EncryptedXml.XmlEncDESUrl;
 
 				// Specify the EncryptionMethod.
 				edElement.EncryptionMethod = new System.Security.Cryptography.Xml.EncryptionMethod(encryptionMethod);
