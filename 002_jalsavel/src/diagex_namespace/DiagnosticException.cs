@@ -7,28 +7,27 @@ namespace diagex_namespace
     {
         public static string getDetailedStackTrace(Exception ex) {
             
-            string str = "";
-            int errNo = 0;
+            string trace = "";
             try{
-                StackTrace st = new StackTrace(ex, true);
-                StackFrame[] frames = st.GetFrames();
-                foreach (StackFrame stf in frames)
+                StackTrace stackTrace = new StackTrace(ex, true);
+                StackFrame[] frames = stackTrace.GetFrames();
+                foreach (StackFrame frame in frames)
                 {
-                    string tmp = String.Format("{0}:{1}({2},{3}). Message:{4}",
-                        stf.GetFileName(), 
-                        stf.GetMethod().Name,
-                        stf.GetFileLineNumber(),
-                        stf.GetFileColumnNumber(),
+                    string frameLine = String.Format("{0}:{1}({2},{3}). Message:{4}",
+                        frame.GetFileName(), 
+                        frame.GetMethod().Name,
+                        frame.GetFileLineNumber(),
+                        frame.GetFileColumnNumber(),
                         ex.Message);
-                    str += tmp + "\r\n";
+                    trace += frameLine + "\r\n";
                 }
             }
             catch(Exception ex2) {
-                str = String.Format("Exception occurred in DiagnosticException. Message:{0}.",
-                    ex2.Message, errNo);
+                trace = String.Format("Exception occurred in DiagnosticException. Message:{0}.",
+                    ex2.Message);
             }
 
-            return str;
+            return trace;
         }
     }
 }
