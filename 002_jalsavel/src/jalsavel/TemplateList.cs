@@ -17,19 +17,19 @@ namespace jalsavel
             if (lst.Count != index_array.Length || lst.Count <= 1)
                 return;
 
-            List<T> orgList = new List<T>();
+            List<T> reordered = new List<T>();
             int arrSize = index_array.Length;
-            T[] dummyArr = new T[arrSize];
-            lst.CopyTo(dummyArr);
+            T[] original = new T[arrSize];
+            lst.CopyTo(original);
             for(int i = 0; i < arrSize; i++)
             {
-                orgList.Add(dummyArr[index_array[i]]);
+                reordered.Add(original[index_array[i]]);
             }
 
             // clear and copy
             lst.Clear();
-            for(int i = 0; i < orgList.Count; ++i)
-                lst.Add(orgList[i]);
+            for(int i = 0; i < reordered.Count; ++i)
+                lst.Add(reordered[i]);
         }
          
 
@@ -44,35 +44,35 @@ namespace jalsavel
             if (arrSize <= 1)
                 return;
 
-            List<int> dummySortedList = new List<int>(); // defalt size 0; 
-            Random r1  = new Random();
-            int i1 = r1.Next()%5 + 1;
-            // The seed is the clock ticks shifted right by 1 to 5 bits, chosen by r1.
-            Random r2 = new Random((int)(DateTime.Now.Ticks >> i1));
+            List<int> shuffled = new List<int>(); // defalt size 0; 
+            Random shiftRandom  = new Random();
+            int seedShift = shiftRandom.Next()%5 + 1;
+            // The seed is the clock ticks shifted right by 1 to 5 bits, chosen by shiftRandom.
+            Random random = new Random((int)(DateTime.Now.Ticks >> seedShift));
             int selection = -1;
-            int[] dummyArr = new int[arrSize];
-            List<int> dummyList2;
-            array.CopyTo(dummyArr, 0);
+            int[] remaining = new int[arrSize];
+            List<int> rest;
+            array.CopyTo(remaining, 0);
             do
             {
-                selection = r2.Next() % arrSize;
-                dummySortedList.Add(dummyArr[selection]);
+                selection = random.Next() % arrSize;
+                shuffled.Add(remaining[selection]);
 
-                dummyList2 = new List<int>();
+                rest = new List<int>();
                 for(int i = 0; i < arrSize; i++)
                 {
                     if(i != selection)
-                        dummyList2.Add(dummyArr[i]);
+                        rest.Add(remaining[i]);
                 }
 
                 // copy
-                dummyArr = new int[arrSize-1];
-                dummyList2.CopyTo(dummyArr);
+                remaining = new int[arrSize-1];
+                rest.CopyTo(remaining);
                 arrSize--;
 
             }while (arrSize  > 1);
-            dummySortedList.Add(dummyArr[0]);
-            dummySortedList.CopyTo(array);
+            shuffled.Add(remaining[0]);
+            shuffled.CopyTo(array);
         }
 
         string ArrayToString(int[] array)
