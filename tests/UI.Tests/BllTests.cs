@@ -17,7 +17,7 @@ namespace UI.Tests
         [Fact]
         public void SignOn_BuiltInUsersOnFirstRun_WrongPasswordRefused()
         {
-            UserManager.getIntance().Load();
+            UserManager.getInstance().Load();
             Authentication auth = Authentication.getInstance();
 
             Assert.Throws<Exception>(() => auth.Logon("admin", "wrong"));
@@ -57,7 +57,7 @@ namespace UI.Tests
         [Fact]
         public void Users_AddRightsPasswordDelete_ReachUsersXml()
         {
-            UserManager mgr = UserManager.getIntance();
+            UserManager mgr = UserManager.getInstance();
             mgr.Load();
             mgr.Add("carol", "pw1", UserType.user, Right.ReadOnly, Right.None);
             Assert.Throws<BllException>(() => mgr.Add("CAROL", "pw2", UserType.user, Right.None, Right.None));
@@ -80,7 +80,7 @@ namespace UI.Tests
         [Fact]
         public void Domains_SavedListIsReadBackFromAdInfosXml()
         {
-            ADInfoManager mgr = ADInfoManager.getIntance();
+            ADInfoManager mgr = ADInfoManager.getInstance();
             mgr.Load();
             List<ADInfo> list = new List<ADInfo>();
             ADInfo ad = new ADInfo();

@@ -186,7 +186,7 @@ namespace UI.Tests
         [Fact]
         public void UserDialogs_UserGoneBeforeLoad_OKDoesNothing()
         {
-            UserManager.getIntance().Load();
+            UserManager.getInstance().Load();
             ChangePassword pwd = new ChangePassword();
             pwd.SetSelectUserId(999);
             EditUser edit = new EditUser();
@@ -219,7 +219,7 @@ namespace UI.Tests
         [Fact]
         public void EditUser_SaveFailsOnce_FailureShownAndOKAgainSaves()
         {
-            UserManager mgr = UserManager.getIntance();
+            UserManager mgr = UserManager.getInstance();
             mgr.Load();
             if (mgr.FindUser("dave") == null)
                 mgr.Add("dave", "pw", UserType.user, Right.ReadOnly, Right.None);

@@ -14,13 +14,13 @@ namespace BLL
 	/// </summary>
 	public class ADInfoManager
 	{
-		public static ADInfoManager getIntance()
+		public static ADInfoManager getInstance()
 		{
 			return m_soADInfoManager;
 		}
 
 		/// <summary>
-		/// Created when the type loads, so getIntance never returns null. The list starts as null,
+		/// Created when the type loads, so getInstance never returns null. The list starts as null,
 		/// so Load must run before any member that reads it.
 		/// </summary>
 		private static ADInfoManager m_soADInfoManager = new ADInfoManager();

@@ -5,7 +5,7 @@ namespace BLL
 {
     public class Authentication
     {
-        private static UserManager m_oUserManager = UserManager.getIntance();
+        private static UserManager m_oUserManager = UserManager.getInstance();
         private static Authentication m_Instance = new Authentication();
         private List<Session> m_oSessions = new List<Session>();
         private int m_iCurSession = -1;

@@ -5,7 +5,7 @@ namespace BLL
 {
     public class UserManager
     {
-        public static UserManager getIntance()
+        public static UserManager getInstance()
         {
             return m_soUserManager;
         }
@@ -49,13 +49,13 @@ namespace BLL
             m_iUserDal.Flush(m_oUsersList);
         }
 
-        public void Add(string szUserName, string szPasswrod, Model.UserType userType,
+        public void Add(string szUserName, string szPassword, Model.UserType userType,
                                                     Model.Right adRight, Model.Right userRight)
         {
             Model.User oUser = new Model.User();
             oUser.UID = -1;
             oUser.UserName = szUserName;
-            oUser.Password = szPasswrod;
+            oUser.Password = szPassword;
             oUser.UserType = userType;
             oUser.ADRight = adRight;
             oUser.UserRight = userRight;

@@ -55,7 +55,7 @@ namespace UI
             }
 
             // Names are compared as UserManager.FindUser does: any case, trimmed.
-            if (null != BLL.UserManager.getIntance().FindUser(txtUserName.Text.Trim()))
+            if (null != BLL.UserManager.getInstance().FindUser(txtUserName.Text.Trim()))
             {
                 MessageBox.Show(this, Properties.Resources.MSG_UNAME_EXISTS, Text, MessageBoxButtons.OK, MessageBoxIcon.Exclamation);
                 txtUserName.SelectAll();
@@ -74,7 +74,7 @@ namespace UI
 
             try
             {
-                BLL.UserManager oUserManager = BLL.UserManager.getIntance();
+                BLL.UserManager oUserManager = BLL.UserManager.getInstance();
                 oUserManager.Add(txtUserName.Text.Trim(), txtPwd.Text.Trim(), (Model.UserType)cbUserType.SelectedItem,
                                  (Model.Right)cbADRight.SelectedItem, (Model.Right)cbUserRight.SelectedItem);
             }

@@ -126,7 +126,7 @@ namespace UI
                 return;
             }
 
-            BLL.UserManager um = BLL.UserManager.getIntance();
+            BLL.UserManager um = BLL.UserManager.getInstance();
 
             m_oUser = um.FindUser(m_iSelectID);
 
@@ -170,7 +170,7 @@ namespace UI
 
             try
             {
-                BLL.UserManager um = BLL.UserManager.getIntance();
+                BLL.UserManager um = BLL.UserManager.getInstance();
                 // The trimmed value is saved, so leading and trailing spaces are never stored.
                 // This keeps later loads and the no-change comparison consistent.
                 um.ChangePassword(this.m_iSelectID, txtPwd.Text.Trim());

@@ -343,7 +343,7 @@ namespace UI
                 // The Settings element is stored encrypted, so it must be decrypted before it can
                 // be found. The key name must match the one passed to Encrypt in
                 // saveConfiguration.
-                theDES.Decrypt(xmlDoc, theDES.descryptor, "SAGTKEYNAME");
+                theDES.Decrypt(xmlDoc, theDES.decryptor, "SAGTKEYNAME");
 
 
                 XmlNode root = xmlDoc.SelectSingleNode("Settings");

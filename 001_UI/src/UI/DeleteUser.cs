@@ -34,7 +34,7 @@ namespace UI
                 return;
             }
 
-            BLL.UserManager oUserManager = BLL.UserManager.getIntance();
+            BLL.UserManager oUserManager = BLL.UserManager.getInstance();
             m_oUser = oUserManager.FindUser(m_iSelectID);
             if (null == m_oUser)
             {
@@ -52,7 +52,7 @@ namespace UI
             // Delete user form user manager
             try
             {
-                BLL.UserManager oUserManager = BLL.UserManager.getIntance();
+                BLL.UserManager oUserManager = BLL.UserManager.getInstance();
                 oUserManager.Delete(m_iSelectID);
             }
             // Exception from BLL

@@ -309,7 +309,7 @@ namespace UI
 
                 des_namespace.DesClass des = des_namespace.DesClass.getInstance();
                 // The document is decrypted in place before any node is read.
-                des.Decrypt(doc, des.descryptor, "SAGTKEYNAME");
+                des.Decrypt(doc, des.decryptor, "SAGTKEYNAME");
 
                 XmlNode rootNode = doc.SelectSingleNode(@"Settings");
                 if (rootNode == null)

@@ -39,7 +39,7 @@ namespace UI
                 return;
             }
 
-            BLL.UserManager manager = BLL.UserManager.getIntance();
+            BLL.UserManager manager = BLL.UserManager.getInstance();
             m_oUser = manager.FindUser(m_iSelectID);
             if (null == m_oUser)
             {
@@ -96,7 +96,7 @@ namespace UI
             // is put back and the dialog stays open.
             try
             {
-                BLL.UserManager manager = BLL.UserManager.getIntance();
+                BLL.UserManager manager = BLL.UserManager.getInstance();
                 manager.Update(m_oUser);
             }
             catch (BLL.BllException bllError)

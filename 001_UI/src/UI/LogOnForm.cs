@@ -32,7 +32,7 @@ namespace UI
             // users here.
             try
             {
-                UserManager.getIntance().Load();
+                UserManager.getInstance().Load();
             }
             catch (Exception ex)
             {

@@ -309,7 +309,7 @@ namespace UI
         //save AdInfo to ADInfos.xml
         private bool WriteXml()
         {
-            ADInfoManager mgr = ADInfoManager.getIntance();
+            ADInfoManager mgr = ADInfoManager.getInstance();
             if (mgr == null)
             {
                 MessageBox.Show(this, Properties.Resources.MSG_CANNOT_SAVE, this.Text, 
@@ -443,7 +443,7 @@ namespace UI
             {
                 return;
             }
-            ADInfoManager mgr = ADInfoManager.getIntance();
+            ADInfoManager mgr = ADInfoManager.getInstance();
             try
             {
                 mgr.Load();

@@ -11,7 +11,7 @@ namespace UI
 {
 	public partial class UserForm : Form
 	{
-		private UserManager m_oUserManager = UserManager.getIntance(); 
+		private UserManager m_oUserManager = UserManager.getInstance(); 
 		private Model.Right m_userRight;
 
 		public UserForm()

@@ -50,7 +50,7 @@ namespace Utils
             string path = Path.GetDirectoryName(System.Reflection.Assembly.GetExecutingAssembly().Location);
             try
             {
-                if (!isWithWritePermisstion(path))
+                if (!isWithWritePermission(path))
                 {
                     path = Environment.ExpandEnvironmentVariables("%TEMP%");
                 }
@@ -66,7 +66,7 @@ namespace Utils
         /// True only when a probe file can be created, written and deleted in folder. Any exception
         /// counts as no permission.
         /// </summary>
-        public static bool isWithWritePermisstion(string folder)
+        public static bool isWithWritePermission(string folder)
         {
             bool canWrite = false;
             string probeFile = folder + "\\__tempxxfile";

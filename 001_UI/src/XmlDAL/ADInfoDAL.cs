@@ -23,7 +23,7 @@ namespace XmlDAL
         public IList<Model.ADInfo> Load()
         {
             IList<Model.ADInfo> oADInfosList = new List<Model.ADInfo>();
-            DescryptXml();
+            DecryptXml();
 
             XmlNode Root = m_oXmlDoc.SelectSingleNode("ADInfos");
             if (Root == null)
@@ -80,7 +80,7 @@ namespace XmlDAL
 
         public void Flush(IList<Model.ADInfo> oADInfosList)
         {
-            DescryptXml();
+            DecryptXml();
             XmlNode Root = m_oXmlDoc.SelectSingleNode("ADInfos");
             if (Root == null)
             {
@@ -166,10 +166,10 @@ namespace XmlDAL
             DesClass des = DesClass.getInstance();
             des.Encrypt(m_oXmlDoc, "ADInfos", "EntryElemId", des.encryptor, "SAGTKEYNAME");
         }
-        private void DescryptXml()
+        private void DecryptXml()
         {
             DesClass des = DesClass.getInstance();
-            des.Decrypt(m_oXmlDoc, des.descryptor, "SAGTKEYNAME");
+            des.Decrypt(m_oXmlDoc, des.decryptor, "SAGTKEYNAME");
         }
 
         private XmlElement GetXmlAdInfoNode(Model.ADInfo oADInfo)
@@ -218,7 +218,7 @@ namespace XmlDAL
 
         public void Add(Model.ADInfo oADInfo)
         {
-            DescryptXml();
+            DecryptXml();
             XmlNode Root = m_oXmlDoc.SelectSingleNode("ADInfos");
             if (Root == null)
             {
@@ -245,7 +245,7 @@ namespace XmlDAL
 
         public void Edit(string strDomainName, Model.ADInfo oNewAdInfo)
         {
-            DescryptXml();
+            DecryptXml();
             XmlNode Root = m_oXmlDoc.SelectSingleNode("ADInfos");
             if (Root == null)
             {
@@ -285,7 +285,7 @@ namespace XmlDAL
 
         public void Delete(string strDomainName)
         {
-            DescryptXml();
+            DecryptXml();
             XmlNode Root = m_oXmlDoc.SelectSingleNode("ADInfos");
             if (Root == null)
             {

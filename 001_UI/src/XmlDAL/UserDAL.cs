@@ -22,7 +22,7 @@ namespace XmlDAL
         public IList<Model.User> Load()
         {
             IList<Model.User> oUsersList = new List<Model.User>();
-            DescryptXml();
+            DecryptXml();
 
             XmlNode Root = m_oXmlDoc.SelectSingleNode("Users");
             if (Root == null)
@@ -73,7 +73,7 @@ namespace XmlDAL
 
         public void Flush(IList<Model.User> oUsersList)
         {
-            DescryptXml();
+            DecryptXml();
             XmlNode Root = m_oXmlDoc.SelectSingleNode("Users");
             if (Root == null)
             {
@@ -165,10 +165,10 @@ namespace XmlDAL
             DesClass des = DesClass.getInstance();
             des.Encrypt(m_oXmlDoc, "Users", "EntryElemId", des.encryptor, "SAGTKEYNAME");
         }
-        private void DescryptXml()
+        private void DecryptXml()
         {
             DesClass des = DesClass.getInstance();
-            des.Decrypt(m_oXmlDoc, des.descryptor, "SAGTKEYNAME");
+            des.Decrypt(m_oXmlDoc, des.decryptor, "SAGTKEYNAME");
         }
 
         private XmlElement GetXmlUserNode(Model.User oUser)
@@ -208,7 +208,7 @@ namespace XmlDAL
 
         public void AddUser(Model.User oUser)
         {
-            DescryptXml();
+            DecryptXml();
             XmlNode Root = m_oXmlDoc.SelectSingleNode("Users");
             if (Root == null)
             {
@@ -233,7 +233,7 @@ namespace XmlDAL
 
         public void EditUser(string strUserName, Model.User oNewUser)
         {
-            DescryptXml();
+            DecryptXml();
             XmlNode Root = m_oXmlDoc.SelectSingleNode("Users");
             if (Root == null)
             {
@@ -275,7 +275,7 @@ namespace XmlDAL
 
         public void DelUser(string strUserName)
         {
-            DescryptXml();
+            DecryptXml();
             XmlNode Root = m_oXmlDoc.SelectSingleNode("Users");
             if (Root == null)
             {

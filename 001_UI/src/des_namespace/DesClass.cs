@@ -41,7 +41,7 @@ namespace des_namespace
                 return encryptor_;
             }
         }
-        public DESCryptoServiceProvider descryptor
+        public DESCryptoServiceProvider decryptor
         {
             get
             {
