@@ -234,7 +234,7 @@ namespace jalsavel.Tests
             var mcts = (List<JALSAVEL.MyConnectionThread>)typeof(JALSAVEL).GetField("mctsList", BindingFlags.NonPublic | BindingFlags.Instance).GetValue(agent);
             Poll(() => mcts.Count == 1);
             // the "list info" peer check always refuses here: the firewall's connection gets the state a passed check
-            // leaves (JALSAVEL.4.cs), and the agent's own code then takes "set clear cache on" as the firewall's
+            // leaves (MyConnectionThread.Commands.cs), and the agent's own code then takes "set clear cache on" as the firewall's
             mcts[0].isTelnetConnection_ = false;
             fw.Say("set clear cache on");
             Assert.Equal("OK", fw.Wait("OK"));
@@ -250,7 +250,7 @@ namespace jalsavel.Tests
         {
             ReadReplies();
             Line elm = Contact(agent.ELMDict, new JALSAVEL.EventLogMonitorConnection(agent, "127.0.9.7"));
-            Line em = Contact(agent.__EMDict, new JALSAVEL.ExchangeMonitorConnection(agent, "127.0.9.7"));
+            Line em = Contact(agent.EMDict, new JALSAVEL.ExchangeMonitorConnection(agent, "127.0.9.7"));
             Line fw = Console(port, true);
             fw.Say("log off 10.1.2.7");
             Assert.NotNull(em.Wait(" log off 10.1.2.7"));

@@ -14,7 +14,7 @@ namespace des_namespace
 		{
 			get { return encryptor_; }
 		}
-		public DESCryptoServiceProvider descryptor
+		public DESCryptoServiceProvider decryptor
 		{
 			get { return decryptor_; }
 		}

@@ -56,7 +56,7 @@ namespace jalsavel
                     string command = lastStatus == (int)AdmdConnectionStatus.Connected ? "admd connected\n" : "admd disconnected\n";
                     log("{0}Tell the monitors '{1}'", "[Connection Process] ", command.Trim());
                     parent.sendToMonitors(parent.ELMDict, command);
-                    parent.sendToMonitors(parent.__EMDict, command);
+                    parent.sendToMonitors(parent.EMDict, command);
                     if (lastStatus == (int)AdmdConnectionStatus.Disconnected && parent.clearCache == (int)ClearCache.On)
                     {
                         log("{0}Clear cache is on: clear the cache", "[Connection Process] ");

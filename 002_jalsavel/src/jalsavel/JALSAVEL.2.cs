@@ -128,7 +128,7 @@ namespace jalsavel
             logPath = getExePath();
             try
             {
-                if (!isWithWritePermisstion(logPath))
+                if (!isWithWritePermission(logPath))
                 {
                     logPath = Environment.ExpandEnvironmentVariables("%TEMP%");
                 }
@@ -362,9 +362,9 @@ namespace jalsavel
             log("{0}Initialize priority are {1}.", "[SSOAgent Initialize Or Uninitialize] ", priorities);
 
 
-            loadLocalEventLogMonitor();
+            loadLocalMonitors();
 
-            buildELMAnd__EM_Dicts(); //must be after loadEventLogMonitors
+            buildELMAndEMDicts(); //must be after loadEventLogMonitors
 
             if (loadAgentInfo("SSOConfig.xml"))
             {
@@ -373,7 +373,7 @@ namespace jalsavel
 
                 SSOAgentContactsComponents sacc = new SSOAgentContactsComponents(priorityArray);
 
-                if ((ADList.Count > 1) || (sacc.isWithELM && DomainELMs_Dict.Count > 1) || (sacc.isWith__EM && Domain__EMs_Dict.Count > 1))
+                if ((ADList.Count > 1) || (sacc.isWithELM && DomainELMs_Dict.Count > 1) || (sacc.isWithEM && DomainEMs_Dict.Count > 1))
                 {
                     domainFilter = "";  //adding multiple domains, no filter
                 }
@@ -946,7 +946,7 @@ namespace jalsavel
 
                 DesClass.initKeyInfo(Utils.Constants.DES_KEY, Utils.Constants.DES_IV);
                 DesClass des = DesClass.getInstance();
-                des.Decrypt(conf, des.descryptor, "SAGTKEYNAME");
+                des.Decrypt(conf, des.decryptor, "SAGTKEYNAME");
 
                 lock (ADList)
                 {

@@ -105,7 +105,7 @@ namespace jalsavel
                 oDoc.Load(fileName);
                 DesClass.initKeyInfo(Utils.Constants.DES_KEY, Utils.Constants.DES_IV);
                 DesClass dc = DesClass.getInstance();
-                dc.Decrypt(oDoc, dc.descryptor, "SAGTKEYNAME");
+                dc.Decrypt(oDoc, dc.decryptor, "SAGTKEYNAME");
 
                 lock (UserCredsList)
                 {
@@ -216,7 +216,7 @@ namespace jalsavel
                     lock (ELMList)
                     {
                         ELMList.Clear();
-                        __EMList.Clear();
+                        EMList.Clear();
                     }
                     log("{0}Event Log Monitors configuration file does not exit. file={1}", "[SSOAgent Initialize Or Uninitialize] ", fileName);
                     return true;
@@ -225,14 +225,14 @@ namespace jalsavel
                 lock (ELMList)
                 {
                     ELMList.Clear();
-                    __EMList.Clear();
+                    EMList.Clear();
 
                     XmlDocument oDoc = new XmlDocument();
                     oDoc.XmlResolver = null;
                     oDoc.Load(fileName);
                     DesClass.initKeyInfo(Utils.Constants.DES_KEY, Utils.Constants.DES_IV);
                     DesClass dc = DesClass.getInstance();
-                    dc.Decrypt(oDoc, dc.descryptor, "SAGTKEYNAME");
+                    dc.Decrypt(oDoc, dc.decryptor, "SAGTKEYNAME");
 
                     XmlNode oRootNode = oDoc.SelectSingleNode("Settings");
                     if (oRootNode == null)
@@ -331,12 +331,12 @@ namespace jalsavel
                             if (em.sessionCheckInterval <= 0) em.sessionCheckInterval = SESSION_DEFAULT_CHECK_INTERVAL;
                             string[] ips = em.IP.Trim().Split(';');
                             em.IP = ips[0];
-                            __EMList.Add(em);
+                            EMList.Add(em);
                             for (int i = 1; i < ips.Length; i++)
                             {
                                 ExchangeMonitor nem = em.Clone() as ExchangeMonitor;
                                 nem.IP = ips[i];
-                                __EMList.Add(nem);
+                                EMList.Add(nem);
                             }
                         }
                         else
@@ -384,7 +384,7 @@ namespace jalsavel
             return true;
         }
 
-        private bool loadLocalEventLogMonitor()
+        private bool loadLocalMonitors()
         {
             bool bRet = false;
 
@@ -434,7 +434,7 @@ namespace jalsavel
                     }
                 }
 
-                lock (__EMList)
+                lock (EMList)
                 {
                     ExchangeMonitor em = new ExchangeMonitor();
                     em.isLocal = true;
@@ -444,35 +444,35 @@ namespace jalsavel
 
                     int index = 0;
                     bool bFound = false;
-                    index = __EMList.FindIndex(index, em.findMatchByDomainName);
+                    index = EMList.FindIndex(index, em.findMatchByDomainName);
                     while (index >= 0)
                     {
                         bFound = true;
-                        ExchangeMonitor i_em = __EMList[index];
+                        ExchangeMonitor i_em = EMList[index];
                         i_em.isLocal = true;
                         log("{0}Found local Exchange Monitor was registered. Detailed:{1}", "[SSOAgent Initialize Or Uninitialize] ", i_em.ToString());
                         if (index != 0)
                         {
-                            __EMList.RemoveAt(index);
-                            if (!__EMList[0].isLocal)
+                            EMList.RemoveAt(index);
+                            if (!EMList[0].isLocal)
                             {
-                                __EMList.Insert(0, i_em);
+                                EMList.Insert(0, i_em);
                             }
                             else
                             {
-                                __EMList.Insert(1, i_em);
+                                EMList.Insert(1, i_em);
                             }
                         }
 
                         index++;
-                        index = __EMList.FindIndex(index, em.findMatchByDomainName);
+                        index = EMList.FindIndex(index, em.findMatchByDomainName);
                     }
 
                     if (!bFound)
                     {
                         if (testTCPPortWithTimeout(em.IP, em.port, 1000))
                         {
-                            __EMList.Insert(0, em);
+                            EMList.Insert(0, em);
                             log("{0}Registered local Exchange Monitor. Detailed:{1}", "[SSOAgent Initialize Or Uninitialize] ", em.ToString());
                         }
                     }

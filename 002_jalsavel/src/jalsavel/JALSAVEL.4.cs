@@ -177,8 +177,8 @@ namespace jalsavel
                                     NsWriteLine(cmd, "");
 
                                     NsWriteLine(cmd, "exchange monitors list");
-                                    lock (parent.__EMList) {
-                                        foreach (ExchangeMonitor e in parent.__EMList) {
+                                    lock (parent.EMList) {
+                                        foreach (ExchangeMonitor e in parent.EMList) {
                                             NsWriteLine(cmd, e.ToString());
                                         }
                                     }
@@ -471,10 +471,10 @@ namespace jalsavel
                                             parent.ELMDict.Remove(s);
                                         }
                                     }
-                                    lock (parent.__EMDict)
+                                    lock (parent.EMDict)
                                     {
                                         List<string> closeIpList = new List<string>();
-                                        foreach (KeyValuePair<string, ExchangeMonitorConnection> pair in parent.__EMDict)
+                                        foreach (KeyValuePair<string, ExchangeMonitorConnection> pair in parent.EMDict)
                                         {
                                             if (pair.Value.tcpSSOClient.Connected)
                                             {
@@ -490,8 +490,8 @@ namespace jalsavel
                                         }
                                         foreach (string s in closeIpList)
                                         {
-                                            parent.__EMDict[s].CloseConnection();
-                                            parent.__EMDict.Remove(s);
+                                            parent.EMDict[s].CloseConnection();
+                                            parent.EMDict.Remove(s);
                                         }
                                     }
                                 }
@@ -614,10 +614,10 @@ namespace jalsavel
                                             }
                                         }
 
-                                        lock (parent.__EMDict)
+                                        lock (parent.EMDict)
                                         {
                                             List<string> closeIpList = new List<string>();
-                                            foreach (KeyValuePair<string, ExchangeMonitorConnection> pair in parent.__EMDict)
+                                            foreach (KeyValuePair<string, ExchangeMonitorConnection> pair in parent.EMDict)
                                             {
                                                 if (pair.Value.tcpSSOClient.Connected)
                                                 {
@@ -636,8 +636,8 @@ namespace jalsavel
                                             }
                                             foreach (string s in closeIpList)
                                             {
-                                                parent.__EMDict[s].CloseConnection();
-                                                parent.__EMDict.Remove(s);
+                                                parent.EMDict[s].CloseConnection();
+                                                parent.EMDict.Remove(s);
                                             }
                                         }
                                     }
@@ -794,7 +794,7 @@ namespace jalsavel
 
                                     int nSSOClientConnections = parent.scctDict.Count;
                                     int nEventLogMonitorConnections = parent.ELMDict.Count;
-                                    int nExchangeMonitorConnections = parent.__EMDict.Count;
+                                    int nExchangeMonitorConnections = parent.EMDict.Count;
                                     NsWriteLine(cmd, "SSOClientConnections=" + nSSOClientConnections);
                                     NsWriteLine(cmd, "EventLogMonitorConnections=" + nEventLogMonitorConnections);
                                     NsWriteLine(cmd, "ExchangeMonitorConnections=" + nExchangeMonitorConnections);
@@ -875,11 +875,11 @@ namespace jalsavel
                                         }
 
                                         NsWriteLine(cmd, "");
-                                        strTmp = string.Format("## Exchange Monitor domains count: {0}", parent.Domain__EMs_Dict.Count);
+                                        strTmp = string.Format("## Exchange Monitor domains count: {0}", parent.DomainEMs_Dict.Count);
                                         NsWriteLine(cmd, strTmp);
-                                        lock (parent.Domain__EMs_Dict)
+                                        lock (parent.DomainEMs_Dict)
                                         {
-                                            foreach (KeyValuePair<string, List<ExchangeMonitor>> pair in parent.Domain__EMs_Dict)
+                                            foreach (KeyValuePair<string, List<ExchangeMonitor>> pair in parent.DomainEMs_Dict)
                                             {
                                                 string strLog = string.Format("{0}: ", pair.Key);
                                                 string strIPs = "";
@@ -897,11 +897,11 @@ namespace jalsavel
                                         }
 
                                         NsWriteLine(cmd, "");
-                                        strTmp = string.Format("## Exchange Monitor connections list: {0}", parent.__EMDict.Count);
+                                        strTmp = string.Format("## Exchange Monitor connections list: {0}", parent.EMDict.Count);
                                         NsWriteLine(cmd, strTmp);
-                                        lock (parent.__EMDict)
+                                        lock (parent.EMDict)
                                         {
-                                            foreach (KeyValuePair<string, ExchangeMonitorConnection> pair in parent.__EMDict)
+                                            foreach (KeyValuePair<string, ExchangeMonitorConnection> pair in parent.EMDict)
                                             {
                                                 NsWriteLine(cmd, string.Format("{0} Version:{1}", pair.Value.IP, pair.Value.clientVersion.Replace(", ", ".")));
                                             }
@@ -1117,9 +1117,9 @@ namespace jalsavel
 
                                 try
                                 {
-                                    lock (parent.__EMDict)
+                                    lock (parent.EMDict)
                                     {
-                                        foreach (KeyValuePair<string, ExchangeMonitorConnection> pair in parent.__EMDict)
+                                        foreach (KeyValuePair<string, ExchangeMonitorConnection> pair in parent.EMDict)
                                         {
                                             ExchangeMonitorConnection em = pair.Value;
                                             if (em.tcpSSOClient.Connected)
@@ -1180,12 +1180,12 @@ namespace jalsavel
                                     }
                                 }
 
-                                bool emFound = parent.__EMDict.ContainsKey(serverIP);
+                                bool emFound = parent.EMDict.ContainsKey(serverIP);
                                 if (emFound)
                                 {
-                                    lock (parent.__EMDict)
+                                    lock (parent.EMDict)
                                     {
-                                        ExchangeMonitorConnection emConnection = parent.__EMDict[serverIP];
+                                        ExchangeMonitorConnection emConnection = parent.EMDict[serverIP];
                                         if (emConnection.tcpSSOClient.Connected)
                                         {
                                             int ret = emConnection.runCommand(cmd, connection_no);
@@ -1319,10 +1319,10 @@ namespace jalsavel
                                     log("{0}[load eventlogmonitors] Failed to load configuration", "[Received] ");
                                 }
 
-                                parent.loadLocalEventLogMonitor();
+                                parent.loadLocalMonitors();
 
                                 // build ELM dict and EM dict.
-                                parent.buildELMAnd__EM_Dicts();
+                                parent.buildELMAndEMDicts();
 
                                 parent.launchClientlessSettingsConnectThread();
 
@@ -1433,10 +1433,10 @@ namespace jalsavel
                                 }
                             }
 
-                            lock (parent.__EMDict)
+                            lock (parent.EMDict)
                             {
                                 List<string> closeIpList = new List<string>();
-                                foreach (KeyValuePair<string, ExchangeMonitorConnection> pair in parent.__EMDict)
+                                foreach (KeyValuePair<string, ExchangeMonitorConnection> pair in parent.EMDict)
                                 {
                                     if (pair.Value.tcpSSOClient.Connected)
                                     {
@@ -1457,8 +1457,8 @@ namespace jalsavel
                                 }
                                 foreach (string s in closeIpList)
                                 {
-                                    parent.__EMDict[s].CloseConnection();
-                                    parent.__EMDict.Remove(s);
+                                    parent.EMDict[s].CloseConnection();
+                                    parent.EMDict.Remove(s);
                                 }
                             }
                         } //log off
@@ -1468,7 +1468,7 @@ namespace jalsavel
                             this.parent.generateEventMessage(si);
 
                             bool sent = false;
-                            foreach (KeyValuePair<string, ExchangeMonitorConnection> pair in parent.__EMDict)
+                            foreach (KeyValuePair<string, ExchangeMonitorConnection> pair in parent.EMDict)
                             {
                                 ExchangeMonitorConnection emconn = pair.Value;
 

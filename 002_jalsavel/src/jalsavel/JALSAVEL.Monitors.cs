@@ -9,13 +9,13 @@ namespace jalsavel
     public partial class JALSAVEL : ServiceBase
     {
         /// <summary>
-        /// Groups the monitors of ELMList and __EMList by domain into DomainELMs_Dict and
-        /// Domain__EMs_Dict.
+        /// Groups the monitors of ELMList and EMList by domain into DomainELMs_Dict and
+        /// DomainEMs_Dict.
         /// </summary>
-        internal void buildELMAnd__EM_Dicts()
+        internal void buildELMAndEMDicts()
         {
             groupByDomain(ELMList, DomainELMs_Dict);
-            groupByDomain(__EMList, Domain__EMs_Dict);
+            groupByDomain(EMList, DomainEMs_Dict);
         }
 
         private static void groupByDomain<T>(List<T> monitors, Dictionary<string, List<T>> domainDict) where T : EventLogMonitor
@@ -63,7 +63,7 @@ namespace jalsavel
 
         internal void CloseAllExchMonConnections()
         {
-            closeAll(__EMDict);
+            closeAll(EMDict);
         }
 
         private static void closeAll<T>(Dictionary<string, T> dict) where T : SSOClientConnection
@@ -90,8 +90,8 @@ namespace jalsavel
             }
             if (port == EM_CLIENT_PORT)
             {
-                lock (__EMDict)
-                    return __EMDict.ContainsKey(IP) ? __EMDict[IP] : null;
+                lock (EMDict)
+                    return EMDict.ContainsKey(IP) ? EMDict[IP] : null;
             }
             lock (scctDict)
                 return scctDict.ContainsKey(IP) ? scctDict[IP] : null;
@@ -110,7 +110,7 @@ namespace jalsavel
             }
             else if (conn is ExchangeMonitorConnection)
             {
-                removeIfKept(__EMDict, (ExchangeMonitorConnection)conn);
+                removeIfKept(EMDict, (ExchangeMonitorConnection)conn);
             }
             else
             {
@@ -205,15 +205,15 @@ namespace jalsavel
             private void NotifySSOEMIntervalChange()
             {
                 List<ExchangeMonitor> ems;
-                lock (parent.__EMList)
-                    ems = new List<ExchangeMonitor>(parent.__EMList);
+                lock (parent.EMList)
+                    ems = new List<ExchangeMonitor>(parent.EMList);
                 foreach (ExchangeMonitor em in ems)
                 {
                     ExchangeMonitorConnection conn = null;
-                    lock (parent.__EMDict)
+                    lock (parent.EMDict)
                     {
-                        if (parent.__EMDict.ContainsKey(em.IP))
-                            conn = parent.__EMDict[em.IP];
+                        if (parent.EMDict.ContainsKey(em.IP))
+                            conn = parent.EMDict[em.IP];
                     }
                     if (conn != null && conn.tcpSSOClient.Connected)
                     {

@@ -156,9 +156,9 @@ namespace jalsavel
         internal Dictionary<string, List<EventLogMonitor>> DomainELMs_Dict = new Dictionary<string, List<EventLogMonitor>>();
         public Dictionary<string, EventLogMonitorConnection> ELMDict = new Dictionary<string, EventLogMonitorConnection>();
 
-        public List<ExchangeMonitor> __EMList = new List<ExchangeMonitor>();
-        internal Dictionary<string, List<ExchangeMonitor>> Domain__EMs_Dict = new Dictionary<string, List<ExchangeMonitor>>();
-        public Dictionary<string, ExchangeMonitorConnection> __EMDict = new Dictionary<string, ExchangeMonitorConnection>();
+        public List<ExchangeMonitor> EMList = new List<ExchangeMonitor>();
+        internal Dictionary<string, List<ExchangeMonitor>> DomainEMs_Dict = new Dictionary<string, List<ExchangeMonitor>>();
+        public Dictionary<string, ExchangeMonitorConnection> EMDict = new Dictionary<string, ExchangeMonitorConnection>();
         private List<MyConnectionThread> mctsList = new List<MyConnectionThread>();
         public volatile int keepAliveInterval = 10;
         public volatile int keepAliveTimeout = 60;
@@ -368,7 +368,7 @@ namespace jalsavel
             {
                 authstatus.strFrom = "ELM";
             }
-            else if (__EMDict.ContainsKey(IP) && port == EM_CLIENT_PORT)
+            else if (EMDict.ContainsKey(IP) && port == EM_CLIENT_PORT)
             {
                 authstatus.strFrom = "EM";
             }
@@ -529,7 +529,7 @@ namespace jalsavel
         /// leftover file of the same name is deleted first. Returns true only when every step
         /// succeeds; any exception yields false.
         /// </summary>
-        private bool isWithWritePermisstion(string folder)
+        private bool isWithWritePermission(string folder)
         {
             bool isAccess = false;
             string tempFile = folder + "\\__tempxxfile";

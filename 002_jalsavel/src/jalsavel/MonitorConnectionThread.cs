@@ -42,19 +42,19 @@ namespace jalsavel
                             lock (parent.ELMList)
                                 elms = new List<EventLogMonitor>(parent.ELMList);
                             List<ExchangeMonitor> ems;
-                            lock (parent.__EMList)
-                                ems = new List<ExchangeMonitor>(parent.__EMList);
+                            lock (parent.EMList)
+                                ems = new List<ExchangeMonitor>(parent.EMList);
 
                             connectMonitors(sacc.isWithELM ? elms : new List<EventLogMonitor>(), parent.ELMDict,
                                 delegate (EventLogMonitor m) { return new EventLogMonitorConnection(parent, m.IP); });
-                            connectMonitors(sacc.isWith__EM ? ems : new List<ExchangeMonitor>(), parent.__EMDict,
+                            connectMonitors(sacc.isWithEM ? ems : new List<ExchangeMonitor>(), parent.EMDict,
                                 delegate (ExchangeMonitor m) { return new ExchangeMonitorConnection(parent, m.IP); });
                             nextConnect = DateTime.Now.AddSeconds(RECONNECT_INTERVAL_SECONDS);
                         }
                         if (DateTime.Now >= nextKeepAlive)
                         {
                             parent.sendToMonitors(parent.ELMDict, "keep alive\n");
-                            parent.sendToMonitors(parent.__EMDict, "keep alive\n");
+                            parent.sendToMonitors(parent.EMDict, "keep alive\n");
                             parent.sendToMonitors(parent.scctDict, "keep alive\n");
                             nextKeepAlive = DateTime.Now.AddSeconds(Math.Max(1, parent.keepAliveInterval));
                         }

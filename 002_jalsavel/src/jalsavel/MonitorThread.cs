@@ -78,7 +78,7 @@ namespace jalsavel
                             case SSOAgentContactsPriority.EVENT_LOG_MONITOR:
                             case SSOAgentContactsPriority.EXCHANGE_MONITOR:
                                 foreach (SSOClientConnection conn in priority == SSOAgentContactsPriority.EVENT_LOG_MONITOR ?
-                                         connectedOf(parent.ELMDict) : connectedOf(parent.__EMDict))
+                                         connectedOf(parent.ELMDict) : connectedOf(parent.EMDict))
                                 {
                                     if (gucp.found || askContact(conn, gucp))
                                         break;

@@ -31,10 +31,10 @@ namespace jalsavel
             get{return m_IsWithELM;}
         }
 
-        private bool m_IsWith__EM;
-        public bool isWith__EM
+        private bool m_IsWithEM;
+        public bool isWithEM
         {
-            get{return m_IsWith__EM;}
+            get{return m_IsWithEM;}
         }
 
         private bool m_IsWithActiveDirectory;
@@ -52,7 +52,7 @@ namespace jalsavel
             // All flags start false, so an empty array yields no components.
             m_IsWithSSOClient = false;
             m_IsWithELM = false;
-            m_IsWith__EM = false;
+            m_IsWithEM = false;
             m_IsWithActiveDirectory = false;
 
             foreach(types_namespace.SSOAgentContactsPriority priority in priorityArray)
@@ -64,7 +64,7 @@ namespace jalsavel
                     case types_namespace.SSOAgentContactsPriority.EVENT_LOG_MONITOR: 
                         m_IsWithELM = true; break;
                     case types_namespace.SSOAgentContactsPriority.EXCHANGE_MONITOR: 
-                        m_IsWith__EM = true; break;
+                        m_IsWithEM = true; break;
                     case types_namespace.SSOAgentContactsPriority.ACTIVE_DIRECTORY_SERVER: 
                         m_IsWithActiveDirectory = true; break;
                 }

@@ -44,8 +44,8 @@ namespace jalsavel
                     lock (parent.ELMDict)
                         foreach (EventLogMonitorConnection c in parent.ELMDict.Values)
                             conns.Add(c);
-                    lock (parent.__EMDict)
-                        foreach (ExchangeMonitorConnection c in parent.__EMDict.Values)
+                    lock (parent.EMDict)
+                        foreach (ExchangeMonitorConnection c in parent.EMDict.Values)
                             conns.Add(c);
 
                     foreach (SSOClientConnection conn in conns)
