@@ -4,7 +4,7 @@
 //   - the Event Log Monitor                    (TCP 4135, mode "elm")
 //   - the Exchange Monitor                     (TCP 4136, mode "em")
 // It speaks their side of the agent's marked-line protocol, as the agent's code reads it
-// (JALSAVEL.5.cs getCommandParamsFromMark, SSOClientResponse.cs getServerInfo / getVersionResponse /
+// (SSOClientConnection.Commands.cs getCommandParamsFromMark, SSOClientResponse.cs getServerInfo / getVersionResponse /
 // getLogEventInfo), from the input it is given.
 //
 // Command line:
