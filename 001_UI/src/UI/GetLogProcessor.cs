@@ -142,7 +142,7 @@ namespace UI
             byte[] response = null;
 
             //request command
-            string strGetEncryptResponseCmd = string.Format("{0} {1} ", "get", "encrypt");
+            string strGetEncryptResponseCmd = "get encrypt ";
 
             // The request buffer is fixed at 100 bytes, so the command plus the challenge must fit
             // into it.
